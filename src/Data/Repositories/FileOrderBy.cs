@@ -1,0 +1,10 @@
+namespace Mddso.Common.Data.Repositories;
+
+/// <summary>
+/// Result sorts by scan result descending; DateDesc sorts newest first.
+/// </summary>
+public enum FileOrderBy
+{
+    Result,
+    DateDesc,
+}

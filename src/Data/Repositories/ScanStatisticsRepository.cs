@@ -1,0 +1,17 @@
+using Mddso.Common.Data.Contexts;
+using Mddso.Common.Data.Entities;
+using Mddso.Common.Data.Repositories.Generics;
+using Microsoft.EntityFrameworkCore;
+using DbContext = Mddso.Common.Data.Contexts.DbContext;
+
+namespace Mddso.Common.Data.Repositories;
+
+/// <summary>
+/// Statistics persistence comes entirely from the generic Postgres object repository.
+/// </summary>
+public class ScanStatisticsRepository : PostgresObjectRepository<ScanStatistics>, IScanStatisticsRepository
+{
+    public ScanStatisticsRepository(IDbContextFactory<DbContext> contextFactory) : base(contextFactory)
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Mddso.Common.Models;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.Discovery;
+
+/// <summary>
+/// Old and updated storage are carried as serialized strings.
+/// </summary>
+[Serializable]
+public sealed class UpdateOtherStoragesEvent : EventBusInternalMessage
+{
+    public required ProtocolType ProtocolType { get; init; }
+    public required string OldStorage { get; init; }
+    public required string UpdatedStorage { get; init; }
+}

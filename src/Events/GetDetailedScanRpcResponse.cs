@@ -1,0 +1,13 @@
+using Mddso.Common.Models;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Result is null when no detailed scan result is returned.
+/// </summary>
+[Serializable]
+public class GetDetailedScanRpcResponse : RpcResponse
+{ 
+    public CoreScanResultRest? CoreScanResultRest { get; init; }
+}

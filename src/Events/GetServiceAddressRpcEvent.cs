@@ -1,0 +1,15 @@
+using Mddso.Common.Models;
+using Mddso.Common.Services.Interfaces;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Both filters are optional; either can be left null.
+/// </summary>
+[Serializable]
+public class GetServiceAddressRpcEvent : EventBusInternalMessage
+{ 
+    public ServiceCapability? ServiceCapabilities { get; init; }
+    public ProtocolType? ProtocolType { get; init; }
+}

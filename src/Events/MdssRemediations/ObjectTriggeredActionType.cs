@@ -1,0 +1,9 @@
+namespace Mddso.Common.Events.MdssRemediations;
+
+/// <summary>
+/// Actions that can be triggered on an object.
+/// </summary>
+public enum ObjectTriggeredActionType
+{
+    RevertEncryption
+}

@@ -1,0 +1,10 @@
+using Mddso.Common.Data.Entities;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.Packages;
+
+[Serializable]
+public class CreatePackageEvent : EventBusInternalMessage
+{
+    public required Package Package { get; init; }
+}

@@ -1,0 +1,9 @@
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.Packages;
+
+[Serializable]
+public class GetPackageByIdEvent : EventBusInternalMessage
+{
+    public required string PackageId { get; init; }
+}

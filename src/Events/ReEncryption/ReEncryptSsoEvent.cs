@@ -1,0 +1,7 @@
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.ReEncryption;
+
+public class ReEncryptSsoEvent : ReEncryptionCommandEvent
+{
+}

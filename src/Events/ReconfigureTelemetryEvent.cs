@@ -1,0 +1,12 @@
+using opswat.mdss.eventbus.common;
+using opswat.optel;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Carries the new telemetry settings broadcast to running services.
+/// </summary>
+public sealed class ReconfigureTelemetryEvent : EventBusInternalMessage
+{
+    public required TelemetryConfig TelemetryConfig { get; init; }
+}

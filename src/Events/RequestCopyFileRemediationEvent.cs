@@ -1,0 +1,15 @@
+using Mddso.Common.Data.Composites;
+using Mddso.Common.Data.Entities.ExtendedEntities;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Copies a single file of the given scan.
+/// </summary>
+[Serializable]
+public class RequestCopyFileRemediationEvent : EventBusInternalMessage
+{
+    public required ScanCompositeBase.ScanComposite Scan { get; init; }
+    public required FileWithScanResult File { get; init; }
+}

@@ -1,0 +1,13 @@
+using opswat.mdss.core.infrastructure;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.Scans.UpdateScan;
+
+/// <summary>
+/// Carries the scan changes to apply as a single DTO.
+/// </summary>
+[Serializable]
+public sealed class UpdateScanEvent : EventBusInternalMessage
+{
+    public required UpdateScanDto Scan { get; set; }
+}

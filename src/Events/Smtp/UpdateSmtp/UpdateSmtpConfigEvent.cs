@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+using opswat.mdss.core.infrastructure;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events.Smtp.UpdateSmtp;
+
+/// <summary>
+/// Carries the id of the config to update alongside the new values, both required when the event is
+/// built.
+/// </summary>
+[SerializableAttribute]
+[ExcludeFromCodeCoverageAttribute(Justification = "We do not have unit tests for Events")]
+public sealed class UpdateSmtpConfigEvent : EventBusInternalMessage
+{
+    public required string      SmtpConfigId { get; init; }
+    public required UpdateSmtpConfigDto SmtpConfig   { get; init; }
+}

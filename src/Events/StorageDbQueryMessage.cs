@@ -1,0 +1,15 @@
+using System.Text.Json.Nodes;
+
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Content is not required and may be null when created without it.
+/// </summary>
+[Serializable]
+public sealed class StorageDbQueryMessage : EventBusInternalMessage
+{
+    public DbQueryType DbQueryType { get; set; }
+    public JsonObject Content { get; set; }
+}

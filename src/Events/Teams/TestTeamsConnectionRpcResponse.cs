@@ -1,0 +1,10 @@
+using opswat.mdss.eventbus.common;
+namespace Mddso.Common.Events.Teams;
+
+/// <summary>
+/// True when the connection test passed.
+/// </summary>
+public class TestTeamsConnectionRpcResponse : RpcResponse
+{
+    public bool IsValid { get; init; }
+}

@@ -1,0 +1,14 @@
+using Mddso.Common.Data.Entities;
+using opswat.mdss.eventbus.common;
+
+namespace Mddso.Common.Events;
+
+/// <summary>
+/// Requests a test message with the given SMTP settings to the recipient.
+/// </summary>
+[Serializable]
+public sealed class TestSmtpRpcEvent : EventBusInternalMessage
+{
+    public required Smtp SmtpConfiguration { get; init; }
+    public required string Recipient { get; init; }
+}

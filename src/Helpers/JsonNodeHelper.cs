@@ -1,0 +1,18 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace Mddso.Common.Helpers;
+
+/// <summary>
+/// Helpers for building System.Text.Json nodes.
+/// </summary>
+public static class JsonNodeHelper
+{
+    // create empty json node
+    public static JsonNode GetEmptyJsonNode()
+    {
+        JsonNode? jsonArray = JsonNode.Parse("{}");
+        // The parse of "{}" yields an object, and the fallback keeps the return type non-null.
+        return jsonArray ?? new JsonObject();
+    }
+}
