@@ -2,11 +2,11 @@ using Mddso.Common.Events.Accounts.AccountDbQuery;
 using Mddso.Common.Events;
 using Mddso.Common.Models;
 using Mddso.Common.Services.Interfaces;
-using opswat.mdcs.common;
-using opswat.mdss.caching;
-using opswat.mdss.core.infrastructure;
-using opswat.mdss.database.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.caching;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.database.common;
+using jalridex.mdss.eventbus.common;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Mddso.Common.Caching;

@@ -1,5 +1,5 @@
-using opswat.mdcs.common;
-using opswat.mdss.caching;
+using jalridex.mdcs.common;
+using jalridex.mdss.caching;
 
 namespace Mddso.Common.Caching;
 

@@ -1,4 +1,4 @@
-using opswat.mdcs.common;
+using jalridex.mdcs.common;
 
 namespace Mddso.Common.Classes;
 

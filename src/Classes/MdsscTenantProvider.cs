@@ -1,4 +1,4 @@
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Classes;
 

@@ -1,4 +1,4 @@
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 
@@ -19,9 +19,9 @@ public static class ApiToStorageEvents
     /// Builds a direct-exchange binding with no RPC timeout; the queue is non-durable, so it and
     /// its messages do not survive a broker restart.
     /// </summary>
-    public static opswat.mdss.eventbus.common.EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey)
+    public static jalridex.mdss.eventbus.common.EventBusOptions GetDirectEventBusOptions(string queueName, string exchange, string routingKey)
     {
-        return new opswat.mdss.eventbus.common.EventBusOptions
+        return new jalridex.mdss.eventbus.common.EventBusOptions
         (
             QueueName: queueName,
             Exchange: exchange,
@@ -36,9 +36,9 @@ public static class ApiToStorageEvents
     /// Same binding as above but always carries an RPC timeout: the caller's value, or the default
     /// below when null.
     /// </summary>
-    public static opswat.mdss.eventbus.common.EventBusOptions GetDirectEventBusOptionsWithTimeout(string queueName, string exchange, string routingKey, TimeSpan? rpcTimeout = null)
+    public static jalridex.mdss.eventbus.common.EventBusOptions GetDirectEventBusOptionsWithTimeout(string queueName, string exchange, string routingKey, TimeSpan? rpcTimeout = null)
     {
-        return new opswat.mdss.eventbus.common.EventBusOptions
+        return new jalridex.mdss.eventbus.common.EventBusOptions
         (
             QueueName: queueName,
             Exchange: exchange,

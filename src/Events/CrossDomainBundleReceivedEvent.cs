@@ -1,5 +1,5 @@
 using Mddso.Common.Models;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 

@@ -1,7 +1,7 @@
 using Mddso.Common.EventBus;
 using Mddso.Common.Models;
 using Mddso.Common.Models.Pagination;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 using System.Text.Json.Nodes;
 
 namespace Mddso.Common.Events;

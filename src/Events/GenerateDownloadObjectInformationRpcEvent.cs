@@ -1,5 +1,5 @@
-using opswat.mdss.eventbus.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.infrastructure;
 
 namespace Mddso.Common.Events;
 

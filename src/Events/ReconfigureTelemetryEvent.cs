@@ -1,5 +1,5 @@
-using opswat.mdss.eventbus.common;
-using opswat.optel;
+using jalridex.mdss.eventbus.common;
+using jalridex.optel;
 
 namespace Mddso.Common.Events;
 

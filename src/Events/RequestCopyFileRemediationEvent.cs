@@ -1,6 +1,6 @@
 using Mddso.Common.Data.Composites;
 using Mddso.Common.Data.Entities.ExtendedEntities;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 

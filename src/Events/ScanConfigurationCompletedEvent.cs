@@ -1,4 +1,4 @@
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Mddso.Common.Events;

@@ -1,5 +1,5 @@
-using opswat.mdss.core.infrastructure;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 

@@ -1,6 +1,6 @@
 using System.Text.Json.Nodes;
 
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 

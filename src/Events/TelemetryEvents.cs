@@ -1,5 +1,5 @@
-using opswat.mdcs.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events;
 

@@ -1,4 +1,4 @@
-using opswat.mdcs.common;
+using jalridex.mdcs.common;
 using Mddso.Common.Events.Discovery;
 using Mddso.Common.Exceptions;
 

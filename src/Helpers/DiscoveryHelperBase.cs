@@ -1,7 +1,7 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Mddso.Common.Models;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Discovery;
 using Mddso.Common.Mediator;

@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Providers;
 

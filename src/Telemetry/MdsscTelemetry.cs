@@ -7,7 +7,7 @@ using OpenTelemetry.Instrumentation.Http;
 using OpenTelemetry.Metrics;
 using OpenTelemetry.Resources;
 using OpenTelemetry.Trace;
-using opswat.optel;
+using jalridex.optel;
 using Serilog;
 
 /// <summary>
@@ -29,7 +29,7 @@ public static class MdsscTelemetry
         // Source and meter share one name, so OPTEL_* overrides rename both.
         services.AddSingleton<IOptelActivitySource>(_ => new OptelActivitySource(ServiceName()));
         services.AddSingleton<IOptelMeter>(_ => new OptelMeter(ServiceName()));
-        services.AddSingleton<IOpswatTelemetryManager, OpswatTelemetryManager>();
+        services.AddSingleton<IJalridexTelemetryManager, JalridexTelemetryManager>();
         services.AddSingleton<ScanMetrics>();
         services.AddSingleton<ITelemetryEventBusService, TelemetryEventBusService>();
         services.AddSingleton<ITelemetryBootstrapper, TelemetryBootstrapper>();
@@ -60,9 +60,9 @@ public static class MdsscTelemetry
     /// <summary>
     /// Same state as <see cref="ToOptelConfig(MdsscTelemetrySettings)"/> mapped to the database layer's telemetry config type.
     /// </summary>
-    public static opswat.mdss.database.common.TelemetryConfig ToDbTelemetryConfig(MdsscTelemetrySettings settings)
+    public static jalridex.mdss.database.common.TelemetryConfig ToDbTelemetryConfig(MdsscTelemetrySettings settings)
     {
-        return new opswat.mdss.database.common.TelemetryConfig
+        return new jalridex.mdss.database.common.TelemetryConfig
         {
             IsEnabled = settings.Enabled,
             AutoInstrumentation = true,
@@ -85,7 +85,7 @@ public static class MdsscTelemetry
     /// <summary>
     /// Reconfigures the manager under a lock: disables telemetry, then re-applies <c>config</c> when it is enabled.
     /// </summary>
-    public static void Reconfigure(this IOpswatTelemetryManager manager, TelemetryConfig config)
+    public static void Reconfigure(this IJalridexTelemetryManager manager, TelemetryConfig config)
     {
         lock (ReconfigureGate)
         {
@@ -106,7 +106,7 @@ public static class MdsscTelemetry
     /// <see cref="ServerNamedQueueSampler"/> wrapped around a <see cref="ParentBasedSampler"/>; tracing and
     /// metrics each use only the collectors that have the matching endpoint.
     /// </summary>
-    public static void Apply(this IOpswatTelemetryManager manager, IEnumerable<OptelCollector> collectors)
+    public static void Apply(this IJalridexTelemetryManager manager, IEnumerable<OptelCollector> collectors)
     {
         ResourceBuilder resource = TelemetryResources.Build(ServiceName());
         List<OptelCollector> collectorList = collectors.ToList();
@@ -169,16 +169,16 @@ public static class MdsscTelemetry
         };
     }
 
-    private static opswat.mdss.database.common.OptelCollector ToDbOptelCollector(MdsscTelemetryCollector collector)
+    private static jalridex.mdss.database.common.OptelCollector ToDbOptelCollector(MdsscTelemetryCollector collector)
     {
-        opswat.mdss.database.common.OptelCollectorEndpoint endpoint = new()
+        jalridex.mdss.database.common.OptelCollectorEndpoint endpoint = new()
         {
             EndpointUrl = collector.EndpointUrl,
             EndpointApiKey = collector.ApiKey,
             Protocol = TelemetryProtocol.ToDbCommon(collector.Protocol),
         };
 
-        return new opswat.mdss.database.common.OptelCollector
+        return new jalridex.mdss.database.common.OptelCollector
         {
             MetricEndpoint = endpoint,
             TraceEndpoint = collector.Type == TelemetryCollectorType.Metrics ? null : endpoint,

@@ -1,7 +1,7 @@
 namespace Mddso.Common.Telemetry;
 
 using System.Diagnostics.Metrics;
-using opswat.optel;
+using jalridex.optel;
 
 /// <summary>
 /// Scan metrics owned by mDSSc; values are recorded only while telemetry is enabled.

@@ -2,7 +2,7 @@ namespace Mddso.Common.Telemetry;
 
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Events;
-using opswat.optel;
+using jalridex.optel;
 using Serilog;
 
 /// <summary>
@@ -12,11 +12,11 @@ using Serilog;
 /// </summary>
 public sealed class TelemetryBootstrapper : ITelemetryBootstrapper
 {
-    private readonly IOpswatTelemetryManager _manager;
+    private readonly IJalridexTelemetryManager _manager;
     private readonly ITelemetrySettingsRepository _telemetrySettingsRepository;
     private readonly ITelemetryEventBusService _eventBusService;
 
-    public TelemetryBootstrapper(IOpswatTelemetryManager manager, ITelemetrySettingsRepository telemetrySettingsRepository, ITelemetryEventBusService eventBusService)
+    public TelemetryBootstrapper(IJalridexTelemetryManager manager, ITelemetrySettingsRepository telemetrySettingsRepository, ITelemetryEventBusService eventBusService)
     {
         _manager = manager;
         _telemetrySettingsRepository = telemetrySettingsRepository;

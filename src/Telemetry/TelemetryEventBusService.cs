@@ -1,6 +1,6 @@
 namespace Mddso.Common.Telemetry;
 
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 using Mddso.Common.Events;
 
 /// <summary>

@@ -1,7 +1,7 @@
 namespace Mddso.Common.Telemetry;
 
-using OpswatOptelCollectorEndpointProtocol = opswat.optel.OptelCollectorEndpointProtocol;
-using DbCollectorEndpointProtocol = opswat.mdss.database.common.OptelCollectorEndpointProtocol;
+using OpswatOptelCollectorEndpointProtocol = jalridex.optel.OptelCollectorEndpointProtocol;
+using DbCollectorEndpointProtocol = jalridex.mdss.database.common.OptelCollectorEndpointProtocol;
 
 /// <summary>
 /// mDSSc collector protocol names (<c>grpc</c>, <c>http/protobuf</c>, <c>http/json</c>) and mapping to the OPSWAT client enum.

@@ -1,12 +1,12 @@
 namespace Mddso.Common.Telemetry;
 
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Events;
 
 /// <summary>
 /// Default <see cref="ITelemetryReconfigurePublisher"/>. Loads the telemetry settings, converts them to a generic
-/// <see cref="opswat.optel.TelemetryConfig"/> via <see cref="MdsscTelemetry.ToOptelConfig"/>, and publishes.
+/// <see cref="jalridex.optel.TelemetryConfig"/> via <see cref="MdsscTelemetry.ToOptelConfig"/>, and publishes.
 /// </summary>
 public sealed class TelemetryReconfigurePublisher : ITelemetryReconfigurePublisher
 {

@@ -5,8 +5,8 @@ using System.Text.Json;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Projections;
 
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using Microsoft.EntityFrameworkCore;
 
 namespace Mddso.Common.Data.Composites;

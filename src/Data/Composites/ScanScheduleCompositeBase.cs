@@ -1,6 +1,6 @@
 using Mddso.Common.Data.Entities;
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 
 namespace Mddso.Common.Data.Composites;
 

@@ -1,5 +1,5 @@
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Mddso.Common.Data.Entities;

@@ -1,7 +1,7 @@
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Repositories.Generics;
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using System.Diagnostics.CodeAnalysis;
 namespace Mddso.Common.Data.Projections;
 

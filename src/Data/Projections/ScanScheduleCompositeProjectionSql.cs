@@ -1,5 +1,5 @@
 using Mddso.Common.Data.Entities;
-using opswat.mdcs.common;
+using jalridex.mdcs.common;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Mddso.Common.Data.Projections;

@@ -6,8 +6,8 @@ using Mddso.Common.Providers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories;
 

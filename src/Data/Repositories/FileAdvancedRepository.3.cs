@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Mddso.Common.Data.Entities.ExtendedEntities;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 using ArchiveScanResult = Mddso.Common.Data.Entities.ExtendedEntities.ArchiveScanResult;
 
 namespace Mddso.Common.Data.Repositories;

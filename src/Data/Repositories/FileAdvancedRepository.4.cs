@@ -5,10 +5,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Mddso.Common.Data.Repositories.Generics;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using LinqKit;
-using File = opswat.mdss.database.common.File;
+using File = jalridex.mdss.database.common.File;
 using ArchiveScanResult = Mddso.Common.Data.Entities.ExtendedEntities.ArchiveScanResult;
 
 namespace Mddso.Common.Data.Repositories

@@ -8,8 +8,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using opswat.mdss.database.common;
-using File = opswat.mdss.database.common.File;
+using jalridex.mdss.database.common;
+using File = jalridex.mdss.database.common.File;
 using FileBase = Mddso.Common.Data.Entities.ExtendedEntities.FileBase;
 
 namespace Mddso.Common.Data.Repositories

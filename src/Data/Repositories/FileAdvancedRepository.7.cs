@@ -5,8 +5,8 @@ using Mddso.Common.Data.Entities.ExtendedEntities;
 using Mddso.Common.Data.Repositories.Generics;
 using Mddso.Common.Models;
 using Microsoft.EntityFrameworkCore;
-using opswat.mdss.database.common;
-using File = opswat.mdss.database.common.File;
+using jalridex.mdss.database.common;
+using File = jalridex.mdss.database.common.File;
 
 namespace Mddso.Common.Data.Repositories;
 

@@ -5,11 +5,11 @@ using Mddso.Common.Models;
 using Mddso.Common.Providers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using System.Linq.Expressions;
 using System.Reflection;
-using File = opswat.mdss.database.common.File;
+using File = jalridex.mdss.database.common.File;
 
 namespace Mddso.Common.Data.Repositories;
 

@@ -2,7 +2,7 @@ using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Data.Repositories.Generics;
 using Microsoft.EntityFrameworkCore;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 using LinqKit;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -1,8 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Data.Repositories;

@@ -1,7 +1,7 @@
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Mddso.Common.Telemetry;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories;
 

@@ -4,8 +4,8 @@ using Mddso.Common.Data.Composites;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Entities.ExtendedEntities;
-using opswat.mdcs.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdcs.common;
+using jalridex.mdss.core.infrastructure;
 using System.Linq.Expressions;
 
 namespace Mddso.Common.Data.Repositories;

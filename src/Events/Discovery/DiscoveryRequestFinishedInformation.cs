@@ -99,7 +99,7 @@ public sealed class DiscoveryRequestFinishedInformation : ISerializable
 /// apart.
 /// </summary>
 [Serializable]
-public sealed class DiscoveryRequestFinishedEvent : opswat.mdss.eventbus.common.EventBusInternalMessage
+public sealed class DiscoveryRequestFinishedEvent : jalridex.mdss.eventbus.common.EventBusInternalMessage
 {
     public required string ScanId { get; init; }
     public required string ScanExecutionId { get; init; }

@@ -1,6 +1,6 @@
 using Mddso.Common.Models;
-using opswat.mdcs.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.Discovery;
 

@@ -1,5 +1,5 @@
 using Mddso.Common.Models;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 using System.Text.Json;
 
 namespace Mddso.Common.Events.Discovery;

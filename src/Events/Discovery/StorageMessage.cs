@@ -1,6 +1,6 @@
 using Mddso.Common.Models;
 using Mddso.Common.Services.Interfaces.ServiceSpecific;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 using System.Text.Json.Serialization;
 
 namespace Mddso.Common.Events.Discovery;

@@ -3,8 +3,8 @@ using Mddso.Common.Models;
 using Mddso.Common.Resilience;
 using Mddso.Common.Services.Interfaces;
 using Microsoft.Extensions.Logging;
-using opswat.mdss.database.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.database.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.Interfaces;
 

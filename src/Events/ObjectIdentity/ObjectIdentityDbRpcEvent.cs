@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
 using Mddso.Common.Events;
-using opswat.mdcs.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.ObjectIdentity;
 

@@ -1,5 +1,5 @@
 using Mddso.Common.Models.Packages;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.Packages;
 

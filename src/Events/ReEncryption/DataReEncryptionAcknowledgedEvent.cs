@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.ReEncryption;
 

@@ -1,6 +1,6 @@
 using Mddso.Common.Data.Composites;
 using Mddso.Common.Models.Users;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.eventbus.common;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Mddso.Common.Events.Users;

@@ -1,4 +1,4 @@
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 using System.Text.Json.Serialization;
 
 namespace Mddso.Common.Models.Packages;

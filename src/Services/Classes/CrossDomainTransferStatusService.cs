@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Mddso.Common.Data.Entities;
-using opswat.mdss.caching;
+using jalridex.mdss.caching;
 
 namespace Mddso.Common.Services.Classes;
 

@@ -17,8 +17,8 @@ using Mddso.Common.Mediator.Integrations.UpdateAsset;
 using Mddso.Common.Models;
 using Mddso.Common.RpcResponses;
 using Microsoft.Extensions.Logging;
-using opswat.mdcs.common;
-using opswat.mdss.eventbus.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.eventbus.common;
 using MediatR;
 using Mddso.Common.Services.Interfaces;
 

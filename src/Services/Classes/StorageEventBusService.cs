@@ -9,8 +9,8 @@ using Mddso.Common.RpcResponses;
 using Mddso.Common.Models;
 using Mddso.Common.Resilience;
 using Mddso.Common.Services.Interfaces;
-using opswat.mdss.caching;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.caching;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Services.Classes;
 

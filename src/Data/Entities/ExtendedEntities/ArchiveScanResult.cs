@@ -1,5 +1,5 @@
 using Mddso.Common.Models;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 using System.Text.Json;
 
 namespace Mddso.Common.Data.Entities.ExtendedEntities;

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-using opswat.mdcs.common;
+using jalridex.mdcs.common;
 
 namespace Mddso.Common.Data.Entities.ExtendedEntities;
 

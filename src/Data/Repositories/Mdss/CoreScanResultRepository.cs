@@ -1,10 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using System.Linq.Expressions;
-using DbContext = opswat.mdss.database.common.FilesDbContext;
+using DbContext = jalridex.mdss.database.common.FilesDbContext;
 
 namespace Mddso.Common.Data.Repositories.Mdss
 {

@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
-using DbContext = opswat.mdss.database.common.CommonDbContext;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
+using DbContext = jalridex.mdss.database.common.CommonDbContext;
 
 namespace Mddso.Common.Data.Repositories.Mdss;
 

@@ -5,8 +5,8 @@ using Microsoft.EntityFrameworkCore.Query;
 using Mddso.Common.Data.Repositories.Mdss;
 using System.Linq.Expressions;
 using Microsoft.Extensions.DependencyInjection;
-using opswat.mdcs.common;
-using opswat.mdss.database.common;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using Serilog;
 using Serilog.Events;
 

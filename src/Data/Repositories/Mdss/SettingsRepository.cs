@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories.Mdss;
 

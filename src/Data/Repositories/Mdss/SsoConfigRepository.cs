@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.EntityFrameworkCore;
-using opswat.mdss.database.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories.Mdss;
 

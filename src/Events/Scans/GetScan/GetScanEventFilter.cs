@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.core.infrastructure;
 
 namespace Mddso.Common.Events.Scans.GetScan;
 

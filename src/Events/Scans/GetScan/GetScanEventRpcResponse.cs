@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
-using opswat.mdss.eventbus.common;
-using opswat.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
+using jalridex.mdss.core.infrastructure;
 
 namespace Mddso.Common.Events.Scans.GetScan;
 

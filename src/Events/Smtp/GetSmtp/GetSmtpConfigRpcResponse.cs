@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
-using opswat.mdss.core.infrastructure;
-using opswat.mdss.eventbus.common;
+using jalridex.mdss.core.infrastructure;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.Smtp.GetSmtp;
 
