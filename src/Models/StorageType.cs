@@ -10,4 +10,12 @@ public sealed class StorageType
     public required int CategoryType { get; init; }
     public required int ProtocolType { get; init; }
     public required int VendorType { get; init; }
+
+    /// <summary>
+    /// Category numbers that CategoryType takes.
+    /// </summary>
+    public static class CategoryTypes
+    {
+        public const int Nas = 0;
+    }
 }
