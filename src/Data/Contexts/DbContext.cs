@@ -7,6 +7,8 @@ using Mddso.Common.Models;
 using jalridex.mdcs.common;
 using jalridex.mdss.database.common;
 using ScanSchedule = Mddso.Common.Data.Entities.ScanSchedule;
+using File = jalridex.mdss.database.common.File;
+using ArchiveScanResult = jalridex.mdss.database.common.ArchiveScanResult;
 
 namespace Mddso.Common.Data.Contexts;
 
