@@ -140,10 +140,10 @@ public sealed class InProcessEventBus : IEventBus, IDisposable
     // Only cancels: consumers started later still read the token, and a bare source holds nothing to free.
     public void Dispose() => _shutdown.Cancel();
 
+    /// <summary>Whole minutes, as the library reads the same variable.</summary>
     private static TimeSpan DefaultRpcTimeout() =>
-        double.TryParse(Environment.GetEnvironmentVariable(DefaultRpcTimeoutVariable), NumberStyles.Float,
-            CultureInfo.InvariantCulture, out var seconds) && seconds > 0
-            ? TimeSpan.FromSeconds(seconds)
+        int.TryParse(Environment.GetEnvironmentVariable(DefaultRpcTimeoutVariable), out var minutes) && minutes > 0
+            ? TimeSpan.FromMinutes(minutes)
             : FallbackRpcTimeout;
 
     private static TMessage Deserialize<TMessage>(string json) =>
