@@ -223,7 +223,7 @@ internal class ObjectOperationsService: ObjectOperations.ObjectOperationsBase
     private bool IsSafeFromReparse(string canonical, string root)
     {
         // A canonical in-root string can still name a link that points outside the jail, so inspect the requested file.
-        var fileInfo = new FileInfo(canonical);
+        var fileInfo = new System.IO.FileInfo(canonical);
         if (!(fileInfo.LinkTarget is not null ||
               (fileInfo.Exists && fileInfo.Attributes.HasFlag(FileAttributes.ReparsePoint))))
         {
