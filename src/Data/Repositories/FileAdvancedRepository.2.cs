@@ -154,7 +154,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
         // Each method creates and disposes its own context so that the command timeout set here
         // does not leak to other queries.
-        var evalContext = avq.CreateDbContext();
+        var evalContext = _contextFactory.CreateDbContext();
         try
         {
             evalContext.Database.SetCommandTimeout(StreamCommandTimeoutSeconds);
@@ -172,7 +172,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             }
 
             // The count is logged after the look-ahead row has been removed.
-            avs.LogQueryDiagnostics(projected.Count, paged, () => $"scan: {scanId}", "GetFilesWithScanFindingsByScanId");
+            _logger.LogQueryDiagnostics(projected.Count, paged, () => $"scan: {scanId}", "GetFilesWithScanFindingsByScanId");
             return new PaginatedResult<FileAggregateProjection>(projected, hasMore);
         }
         finally
@@ -274,7 +274,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             """;
 
         var parameters = new[] { Param("scanId", scanId) };
-        var summaryContext = avq.CreateDbContext();
+        var summaryContext = _contextFactory.CreateDbContext();
         try
         {
             summaryContext.Database.SetCommandTimeout(StreamCommandTimeoutSeconds);
@@ -338,7 +338,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             """;
 
         var parameters = new[] { Param("scanId", scanId) };
-        var blockedContext = avq.CreateDbContext();
+        var blockedContext = _contextFactory.CreateDbContext();
         try
         {
             blockedContext.Database.SetCommandTimeout(StreamCommandTimeoutSeconds);
@@ -352,7 +352,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
                 .Select(id => id!)
                 .ToList();
 
-            avs.LogQueryDiagnostics(licenseIds.Count, false, () => $"scan: {scanId}", "GetBlockedLicenseIdsByScanId");
+            _logger.LogQueryDiagnostics(licenseIds.Count, false, () => $"scan: {scanId}", "GetBlockedLicenseIdsByScanId");
             return licenseIds;
         }
         finally
@@ -389,7 +389,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             return 0;
         }
 
-        var context = avq.CreateDbContext();
+        var context = _contextFactory.CreateDbContext();
         try
         {
             var deleted = 0;
@@ -402,7 +402,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             {
                 deleted += await context.ArchiveScanResults
                     .Where(archiveScanResult => chunk.Contains(archiveScanResult.Id))
-                    .ExecuteTenantDeleteAsync(avr, cancellationToken);
+                    .ExecuteTenantDeleteAsync(_tenantProvider, cancellationToken);
             }
 
             return deleted;
@@ -418,14 +418,14 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
     public async Task<long> CountArchiveScanResults(string scanId, CancellationToken cancellationToken)
     {
-        var filesContext = await avp.CreateDbContextAsync(cancellationToken);
+        var filesContext = await _contextFactory.CreateDbContextAsync(cancellationToken);
         try
         {
             // Only completed files that have a ScanResultId are counted. Each file contributes
             // every archive result under its scan result.
             var count = await filesContext.Files
                 .AsNoTracking()
-                .Where(file => file.ScanId == scanId && file.ProcessingState == FileProcessingState.Completed && file.ScanResultId != null)
+                .Where(file => file.ScanId == scanId && file.ProcessingState == ProcessingState.Completed && file.ScanResultId != null)
                 .SelectMany(file => file.ScanResult!.ArchiveScanResults)
                 .LongCountAsync(cancellationToken);
 

@@ -65,7 +65,7 @@ FROM (
 
             // This line runs only if the caller enumerates to the end; breaking out early or
             // cancelling skips the diagnostics.
-            _repositoryLogger.LogQueryDiagnostics(rowCount, false, () => scanId, nameof(StreamSbomInfoByScanId));
+            _logger.LogQueryDiagnostics(rowCount, false, () => scanId, nameof(StreamSbomInfoByScanId));
         }
 
         /// <inheritdoc />
@@ -151,7 +151,7 @@ ORDER BY f.""Id""";
                 yield return row;
             }
 
-            _repositoryLogger.LogQueryDiagnostics(rowCount, false, () => scanId, nameof(StreamFileStatisticsProjectionsByScanId));
+            _logger.LogQueryDiagnostics(rowCount, false, () => scanId, nameof(StreamFileStatisticsProjectionsByScanId));
         }
 
     }

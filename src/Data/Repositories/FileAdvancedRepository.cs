@@ -1,6 +1,5 @@
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using Mddso.Common.Data.Repositories.Generics;
-using Mddso.Common.Data.Repositories.Interfaces;
 using Mddso.Common.Models;
 using Mddso.Common.Providers;
 using Microsoft.EntityFrameworkCore;
@@ -153,7 +152,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
         query = ApplySort(queryOptions, query);
 
-        var files = await query.Paginate(queryOptions, cancellationToken);
+        var files = await query.PaginateObjects(queryOptions, cancellationToken);
         // The page is materialized before mapping, so the DTO projection runs in memory and
         // IsArchive null becomes false.
         return new PaginatedResult<FileWithScanResult>(files.Items.Select(f => new FileWithScanResult
@@ -168,7 +167,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             Status = f.Status,
             ProcessInfo = f.ProcessInfo,
             StorageId = f.StorageId,
-        }), files.IsMore);
+        }), files.HasMoreItems);
     }
 
     private static async Task<PaginatedResult<ArchiveFileWithScanResult>> GetArchiveFilesWithScanResultWithPredicate(FilesDbContext context, Expression<Func<File, bool>> filterPredicate, QueryOptions? queryOptions, CancellationToken cancellationToken)
@@ -178,7 +177,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
         query = ApplySort(queryOptions, query);
 
-        var files = await query.Paginate(queryOptions, cancellationToken);
+        var files = await query.PaginateObjects(queryOptions, cancellationToken);
         return new PaginatedResult<ArchiveFileWithScanResult>(files.Items.Select(f => new ArchiveFileWithScanResult
         {
             Id = f.Id,
@@ -191,7 +190,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
             Status = f.Status,
             ProcessInfo = f.ProcessInfo,
             StorageId = f.StorageId,
-        }), files.IsMore);
+        }), files.HasMoreItems);
     }
 
     private static IQueryable<File> ApplySearch(QueryOptions queryOptions, IQueryable<File> fileQuery) =>
@@ -274,41 +273,4 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
     }
 
     #endregion IScanRepository
-
-    #region Streaming Methods
-
-    public async IAsyncEnumerable<FileStatisticsProjection> StreamFileStatisticsProjectionsByScanId(
-        string scanId,
-        [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-        // The streaming context is created per tenant, and the await using keeps it open until the
-        // caller finishes or abandons enumeration.
-        await using var context = await _streamingContextFactory.CreateDbContextAsync(_tenantProvider.TenantId, cancellationToken);
-
-        // Rows are read one by one while the caller iterates, so the connection stays busy for the
-        // whole enumeration; the Include has no effect because the Select projection already reads
-        // ScanResult.ResultI.
-        var results = context.Files.AsNoTracking()
-            .Include(f => f.ScanResult)
-            .Where(f => f.ScanId == scanId)
-            .Select(f => new FileStatisticsProjection
-            {
-                Id = f.Id,
-                Name = f.Name,
-                Size = f.Size,
-                MimeType = f.MimeType,
-                Status = (int)f.Status,
-                ResultI = f.ScanResult.ResultI
-            })
-            .AsAsyncEnumerable();
-
-        // WithCancellation links the token passed to GetAsyncEnumerator with the one given to this
-        // method through EnumeratorCancellation.
-        await foreach (var projection in results.WithCancellation(cancellationToken))
-        {
-            yield return projection;
-        }
-    }
-
-    #endregion Streaming Methods
 }

@@ -7,6 +7,7 @@ using System.Linq.Expressions;
 using Microsoft.Extensions.DependencyInjection;
 using jalridex.mdcs.common;
 using jalridex.mdss.database.common;
+using File = jalridex.mdss.database.common.File;
 using Serilog;
 using Serilog.Events;
 
@@ -39,7 +40,7 @@ internal class FileRepository : IFileRepository
             return await TimeMeasure.Measure(new TemplateLog("({libraryName}) FileRepository.GetAllPagedFilteredAndSorted startIndex: " + fileEnumerationFilter.StartIndex + ", count: " + fileEnumerationFilter.Count, [LoggerName.Runtime]), async () =>
             {
                 // Build the base query once
-                var filterSort = await TimeMeasure.Measure(new TemplateLog("({{libraryName}}) FileRepository.GetAllPagedFilteredAndSorted.QueryBuilding", [LoggerName.Runtime]), () =>
+                var filterSort = await TimeMeasure.Measure(new TemplateLog("({libraryName}) FileRepository.GetAllPagedFilteredAndSorted.QueryBuilding", [LoggerName.Runtime]), () =>
                 {
                     var baseQuery = objectDbContext.Files.AsNoTracking();
                     IQueryable<File> filterQuery = fileEnumerationFilter.CustomFileFilter.GetFilterDefinition(baseQuery);

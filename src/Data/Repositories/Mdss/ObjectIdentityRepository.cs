@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using jalridex.mdcs.common;
 using jalridex.mdss.database.common;
+using jalridex.mdss.core.infrastructure;
 using Serilog;
 
 namespace Mddso.Common.Data.Repositories.Mdss;
