@@ -1394,7 +1394,7 @@ namespace Mddso.Common.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
-                    b.Property<List<ObjectTriggeredAction>>("ObjectTriggeredActions")
+                    b.Property<List<FileTriggeredAction>>("ObjectTriggeredActions")
                         .IsRequired()
                         .HasColumnType("jsonb");
 

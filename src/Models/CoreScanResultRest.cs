@@ -44,6 +44,9 @@ public sealed class CoreScanResultRest
 
     [JsonPropertyName("session_cookie")]
     public string? SessionCookie { get; set; }
+
+    /// <summary>The result in the maker's DTO shape.</summary>
+    public jalridex.mdss.core.infrastructure.CoreScanResultDto ToCoreScanResult() => new() { DataId = DataId };
 }
 
 public sealed class ProcessInfo

@@ -53,12 +53,12 @@ public class File
     public ICollection<ObjectRemediationAction> ObjectRemediationActions { get; set; } = [];
 
     [Column(TypeName = "jsonb")]
-    public List<ObjectTriggeredAction> ObjectTriggeredActions { get; set; } = [];
+    public List<FileTriggeredAction> ObjectTriggeredActions { get; set; } = [];
 
     public ICollection<FileVersion> Versions { get; set; } = [];
 }
 
-public sealed class ObjectTriggeredAction
+public sealed class FileTriggeredAction
 {
     public int ActionStatus { get; set; }
     public int TriggeredActionType { get; set; }
