@@ -1274,9 +1274,6 @@ namespace Mddso.Common.Migrations
                     b.Property<string>("CoreEnginesHash")
                         .HasColumnType("text");
 
-                    b.Property<CoreEnginesInformation>("CoreEnginesInformation")
-                        .HasColumnType("jsonb");
-
                     b.Property<string>("CoreScanResult")
                         .IsRequired()
                         .HasColumnType("text");
@@ -1912,6 +1909,60 @@ namespace Mddso.Common.Migrations
                     b.Navigation("AdditionalProperties");
 
                     b.Navigation("ScanSchedule");
+                });
+
+            modelBuilder.Entity("jalridex.mdss.database.common.CoreScanResult", b =>
+                {
+                    b.OwnsOne("jalridex.mdss.database.common.CoreEnginesInformation", "CoreEnginesInformation", b1 =>
+                        {
+                            b1.Property<string>("CoreScanResultId")
+                                .HasColumnType("text");
+
+                            b1.HasKey("CoreScanResultId");
+
+                            b1.ToTable("scan_results");
+
+                            b1.ToJson("CoreEnginesInformation");
+
+                            b1.WithOwner()
+                                .HasForeignKey("CoreScanResultId");
+
+                            b1.OwnsMany("jalridex.mdss.database.common.CoreEngineInformation", "Engines", b2 =>
+                                {
+                                    b2.Property<string>("CoreEnginesInformationCoreScanResultId")
+                                        .HasColumnType("text");
+
+                                    b2.Property<int>("__synthesizedOrdinal")
+                                        .ValueGeneratedOnAdd()
+                                        .HasColumnType("integer");
+
+                                    b2.Property<string>("DbVersion")
+                                        .HasColumnType("text");
+
+                                    b2.Property<DateTime?>("DefinitionTime")
+                                        .HasColumnType("timestamp with time zone");
+
+                                    b2.Property<string>("EngineId")
+                                        .HasColumnType("text");
+
+                                    b2.Property<string>("EngineName")
+                                        .HasColumnType("text");
+
+                                    b2.Property<string>("EngineVersion")
+                                        .HasColumnType("text");
+
+                                    b2.HasKey("CoreEnginesInformationCoreScanResultId", "__synthesizedOrdinal");
+
+                                    b2.ToTable("scan_results");
+
+                                    b2.WithOwner()
+                                        .HasForeignKey("CoreEnginesInformationCoreScanResultId");
+                                });
+
+                            b1.Navigation("Engines");
+                        });
+
+                    b.Navigation("CoreEnginesInformation");
                 });
 
             modelBuilder.Entity("jalridex.mdss.database.common.FileVersion", b =>

@@ -55,7 +55,11 @@ internal sealed class CoreScanResultConfiguration : IEntityTypeConfiguration<Cor
         builder.ScanEngineTable("scan_results").HasKey(r => r.Id);
         builder.HasOne(r => r.ObjectIdentity).WithMany(o => o.ScanResults).HasForeignKey(r => r.ObjectIdentityId);
         builder.HasMany(r => r.ArchiveScanResults).WithOne().HasForeignKey(a => a.ScanResultId);
-        builder.Property(r => r.CoreEnginesInformation).HasColumnType("jsonb");
+        builder.OwnsOne(r => r.CoreEnginesInformation, information =>
+        {
+            information.ToJson();
+            information.OwnsMany(i => i.Engines);
+        });
     }
 }
 

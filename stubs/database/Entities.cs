@@ -101,7 +101,6 @@ public class CoreScanResult : ScanResultBase
     public DateTime? LastUpdated { get; set; }
     public string? ScanInstanceUrl { get; set; }
 
-    [Column(TypeName = "jsonb")]
     public CoreEnginesInformation? CoreEnginesInformation { get; set; }
 
     public ICollection<ArchiveScanResult>? ArchiveScanResults { get; set; }

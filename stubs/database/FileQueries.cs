@@ -85,7 +85,7 @@ public sealed class RemediationsStatisticsProjectionHelper(IDbContextFactory<Fil
 }
 
 /// <summary>
-/// Drops the monthly partitions of a table whose whole month lies before a date and that hold no rows,
+/// Detaches and drops the monthly partitions of a table whose whole month lies before a date and that hold no rows,
 /// in one transaction. Partitions are found by name (TableName_YYYY_MM); the catch-all one is never dropped.
 /// </summary>
 public abstract class DropPartitionTransaction
@@ -113,6 +113,8 @@ public abstract class DropPartitionTransaction
                 continue;
             }
 
+            // Detached first: rows of other tables may refer to the partitioned table.
+            await context.Database.ExecuteSqlRawAsync($"ALTER TABLE \"{TableName}\" DETACH PARTITION \"{partition}\"", cancellationToken);
             await context.Database.ExecuteSqlRawAsync($"DROP TABLE \"{partition}\"", cancellationToken);
             dropped++;
         }
