@@ -5,6 +5,7 @@ CREATE TABLE IF NOT EXISTS archive_scan_results (
     "Id" text NOT NULL,
     "ScanResultId" text NOT NULL,
     "ParentId" text,
+    "CoreScanResult" text NOT NULL,
     "ResultI" integer NOT NULL,
     "ScanAllResultI" integer NOT NULL,
     "Vulnerabilities" integer,

@@ -49,10 +49,10 @@ public sealed record ScanSummary
     public required int VulnerablePackages { get; init; }
 
     /// <summary>JSON serialized array of allowed licenses</summary>
-    public required string AllowedLicensesJson { get; init; }
+    public required string? AllowedLicensesJson { get; init; }
 
     /// <summary>JSON serialized array of blocked licenses</summary>
-    public required string BlockedLicensesJson { get; init; }
+    public required string? BlockedLicensesJson { get; init; }
 
     /// <summary>Allowed licenses (parsed from JSON)</summary>
     [NotMapped]

@@ -13,7 +13,7 @@ public class FileRepositoryTests
         string? scanResultId = null) => new()
     {
         Id = Guid.NewGuid().ToString(), ScanCompletedTime = DateTime.UtcNow, ScanId = scanId, StorageId = "storage-" + scanId,
-        Name = name, Path = "/data/" + name, Hash = Guid.NewGuid().ToString("N"), Size = 10, DiscoveryStarted = discovered,
+        Name = name, Path = "/data/" + name, PathForDisplay = name, Hash = Guid.NewGuid().ToString("N"), Size = 10, DiscoveryStarted = discovered,
         ProcessingState = state, ScanResultId = scanResultId, Created = discovered, LastModified = discovered
     };
 
