@@ -78,7 +78,7 @@ namespace Mddso.Common.Helpers.Files
                 tasks.Add(new FileBatchTasks
                 {
                     BatchSize = batchSize,
-                    StartIndex = startIndex,
+                    StartIndex = fileFilterForPage.StartIndex,
                     FileFetchTask = fileFetchTask
                 });
             }
