@@ -39,6 +39,7 @@ internal static class DataServices
         services.AddTransient<IFileAdvancedRepository, FileAdvancedRepository>();
         services.AddTransient<IScanReuseCacheRepository, ScanReuseCacheRepository>();
         services.AddTransient(typeof(IAdvancedSettingsRepository), typeof(Mddso.Common.Providers.IStreamingFilesDbContextFactory).Assembly.GetType("Mddso.Common.Data.Repositories.Mdss.AdvancedSettingsRepository")!);
+        services.AddTransient(typeof(IScanScheduleRepository), typeof(Mddso.Common.Providers.IStreamingFilesDbContextFactory).Assembly.GetType("Mddso.Common.Data.Repositories.Mdss.ScanScheduleRepository")!);
         return services.BuildServiceProvider();
     }
 }
