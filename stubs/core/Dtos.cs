@@ -7,7 +7,10 @@ public sealed class WorkflowDto;
 
 public sealed class WorkflowStatisticsDto;
 
-public sealed class NewStorage;
+public sealed class NewStorage
+{
+    public string AccountId { get; set; } = string.Empty;
+}
 
 public sealed class ScanPoolDto;
 
