@@ -9,6 +9,6 @@ namespace Mddso.Common.Events;
 [Serializable]
 public sealed class TestSmtpRpcEvent : EventBusInternalMessage
 {
-    public required Smtp SmtpConfiguration { get; init; }
+    public required Data.Entities.Smtp SmtpConfiguration { get; init; }
     public required string Recipient { get; init; }
 }

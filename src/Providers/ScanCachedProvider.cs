@@ -51,7 +51,7 @@ public sealed class ScanCachedProvider : IReadCachedProvider<ScanCompositeBase.S
             TenantId = m_eventBusTenantProvider.TenantId,
             Filter = new GetScanEventFilter()
             {
-                ScanId = new Optional<string>(id)
+                ScanId = [id]
             },
             QueryToCall = GetScanQueryToCall.GetById
         }, cancellationToken);

@@ -1,4 +1,3 @@
-using Mddso.Common.Enumerators;
 using Mddso.Common.Models;
 
 namespace Mddso.Common.Events.Discovery;

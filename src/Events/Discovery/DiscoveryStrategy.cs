@@ -1,9 +1,6 @@
 using jalridex.mdcs.common;
 using jalridex.mdss.eventbus.common;
-using jalridex.mdss.eventbus.common.Logger;
-using Mddso.Common.Enumerators;
 using Mddso.Common.Models;
-using Mddso.Common.Models.DiscoveryObjects;
 
 namespace Mddso.Common.Events.Discovery;
 

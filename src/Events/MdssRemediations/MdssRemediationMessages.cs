@@ -1,5 +1,3 @@
-using Mddso.Common.Models.ObjectIdentities;
-using Mddso.Common.Enumerators;
 
 namespace Mddso.Common.Events.MdssRemediations;
 

@@ -1,4 +1,4 @@
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Events.Packages;

@@ -1,4 +1,4 @@
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using jalridex.mdss.eventbus.common;
 

@@ -1,4 +1,11 @@
 using Mddso.Common.Events;
+using Mddso.Common.Events.Accounts.AccountDbQuery;
+using Mddso.Common.Events.Accounts.AddAccount;
+using Mddso.Common.Events.Accounts.DeleteAccount;
+using Mddso.Common.Events.Accounts.EnumerateAccountContent;
+using Mddso.Common.Events.Accounts.UpdateAccount;
+using Mddso.Common.Events.ApiKey;
+using Mddso.Common.Events.Users;
 using Mddso.Common.Services.Interfaces;
 using jalridex.mdss.eventbus.common;
 

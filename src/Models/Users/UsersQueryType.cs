@@ -1,0 +1,8 @@
+namespace Mddso.Common.Models.Users;
+
+/// <summary>
+/// Which user query GetUsersEvent asks for; its numbers travel in the message. src names no value.
+/// </summary>
+public enum UsersQueryType
+{
+}
