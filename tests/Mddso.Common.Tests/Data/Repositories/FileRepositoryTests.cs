@@ -72,3 +72,26 @@ public class FileRepositoryTests
         Assert.Equal(["files_0001_01", "files_1999_02", "files_1999_03"], left.Order());
     }
 }
+
+public class ObjectFileCachedProviderTests
+{
+    [Fact]
+    public async Task A_file_is_read_through_the_cache_until_its_entry_is_invalidated()
+    {
+        TenantProvider.SetCurrentTenant("cached-files");
+        await using var services = await DataServices.CreateAsync();
+        var files = services.GetRequiredService<IFileRepository>();
+        var provider = new Mddso.Common.Providers.ObjectFileCachedProvider(files,
+            new jalridex.mdss.caching.CacheServiceFactory(new jalridex.mdss.caching.CacheServiceRetryPolicy()));
+        var file = FileRepositoryTests.NewFile(Guid.NewGuid().ToString(), "cached.txt", DateTime.UtcNow);
+        await files.AddFile(file);
+
+        Assert.Equal("cached.txt", (await provider.GetById(file.Id, CancellationToken.None)).Name);
+        await files.DeletePaginated(f => f.Id == file.Id, file.ScanId);
+        Assert.Equal("cached.txt", (await provider.GetById(file.Id, CancellationToken.None)).Name);
+
+        Assert.True(await provider.InvalidateEntry(file.Id, CancellationToken.None));
+        Assert.Null(await provider.GetById(file.Id, CancellationToken.None));
+        Assert.False(await provider.InvalidateEntry(file.Id, CancellationToken.None));
+    }
+}
