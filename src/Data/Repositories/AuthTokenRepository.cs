@@ -2,6 +2,7 @@ using Mddso.Common.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories;
 

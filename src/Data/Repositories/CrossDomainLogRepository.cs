@@ -17,4 +17,17 @@ public class CrossDomainLogRepository : PostgresObjectRepository<CrossDomainLog>
     {
         return GetSingleByPredicate(x => x.TransmissionId == transmissionId, cancellationToken);
     }
+
+    public async Task<bool> UpdateStep(string transmissionId, CrossDomainLogStep step, CrossDomainLogStatus status, string? exceptionMessage, CancellationToken cancellationToken = default)
+    {
+        await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
+        var updated = await context.Set<CrossDomainLog>()
+            .Where(x => x.TransmissionId == transmissionId)
+            .ExecuteUpdateAsync(s => s
+                .SetProperty(x => x.Step, step)
+                .SetProperty(x => x.Status, status)
+                .SetProperty(x => x.ExceptionMessage, exceptionMessage), cancellationToken);
+
+        return updated > 0;
+    }
 }

@@ -20,7 +20,7 @@ public class CrossDomainNotificationRepository: PostgresObjectRepository<CrossDo
 
     public async Task<bool> DeleteByStorageName(string storageName, CancellationToken cancellationToken)
     {
-        await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         
         // Removes every notification with this name in one statement; true if at least one was
         // deleted.

@@ -1,6 +1,5 @@
 using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
-using Mddso.Common.Data.Interceptors;
 using Mddso.Common.Data.Repositories.Generics;
 using Microsoft.EntityFrameworkCore;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;

@@ -18,7 +18,7 @@ namespace Mddso.Common.Data.Repositories
             string transmissionId,
             CrossDomainLogStep step,
             CrossDomainLogStatus status,
-            string exceptionMessage,
+            string? exceptionMessage,
             CancellationToken cancellationToken = default
         );
     }

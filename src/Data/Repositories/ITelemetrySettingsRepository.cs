@@ -9,12 +9,12 @@ public interface ITelemetrySettingsRepository
 {
     Task<MdsscTelemetrySettings> GetSettings(CancellationToken cancellationToken);
     Task SetEnabled(bool enabled, CancellationToken cancellationToken);
-    Task<bool> SetJalridexEnabled(bool enabled, CancellationToken cancellationToken);
+    Task<bool> SetOpswatEnabled(bool enabled, CancellationToken cancellationToken);
     /// <summary>
     /// Adds the default collector only when it is not already present, so the call can be repeated
     /// at startup.
     /// </summary>
-    Task<bool> EnsureDefaultJalridexCollector(string endpointUrl, string protocol, CancellationToken cancellationToken);
+    Task<bool> EnsureDefaultOpswatCollector(string endpointUrl, string protocol, CancellationToken cancellationToken);
     Task<bool> AddCollector(MdsscTelemetryCollector collector, CancellationToken cancellationToken);
     Task<bool> UpdateCollector(MdsscTelemetryCollector collector, CancellationToken cancellationToken);
     /// <summary>

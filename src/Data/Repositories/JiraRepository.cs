@@ -3,6 +3,7 @@ using Mddso.Common.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using System.Linq.Expressions;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;
 

@@ -18,5 +18,15 @@ namespace Mddso.Common.Data.Repositories
         /// </summary>
         public Task<LowsideConfiguration?> GetByStorageId(string storageId, CancellationToken cancellationToken) =>
             GetSingleByPredicate(x => x.StorageId == storageId, cancellationToken);
+
+        public async Task<bool> SetValidity(string configurationId, bool validity, CancellationToken cancellationToken)
+        {
+            await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
+            var updated = await context.Set<LowsideConfiguration>()
+                .Where(x => x.Id == configurationId)
+                .ExecuteUpdateAsync(s => s.SetProperty(x => x.Valid, validity), cancellationToken);
+
+            return updated > 0;
+        }
     }
 }

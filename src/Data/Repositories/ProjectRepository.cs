@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore.Query;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;
 using Mddso.Common.Data.Entities;
 using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 
 namespace Mddso.Common.Data.Repositories;
 
@@ -68,6 +69,10 @@ public sealed class ProjectRepository : IProjectRepository
         int affectedRows = await db.SaveChangesAsync(cancellationToken);
         return affectedRows > 0;
     }
+
+    /// <inheritdoc />
+    public Task<bool> Update(string projectId, Project project, CancellationToken cancellationToken = default) =>
+        Update(projectId, calls => calls.SetProperty(p => p.Name, project.Name), cancellationToken);
 
     /// <inheritdoc />
     public async Task<bool> Update(string projectId, Expression<Func<SetPropertyCalls<Project>, SetPropertyCalls<Project>>> update, CancellationToken cancellationToken = default)

@@ -1,7 +1,7 @@
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Projections;
@@ -472,6 +472,31 @@ new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
             // the projection step gives back rows in another order. Entries have already been
             // capped at count.
             return result.OrderByDescending(s => s.Statistics.RiskScore).ToList();
+        }
+
+        // The conversions run on the materialized rows; the statistics row and the file columns
+        // are read in the same query, so each helper stays an EF query for ToListAsync/FirstOrDefaultAsync.
+        private static IQueryable<ScanComposite> Project(Mddso.Common.Data.Contexts.DbContext context, IQueryable<ScanCompositeProjectionSql> query) =>
+            query.AsNoTracking().Select(s => ConvertScanProjectionToScanComposite(s));
+
+        private static IQueryable<ScanCompositeWithStatistics> ProjectWithStatistics(Mddso.Common.Data.Contexts.DbContext context, IQueryable<ScanCompositeProjectionSql> query) =>
+            query.AsNoTracking().Select(s => WithStatistics(s, s.ScanStatistics, null, null));
+
+        private static IQueryable<ScanCompositeWithStatistics> ProjectWithStatisticsAndDirectFileName(Mddso.Common.Data.Contexts.DbContext context, IQueryable<ScanCompositeProjectionSql> query) =>
+            query.AsNoTracking().Select(s => WithStatistics(s, s.ScanStatistics,
+                context.Files.Count(f => f.ScanId == s.Id),
+                context.Files.Where(f => f.ScanId == s.Id).Select(f => f.Name).FirstOrDefault()));
+
+        // A scan without a statistics row gets the shared default; the single name is kept only
+        // when the scan has exactly one file.
+        private static ScanCompositeWithStatistics WithStatistics(ScanCompositeProjectionSql scan, ScanStatistics? statistics, int? fileCount, string? firstFileName)
+        {
+            var composite = ConvertScanProjectionToScanComposite(scan);
+            return new ScanCompositeWithStatistics(composite.Id, composite.Name, composite.DiscoveryState, composite.ScanningState,
+                composite.ScanType, composite.StartTime, composite.StopTime, composite.ExecutionId, composite.Errors, composite.Priority,
+                composite.RealTimeIsEnabled, composite.RealTimeStartDate, composite.RealTimeHandlingType, composite.StorageId,
+                composite.ScanScheduleId, composite.UserId, composite.WorkflowId, composite.TenantId, composite.ScanExtProps,
+                composite.ScanPartition, statistics ?? ScanStatistics.Default, fileCount, fileCount == 1 ? firstFileName : null);
         }
 
         public async Task<List<string>> GetLatestScanIdsPerRepoBranch(

@@ -158,5 +158,33 @@ namespace Mddso.Common.Data.Repositories
                 }
             }
         }
+
+        private static async IAsyncEnumerable<IEnumerable<ScanCompositeProjectionSql>> GetAllByFilterPaginatedInternal(
+            DbContext context,
+            Expression<Func<ScanCompositeProjectionSql, bool>> filterDefinition,
+            int pageSize,
+            string propertyIdentifier,
+            [EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            var query = context.ScanWithProps
+                .AsNoTracking()
+                .Where(filterDefinition)
+                .OrderBy(scan => EF.Property<object>(scan, propertyIdentifier));
+
+            // A short page is the last one, so no extra query is made for an empty page after it.
+            for (var skip = 0; ; skip += pageSize)
+            {
+                var page = await query.Skip(skip).Take(pageSize).ToListAsync(cancellationToken);
+                if (page.Count > 0)
+                {
+                    yield return page;
+                }
+
+                if (page.Count < pageSize)
+                {
+                    yield break;
+                }
+            }
+        }
     }
 }

@@ -54,7 +54,7 @@ public class SmtpRepository : ISmtpRepository
         {
             // Taking over the stored id makes this update the existing single row instead of
             // adding a second one.
-            newSmtp.Id = existingId;
+            context.Entry(newSmtp).Property(s => s.Id).CurrentValue = existingId;
             context.Smtp.Update(newSmtp);
         }
 

@@ -5,6 +5,7 @@ using DbContext = Mddso.Common.Data.Contexts.DbContext;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Entities.ExtendedEntities;
 using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using jalridex.mdss.core.infrastructure;
 using System.Linq.Expressions;
 
@@ -94,6 +95,9 @@ public sealed class UserRepository : IUserRepository
         Expression<Func<SetPropertyCalls<User>, SetPropertyCalls<User>>> update,
         CancellationToken cancellationToken = default)
         => UpdateCore(id, update, cancellationToken);
+
+    public Task<bool> SetShowTutorial(string userId, bool value, CancellationToken cancellationToken = default)
+        => UpdateExt(userId, calls => calls.SetProperty(x => x.ShowTutorial, value), cancellationToken);
 
     public async Task<bool> UpdateExt(
         string userId,

@@ -5,6 +5,7 @@ using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Repositories.Generics;
 using Mddso.Common.Models;
 using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
 using DbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Data.Repositories;
@@ -161,17 +162,12 @@ public sealed class WorkflowRepository : IWorkflowRepository
         // We never want to overwrite the relational properties like Remediations since those are shared by other workflows
         var updatedRecords = await query.ExecuteAuditedUpdateAsync(calls => calls
             .SetProperty(w => w.Name, workflow.Name)
-            .SetProperty(w => w.JiraId, workflow.JiraId)
-            .SetProperty(w => w.TeamsId, workflow.TeamsId)
-            .SetProperty(w => w.PrimaryAssignee, workflow.PrimaryAssignee)
-            .SetProperty(w => w.SecondaryAssignees, workflow.SecondaryAssignees)
-            .SetProperty(w => w.Approvers, workflow.Approvers)
-            .SetProperty(w => w.SiteIds, workflow.SiteIds)
-            .SetProperty(w => w.Filter, workflow.Filter)
-            .SetProperty(w => w.Notes, workflow.Notes)
-            .SetProperty(w => w.Tag, workflow.Tag)
-            .SetProperty(w => w.PreActions, workflow.PreActions)
-            .SetProperty(w => w.PostActions, workflow.PostActions),
+            .SetProperty(w => w.Description, workflow.Description)
+            .SetProperty(w => w.ScanConfigurationId, workflow.ScanConfigurationId)
+            .SetProperty(w => w.BlockedFileDefinition, workflow.BlockedFileDefinition)
+            .SetProperty(w => w.FileDiscoveryFilterConfiguration, workflow.FileDiscoveryFilterConfiguration)
+            .SetProperty(w => w.FileRemediations, workflow.FileRemediations)
+            .SetProperty(w => w.CrossDomainTransfer, workflow.CrossDomainTransfer),
             _tenantProvider, cancellationToken);
 
         return updatedRecords > 0;

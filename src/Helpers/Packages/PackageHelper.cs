@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Models;
-using jalridex.mdss.core.infrastructure;
 using Mddso.Common.Models.Packages;
 using Mddso.Common.Extensions;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using Mddso.Common.Data.Composites.ScanCompositeBase;
+using static Mddso.Common.Data.Composites.ScanCompositeBase;
 
 namespace Mddso.Common.Helpers.Packages;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Mddso.Common.Data.Entities;
 
 namespace Mddso.Common.Helpers.Packages;
 
@@ -39,5 +40,20 @@ public static class SystemLabelKeysHelper
         // Each call builds a new read-only list from the set, so callers cannot change the shared
         // set. Item order follows hash set enumeration and is not fixed by this code.
         return SystemDefinedKeyIds.ToList().AsReadOnly();
+    }
+
+    /// <summary>
+    /// Throws when an update would rename a system-defined key or change its value type
+    /// </summary>
+    /// <param name="existing">The stored key</param>
+    /// <param name="updated">The key as the caller wants it stored</param>
+    public static void ValidateSystemKeyUpdate(GlobalLabelKey existing, GlobalLabelKey updated)
+    {
+        if (IsSystemDefinedKey(existing.Name)
+            && (!string.Equals(existing.Name, updated.Name, StringComparison.Ordinal)
+                || !string.Equals(existing.ValueType, updated.ValueType, StringComparison.Ordinal)))
+        {
+            throw new InvalidOperationException($"System label key {existing.Name} cannot be renamed or change its value type.");
+        }
     }
 }

@@ -47,7 +47,7 @@ public interface IObjectRepository<T> where T : BaseObject, new()
     /// <param name="pagination">Pagination options containing page number and page size</param>
     /// <param name="cancellationToken">Cancellation token for the asynchronous operation</param>
     /// <returns>List with all of type <see cref="T"/> for the requested page</returns>
-    Task<PaginatedResult<T>> GetAll(QueryOptions pagination, CancellationToken cancellationToken);
+    Task<PaginatedResult<T>> GetAll(QueryOptions? pagination = null, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Retrieve all of type <see cref="T"/> that satisfy the given condition
