@@ -223,11 +223,7 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
     {
         // Only ids are read untracked; each package is then loaded tracked so its edited label
         // list is saved by one SaveChangesAsync at the end.
-        var candidateIds = await context.Package
-            .AsNoTracking()
-            .Where(p => p.Labels != null && p.Labels.Any(l => l.Key == globalKeyId))
-            .Select(p => p.Id)
-            .ToListAsync(cancellationToken);
+        var candidateIds = await GetIdsOfPackagesWithLabelKey(context, globalKeyId, cancellationToken);
 
         if (candidateIds.Count == 0)
         {
@@ -270,6 +266,8 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
             if (changed)
             {
+                // The list is changed in place, so EF is told that the jsonb column changed.
+                context.Entry(package).Property(p => p.Labels).IsModified = true;
                 modified = true;
             }
         }
@@ -282,11 +280,7 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
     private async Task<long> RemovePackageLabelsForGlobalKey(Data.Contexts.DbContext context, string globalKeyId, CancellationToken cancellationToken)
     {
-        var candidateIds = await context.Package
-            .AsNoTracking()
-            .Where(p => p.Labels != null && p.Labels.Any(l => l.Key == globalKeyId))
-            .Select(p => p.Id)
-            .ToListAsync(cancellationToken);
+        var candidateIds = await GetIdsOfPackagesWithLabelKey(context, globalKeyId, cancellationToken);
 
         if (candidateIds.Count == 0)
         {
@@ -310,6 +304,7 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
             if (package.Labels.Count != originalCount)
             {
+                context.Entry(package).Property(p => p.Labels).IsModified = true;
                 modifiedPackages++;
             }
         }
@@ -320,6 +315,19 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
         }
 
         return modifiedPackages;
+    }
+
+    // The labels are a jsonb list that EF cannot search by key, so the labels of labelled
+    // packages are read and matched here.
+    private static async Task<List<string>> GetIdsOfPackagesWithLabelKey(Data.Contexts.DbContext context, string globalKeyId, CancellationToken cancellationToken)
+    {
+        var labelled = await context.Package
+            .AsNoTracking()
+            .Where(p => p.Labels != null && p.Labels.Count > 0)
+            .Select(p => new { p.Id, p.Labels })
+            .ToListAsync(cancellationToken);
+
+        return labelled.Where(p => p.Labels!.Any(l => l.Key == globalKeyId)).Select(p => p.Id).ToList();
     }
 
     private static async Task<string> GetDefaultValueForType(

@@ -216,6 +216,7 @@ public sealed class PackageRepository : IPackageRepository
 
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+        List<string> labelKeys;
 
         try
         {
@@ -229,21 +230,10 @@ public sealed class PackageRepository : IPackageRepository
             }
 
             // Collect package labels for cleanup
-            var labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
+            labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
 
             context.Package.Remove(packageToDelete);
             await context.SaveChangesAsync(cancellationToken);
-
-            // Check if any orphaned labels need to be cleaned up
-            foreach (var labelKey in labelKeys)
-            {
-                if (globalLabelKeysRepo != null)
-                {
-                    // The orphan check runs inside the same transaction as the removal, so a
-                    // failure there rolls back the package delete as well.
-                    await globalLabelKeysRepo.CheckAndDeleteOrphanedGlobalKey(labelKey, cancellationToken);
-                }
-            }
 
             await transaction.CommitAsync(cancellationToken);
             logger?.LogDebug("Deleted package {PackageId} with {LabelsCount} labels", id, labelKeys.Count);
@@ -252,6 +242,17 @@ public sealed class PackageRepository : IPackageRepository
         {
             await transaction.RollbackAsync(cancellationToken);
             throw;
+        }
+
+        // Check if any orphaned labels need to be cleaned up
+        foreach (var labelKey in labelKeys)
+        {
+            if (globalLabelKeysRepo != null)
+            {
+                // The orphan check opens its own context, so it runs after the commit, when the
+                // deleted package no longer holds the key; a failure there leaves the delete in place.
+                await globalLabelKeysRepo.CheckAndDeleteOrphanedGlobalKey(labelKey, cancellationToken);
+            }
         }
     }
 
