@@ -58,10 +58,12 @@ namespace Mddso.Common.Data.Repositories.Generics
             {
                 return query;
             }
-            // An empty or whitespace-only search adds no filter.
+            // An empty or whitespace-only search adds no filter. ApplySearch is C# that EF cannot
+            // translate, so it runs over the loaded rows and the query keeps the ids that matched.
             if (!string.IsNullOrWhiteSpace(pagination.Search))
             {
-                query = query.Where(o => o.ApplySearch(pagination.Search));
+                var matchingIds = query.AsEnumerable().Where(o => o.ApplySearch(pagination.Search)).Select(o => o.Id).ToList();
+                query = query.Where(o => matchingIds.Contains(o.Id));
             }
             return query;
         }
