@@ -138,10 +138,9 @@ public sealed class TelemetrySettingsRepository : ITelemetrySettingsRepository
             }
             else
             {
-                // The value as read must be kept before it is overwritten, because the conditional
-                // UPDATE matches on it.
+                // The conditional UPDATE matches on the value as read. The tracked row keeps that
+                // value, so SaveChanges below does not write it again without the condition.
                 var originalValue = setting.Value;
-                setting.Value = json;
                 // Single conditional UPDATE on the value that was read; no row matched means another
                 // writer got there first, so retry from a fresh read.
                 var rows = await context.Settings
