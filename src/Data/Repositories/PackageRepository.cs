@@ -6,11 +6,7 @@ using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Helpers.Packages;
 using jalridex.mdcs.common;
-using Mddso.Common.Models.Common;
-using Mddso.Common.Models.Entities;
 using Mddso.Common.Models.Packages;
-using Mddso.Common.Models.Repositories;
-using Mddso.Common.Models.Scans;
 using Polly;
 using Polly.Retry;
 using System.Linq.Dynamic.Core;
@@ -220,6 +216,7 @@ public sealed class PackageRepository : IPackageRepository
 
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+        List<string> labelKeys;
 
         try
         {
@@ -233,21 +230,10 @@ public sealed class PackageRepository : IPackageRepository
             }
 
             // Collect package labels for cleanup
-            var labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
+            labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
 
             context.Package.Remove(packageToDelete);
             await context.SaveChangesAsync(cancellationToken);
-
-            // Check if any orphaned labels need to be cleaned up
-            foreach (var labelKey in labelKeys)
-            {
-                if (globalLabelKeysRepo != null)
-                {
-                    // The orphan check runs inside the same transaction as the removal, so a
-                    // failure there rolls back the package delete as well.
-                    await globalLabelKeysRepo.CheckAndDeleteOrphanedGlobalKey(labelKey, cancellationToken);
-                }
-            }
 
             await transaction.CommitAsync(cancellationToken);
             logger?.LogDebug("Deleted package {PackageId} with {LabelsCount} labels", id, labelKeys.Count);
@@ -256,6 +242,17 @@ public sealed class PackageRepository : IPackageRepository
         {
             await transaction.RollbackAsync(cancellationToken);
             throw;
+        }
+
+        // Check if any orphaned labels need to be cleaned up
+        foreach (var labelKey in labelKeys)
+        {
+            if (globalLabelKeysRepo != null)
+            {
+                // The orphan check opens its own context, so it runs after the commit, when the
+                // deleted package no longer holds the key; a failure there leaves the delete in place.
+                await globalLabelKeysRepo.CheckAndDeleteOrphanedGlobalKey(labelKey, cancellationToken);
+            }
         }
     }
 
