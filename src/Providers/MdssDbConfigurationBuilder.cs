@@ -98,6 +98,7 @@ public static class MdssDbConfigurationBuilder
         AddTraced<ISettingsRepository, MdssRepositories.SettingsRepository>(services, serviceLifeTime);
         AddTraced<ITelemetrySettingsRepository, TelemetrySettingsRepository>(services, serviceLifeTime);
         AddTraced<IProjectionHelper<DailyScanStatsProjection>, DailyScanStatsProjectionHelper>(services, serviceLifeTime);
+        AddTraced<IDateRangeProjectionHelper<RemediationsStatisticsProjection>, RemediationsStatisticsProjectionHelper>(services, serviceLifeTime);
         AddTraced<ISsoConfigRepository, MdssRepositories.SsoConfigRepository>(services, serviceLifeTime);
         AddTraced<IRetentionConfigRepository, MdssRepositories.RetentionConfigRepository>(services, serviceLifeTime);
         AddTraced<IOcmInformationRepository, MdssRepositories.OcmInformationRepository>(services, serviceLifeTime);

@@ -7,7 +7,7 @@ namespace jalridex.mdss.database.common;
 
 /// <summary>
 /// Filters every entity given to ApplyTenantFilter by the provider's tenant, and on save stamps the tenant
-/// on added rows and the audit times on IAuditable rows.
+/// on written rows that have none and the audit times on IAuditable rows.
 /// </summary>
 public abstract class TenantScopedSqlDbContext : DbContext
 {
@@ -50,18 +50,27 @@ public abstract class TenantScopedSqlDbContext : DbContext
         var now = DateTime.UtcNow;
         foreach (var entry in ChangeTracker.Entries())
         {
-            if (entry.State == EntityState.Added
-                && entry.Metadata.FindProperty(TenantIdProperty) is not null
-                && entry.Property(TenantIdProperty).CurrentValue is null)
+            if (entry.State is not (EntityState.Added or EntityState.Modified))
+            {
+                continue;
+            }
+
+            // A whole-row update of an object built without its tenant keeps the row in the caller's tenant.
+            if (entry.Metadata.FindProperty(TenantIdProperty) is not null && entry.Property(TenantIdProperty).CurrentValue is null)
             {
                 entry.Property(TenantIdProperty).CurrentValue = _tenantProvider.TenantId;
             }
 
-            if (entry.Entity is IAuditable auditable && entry.State is EntityState.Added or EntityState.Modified)
+            if (entry.Entity is IAuditable auditable)
             {
                 if (entry.State == EntityState.Added)
                 {
                     auditable.CreatedAt ??= now;
+                }
+                else if (auditable.CreatedAt is null)
+                {
+                    // Not known to the caller, so the stored creation time stays.
+                    entry.Property(nameof(IAuditable.CreatedAt)).IsModified = false;
                 }
 
                 auditable.LastUpdated = now;

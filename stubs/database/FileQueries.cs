@@ -94,7 +94,11 @@ public abstract class DropPartitionTransaction
     protected abstract Regex PartitionNameRegex { get; set; }
     protected abstract string InfinitePartitionName { get; set; }
 
-    public async Task<int> DropPartition(FilesDbContext context, DateTime olderThanDate, CancellationToken cancellationToken = default)
+    public Task<int> DropPartition(FilesDbContext context, DateTime olderThanDate, CancellationToken cancellationToken = default) =>
+        // A retrying context runs a transaction only as one retriable unit.
+        context.Database.CreateExecutionStrategy().ExecuteAsync(() => DropInTransaction(context, olderThanDate, cancellationToken));
+
+    private async Task<int> DropInTransaction(FilesDbContext context, DateTime olderThanDate, CancellationToken cancellationToken)
     {
         await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
         var partitions = await context.Database.SqlQuery<string>(

@@ -37,10 +37,12 @@ public static class TestDatabase
         await context.Database.MigrateAsync();
     }
 
+    private static readonly Lazy<NpgsqlDataSource> DataSource = new(() => DataSourceBuilder.BuildContextDataSource(1, 5));
+
     public static MddsoDbContext CreateContext(jalridex.mdcs.common.ITenantProvider tenantProvider)
     {
         var options = new DbContextOptionsBuilder<MddsoDbContext>()
-            .UseNpgsql(DataSourceBuilder.BuildContextDataSource(1, 2))
+            .UseNpgsql(DataSource.Value)
             .Options;
         return new MddsoDbContext(options, tenantProvider);
     }

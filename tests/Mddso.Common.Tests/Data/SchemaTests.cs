@@ -46,3 +46,20 @@ public class SchemaTests
         Assert.False(await readB.GlobalLabelKeys.AnyAsync(k => k.Name == name));
     }
 }
+
+public class RegistrationTests
+{
+    [Fact]
+    public async Task Every_service_the_data_registration_adds_can_be_resolved()
+    {
+        await TestDatabase.EnsureReadyAsync();
+        var registrations = new Microsoft.Extensions.DependencyInjection.ServiceCollection();
+        Mddso.Common.Providers.MdssDbConfigurationBuilder.AddPostgresDbServices(registrations);
+        var services = await DataServices.CreateAsync();
+
+        foreach (var type in registrations.Select(d => d.ServiceType).Where(t => !t.IsGenericTypeDefinition).Distinct())
+        {
+            Assert.NotNull(services.GetService(type));
+        }
+    }
+}

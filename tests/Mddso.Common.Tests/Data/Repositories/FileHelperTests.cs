@@ -14,7 +14,7 @@ public class FileHelperTests
     public async Task A_scans_files_are_fetched_page_by_page_by_the_helpers()
     {
         TenantProvider.SetCurrentTenant("helper-tenant");
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var files = services.GetRequiredService<IFileRepository>();
         var scanId = Guid.NewGuid().ToString();
         var start = DateTime.UtcNow.AddHours(-1);

@@ -21,7 +21,7 @@ public class FileRepositoryTests
     public async Task Files_of_a_scan_are_added_counted_paged_in_discovery_order_and_deleted()
     {
         TenantProvider.SetCurrentTenant("files-tenant");
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var files = services.GetRequiredService<IFileRepository>();
         var scanId = Guid.NewGuid().ToString();
         var start = DateTime.UtcNow.AddMinutes(-10);
@@ -45,7 +45,7 @@ public class FileRepositoryTests
     public async Task Only_empty_monthly_partitions_older_than_the_date_are_dropped()
     {
         TenantProvider.SetCurrentTenant("partition-tenant");
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         await using (var connection = new NpgsqlConnection(Environment.GetEnvironmentVariable(DataSourceBuilder.ConnectionStringVariable)))
         {
             await connection.OpenAsync();
@@ -79,7 +79,7 @@ public class ObjectFileCachedProviderTests
     public async Task A_file_is_read_through_the_cache_until_its_entry_is_invalidated()
     {
         TenantProvider.SetCurrentTenant("cached-files");
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var files = services.GetRequiredService<IFileRepository>();
         var provider = new Mddso.Common.Providers.ObjectFileCachedProvider(files,
             new jalridex.mdss.caching.CacheServiceFactory(new jalridex.mdss.caching.CacheServiceRetryPolicy()));

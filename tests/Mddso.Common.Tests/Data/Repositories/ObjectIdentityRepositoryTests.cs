@@ -12,7 +12,7 @@ public class ObjectIdentityRepositoryTests
     public async Task Identities_are_found_by_hash_updated_and_removed_once_no_file_refers_to_them()
     {
         TenantProvider.SetCurrentTenant("identity-tenant");
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var identities = services.GetRequiredService<IObjectIdentityRepository>();
         var used = new ObjectIdentity { Id = Guid.NewGuid().ToString(), ObjectIdentityHash = "h-" + Guid.NewGuid() };
         var orphan = new ObjectIdentity { Id = Guid.NewGuid().ToString(), ObjectIdentityHash = "h-" + Guid.NewGuid() };
@@ -34,7 +34,7 @@ public class ObjectIdentityRepositoryTests
     [Fact]
     public async Task A_workflow_rename_rewrites_the_names_of_its_schedules()
     {
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var workflowId = Guid.NewGuid().ToString();
         var scheduleId = Guid.NewGuid().ToString();
         await using (var context = TestDatabase.CreateContext(new FixedTenant(null)))

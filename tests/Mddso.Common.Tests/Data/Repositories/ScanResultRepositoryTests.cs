@@ -53,7 +53,6 @@ public class ScanResultRepositoryTests
         // Set in the test's own flow: a value set inside an awaited method does not flow back.
         TenantProvider.SetCurrentTenant("results-tenant");
         var (services, scanId, resultId) = await SeedAsync();
-        await using var _ = services;
         var advanced = services.GetRequiredService<IFileAdvancedRepository>();
 
         var page = await advanced.GetScanResultsByScanId(scanId, new QueryOptions(0, 10));
@@ -82,7 +81,6 @@ public class ScanResultRepositoryTests
         // Set in the test's own flow: a value set inside an awaited method does not flow back.
         TenantProvider.SetCurrentTenant("results-tenant");
         var (services, scanId, _) = await SeedAsync();
-        await using var __ = services;
         var advanced = services.GetRequiredService<IFileAdvancedRepository>();
 
         Assert.Equal(1, await advanced.CountArchiveScanResults(scanId, CancellationToken.None));
@@ -99,8 +97,8 @@ public class ScanResultRepositoryTests
         // Set in the test's own flow: a value set inside an awaited method does not flow back.
         TenantProvider.SetCurrentTenant("results-tenant");
         var (services, scanId, resultId) = await SeedAsync();
-        await using var _ = services;
-        var cache = services.GetRequiredService<IScanReuseCacheRepository>();
+        // The archive-discovery registrations add this one; it needs only what AddPostgresDbServices gives.
+        var cache = ActivatorUtilities.CreateInstance<ScanReuseCacheRepository>(services);
 
         Assert.Equal(1, await cache.PopulateFileResultsForScan(scanId, DateTime.UtcNow));
         var entries = await cache.GetByHashes([new string('a', 64), "unknown"]);

@@ -12,7 +12,7 @@ public class SettingsRepositoryTests
     public async Task Encryption_key_and_single_user_session_are_kept_per_tenant()
     {
         TenantProvider.SetCurrentTenant("settings-" + Guid.NewGuid().ToString("N"));
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var settings = services.GetRequiredService<ISettingsRepository>();
 
         Assert.Null(await settings.GetEncryptionKey());
@@ -36,7 +36,7 @@ public class SettingsRepositoryTests
     public async Task Single_row_configurations_tenants_and_events_are_stored_and_read_back()
     {
         TenantProvider.SetCurrentTenant("config-" + Guid.NewGuid().ToString("N"));
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
 
         var tenants = services.GetRequiredService<ITenantRepository>();
         var tenant = new Tenant { Id = Guid.NewGuid().ToString(), CustomerName = "customer-" + Guid.NewGuid() };
@@ -71,7 +71,7 @@ public class SettingsRepositoryTests
     public async Task Global_cross_domain_settings_are_stored_as_json_and_disabled_in_place()
     {
         TenantProvider.SetCurrentTenant("advanced-" + Guid.NewGuid().ToString("N"));
-        await using var services = await DataServices.CreateAsync();
+        var services = await DataServices.CreateAsync();
         var advanced = services.GetRequiredService<IAdvancedSettingsRepository>();
 
         Assert.False(await advanced.DisableGlobalLowsideConfiguration());
