@@ -10,6 +10,8 @@ public sealed class WorkflowStatisticsDto;
 public sealed class NewStorage
 {
     public string AccountId { get; set; } = string.Empty;
+    // Where the storage is; a connector's connection test reaches it.
+    public string Source { get; set; } = string.Empty;
 }
 
 public sealed class ScanPoolDto;

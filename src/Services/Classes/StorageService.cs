@@ -3,7 +3,6 @@ using MediatR;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Connections;
 using Mddso.Common.Events.Discovery;
-using Mddso.Common.Events.Interfaces;
 using Mddso.Common.Events.Storages.StoragePartition;
 using Mddso.Common.Models;
 using Mddso.Common.Mediator.Integrations.Storage.CreateStorage;

@@ -20,7 +20,10 @@ namespace Mddso.Common.Mediator.Integrations.Storage.CreateStorage
     {
         public async Task<CreateStorageCommandResponse> Handle(CreateStorageCommandRequest request, CancellationToken cancellationToken)
         {
-            var testConnectionStrategy = testConnectionStrategyResolver.ResolveTestConnectionStrategy(request.StorageInformation.ProtocolType);
+            Services.Interfaces.ServiceSpecific.Strategies.ITestConnectionStrategy? testConnectionStrategy = null;
+            // The resolver throws for a protocol with no strategy registered; that case is the null below.
+            try { testConnectionStrategy = testConnectionStrategyResolver.ResolveTestConnectionStrategy(request.StorageInformation.ProtocolType); }
+            catch (InvalidOperationException) { }
             // Without a strategy the protocol cannot be tested, so creation fails instead of
             // accepting untested settings.
             if (testConnectionStrategy == null)

@@ -85,7 +85,7 @@ namespace Mddso.Common.Mediator.Integrations.Storage.EditConnection
                     Result = RpcResponse.ResultType.Success,
                     StorageMessage = new Events.Discovery.StorageMessage
                     {
-                        Id = storage.Id,
+                        Id = request.StorageId,
                         Name = storage.Name,
                         StorageFunctionality = request.StorageInformation.StorageFunctionality,
                         Source = JsonSerializer.Serialize(storage.Source),
