@@ -8,7 +8,6 @@ using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using Mddso.Common.Grpc.Client;
 using Mddso.Common.Grpc.Server;
-using Mddso.Common.Models.Common;
 using Mddso.Common.Helpers;
 
 namespace Mddso.Common.Extensions;
