@@ -13,5 +13,9 @@ public enum TelemetryCollectorType
 	/// </summary>
 	[JsonStringEnumMemberName("OPSWAT")]
 	Opswat,
-	Custom
+	Custom,
+	/// <summary>
+	/// Metrics-only collector: it gets no trace endpoint.
+	/// </summary>
+	Metrics
 }
