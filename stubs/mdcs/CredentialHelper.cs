@@ -21,11 +21,13 @@ public static class CredentialHelper
     public static string ProcessCredentials(string credentials, IServiceScopeFactory serviceScopeFactory,
         CredentialAction action, string tenantId)
     {
-        var key = Convert.FromBase64String(Environment.GetEnvironmentVariable(KeyVariable)
-            ?? throw new InvalidOperationException($"{KeyVariable} is not set."));
+        var key = ReadKey();
         var data = Convert.FromBase64String(credentials);
         using var aes = Aes.Create();
         aes.Key = key;
         return System.Text.Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
     }
+
+    internal static byte[] ReadKey() => Convert.FromBase64String(Environment.GetEnvironmentVariable(KeyVariable)
+        ?? throw new InvalidOperationException($"{KeyVariable} is not set."));
 }
