@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using Mddso.Common.Helpers;
 using Mddso.Common.Helpers.Files;
 using Mddso.Common.Mediator.DiscoverArchive;
-using Mddso.Common.Models.Common;
 using Mddso.Common.Services.Classes;
 using Mddso.Common.Services.Interfaces;
 using Mddso.Common.Data.Repositories;
@@ -46,7 +45,7 @@ public static class DiscoverArchiveServiceRegistrations
         services.TryAddTransient<IFileDiscoverySelectorFactory, FileDiscoverySelectorFactory>();
 
         // gRPC server-side registration
-        services.AddMddsoGrpcServer();
+        services.AddMddsoGrpcServer(GrpcServers.ObjectOperations);
 
         // Ensure DiscoverArchiveCommandHandler is registered
         services.TryAddTransient<

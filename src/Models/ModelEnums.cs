@@ -6,7 +6,20 @@ namespace Mddso.Common.Models;
 /// </summary>
 public enum ProtocolType
 {
-    DirectFile = 0
+    DirectFile = 0,
+    Archive = 1,
+    Git = 2,
+    GitLfs = 3
+}
+
+/// <summary>
+/// Digest that an archive entry is hashed with while it is written to disk.
+/// </summary>
+public enum HashingAlgorithm
+{
+    SHA1,
+    SHA256,
+    MD5
 }
 
 /// <summary>

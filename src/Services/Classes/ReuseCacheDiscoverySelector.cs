@@ -128,7 +128,7 @@ public class ReuseCacheDiscoverySelector : IFileDiscoverySelector
     /// Builds the completed File row written for a reused object, carrying the
     /// cached result and identity, flagged as skipped.
     /// </summary>
-    private static File BuildSkippedFile(ObjectDiscoveryFinishedEvent discoveredObject, string scanId,
+    internal static File BuildSkippedFile(ObjectDiscoveryFinishedEvent discoveredObject, string scanId,
         ScanCompositeProjectionSql currentScan, CoreScanResult result)
     {
         // One timestamp is used for all times so the created, discovery and completion times match

@@ -1,5 +1,6 @@
 using Mddso.Common.Events;
 using Mddso.Common.Services.Interfaces;
+using jalridex.mdss.eventbus.common;
 
 namespace Mddso.Common.Services.Classes;
 

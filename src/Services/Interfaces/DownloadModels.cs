@@ -36,7 +36,7 @@ public static class DownloadHelper
                 { "Accept-Encoding", "gzip,deflate,br" },
                 { "Accept", accept }
             },
-            Protocol = DownloadProtocol.SimpleLvfs,
+            Protocol = DownloadProtocol.NoSize,
             Length = 0 // 0 -> No ProgressBar -> Fail when trying to access ProgressBar object
         };
     }

@@ -37,7 +37,7 @@ public sealed class StorageEventBusServiceTests : IDisposable
 
         var response = await CreateStorage("create_storage_DirectFile");
         // The other protocol's queue is served in order: had it got a copy of the first request, it would answer that first.
-        await CreateStorage("create_storage_1");
+        await CreateStorage($"create_storage_{OtherProtocol}");
 
         Assert.Equal("nas-1", response.ResponseMessage);
         Assert.Equal(new[] { ProtocolType.DirectFile, OtherProtocol }, answeredBy);

@@ -1,0 +1,6 @@
+namespace Mddso.Common.Services.Interfaces;
+
+public interface IExtractorFactory
+{
+    IExtractor GetExtractor(DownloadResult downloadResult);
+}

@@ -1,0 +1,8 @@
+using jalridex.mdcs.common;
+
+namespace Mddso.Common.Services.Interfaces;
+
+public interface IObjectDownloaderFactory
+{
+    IObjectDownloader GetDownloader(DownloadObjectInformation downloadInformation);
+}

@@ -1,0 +1,3 @@
+namespace Mddso.Common.Services.Interfaces;
+
+public interface IScannedFileManagementService;
