@@ -21,7 +21,7 @@ internal static class TestEnvironment
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(ObjectDataRoot, recursive: true);
     }
 
-    private static int FreeLoopbackPort()
+    internal static int FreeLoopbackPort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
