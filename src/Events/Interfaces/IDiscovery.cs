@@ -2,7 +2,6 @@ using jalridex.mdcs.common;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Events.Discovery;
 using Mddso.Common.Models;
-using Mddso.Common.Models.DiscoveryObjects;
 
 namespace Mddso.Common.Events.Interfaces;
 

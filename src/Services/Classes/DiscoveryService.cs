@@ -2,7 +2,6 @@ using Mddso.Common.Classes;
 using Mddso.Common.Constants;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Discovery;
-using Mddso.Common.Events.Discovery.UpdateProgress;
 using Mddso.Common.Events.Interfaces;
 using Mddso.Common.Events.Storages.StoragePartition;
 using Mddso.Common.Exceptions;
@@ -13,7 +12,6 @@ using Mddso.Common.Mediator.Integrations.Discovery.EnumerateReferences;
 using Mddso.Common.Mediator.Integrations.Discovery.EnumerateStorageContent;
 using Mddso.Common.Mediator.Integrations.Discovery.EnumerateStorageResources;
 using Mddso.Common.Mediator.Integrations.Discovery.StartDiscovery;
-using Mddso.Common.Mediator.Integrations.UpdateAsset;
 using Mddso.Common.Models;
 using Mddso.Common.RpcResponses;
 using Microsoft.Extensions.Logging;
@@ -380,11 +378,9 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
                 cancellationToken
             );
 
-            // Success is set unconditionally here rather than taken from the query response; only
-            // a thrown exception yields Error.
             return new EnumerateStorageResourcesResponse
             {
-                Result = RpcResponse.ResultType.Success,
+                Result = enumerateWorkspacesQueryResponse.Result.ToRpcResponseResultType(),
                 ResponseMessage = enumerateWorkspacesQueryResponse.ResponseMessage,
                 Resources = enumerateWorkspacesQueryResponse.Workspaces
             };

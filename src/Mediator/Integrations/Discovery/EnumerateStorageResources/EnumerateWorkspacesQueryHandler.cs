@@ -45,7 +45,7 @@ namespace Mddso.Common.Mediator.Integrations.Discovery.EnumerateStorageResources
             
             // The cancellation token is not passed on, so cancellation is checked only at the
             // start of the handler.
-            var result = await strategy.EnumerateWorkspaces(credentials: credentials);
+            var result = await strategy.EnumerateWorkspaces(credentialMessage: credentials);
 
             // Failures pass through the strategy's ResponseKey and ResponseMessage; Workspaces is
             // set only on success.
