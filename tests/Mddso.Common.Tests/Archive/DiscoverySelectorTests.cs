@@ -92,7 +92,7 @@ public class DiscoverySelectorTests
         Assert.Equal((ProcessingState.Completed, resultId), (skipped.ProcessingState, skipped.ScanResultId));
     }
 
-    private static string NewHash() => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
+    internal static string NewHash() => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
 
     private static File Scanned(string path, string hash, string resultId, DateTime completed) => new()
     {
@@ -101,7 +101,7 @@ public class DiscoverySelectorTests
         Created = completed, LastModified = completed
     };
 
-    private static ObjectDiscoveryFinishedEvent Discovered(string scanId, string path, string hash) => new()
+    internal static ObjectDiscoveryFinishedEvent Discovered(string scanId, string path, string hash) => new()
     {
         ScanId = scanId, ObjectDiscoveryType = ObjectDiscoveryType.Discovery, DownloadObjectInformation = new(),
         ObjectInformation = new ObjectInformation { ScanId = scanId, Name = Path.GetFileName(path), Path = path, Hash = hash, Size = 1 }

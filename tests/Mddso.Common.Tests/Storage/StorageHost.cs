@@ -68,16 +68,20 @@ internal sealed class StorageHost : IAsyncDisposable
         await host.StartAsync();
 
         var storageHost = new StorageHost(host);
-        await storageHost.Bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(
+        await AnswerAccounts(storageHost.Bus, AccountCredentials);
+        return storageHost;
+    }
+
+    /// <summary>The account service on its bus route: the stored credentials of the accounts given, none for others.</summary>
+    public static Task AnswerAccounts(IEventBus bus, IReadOnlyDictionary<string, string> accountCredentials) =>
+        bus.SubscribeRpc<AccountDbQueryEvent, AccountDbQueryRpcResponse>(
             Direct("account_db_query_queue", "accounts", "account_db_query"), (request, _) => Task.FromResult(
                 new AccountDbQueryRpcResponse
                 {
-                    Content = AccountCredentials.TryGetValue(request.Content!.Value.GetProperty("AccountId").GetString()!, out var credentials)
+                    Content = accountCredentials.TryGetValue(request.Content!.Value.GetProperty("AccountId").GetString()!, out var credentials)
                         ? JsonSerializer.SerializeToElement(new AccountDto { Credentials = credentials })
                         : null
                 }));
-        return storageHost;
-    }
 
     public static string Login(string password) => JsonSerializer.Serialize(new { user = "scanner", password });
 
