@@ -17,6 +17,11 @@ internal static class ScanEngineEntities
         typeof(Settings), typeof(MdssEvent), typeof(OcmInformation), typeof(Onboarding), typeof(RetentionConfig), typeof(SsoConfig)
     ];
 
+    /// <summary>Applies this package's mappings of the given entities only.</summary>
+    public static void ApplyScanEngineConfigurations(this ModelBuilder modelBuilder, params Type[] entities) =>
+        modelBuilder.ApplyConfigurationsFromAssembly(typeof(File).Assembly, type => type.Namespace == typeof(File).Namespace
+            && type.GetInterfaces().Any(i => i.IsGenericType && entities.Contains(i.GetGenericArguments()[0])));
+
     public static EntityTypeBuilder<T> ScanEngineTable<T>(this EntityTypeBuilder<T> builder, string table) where T : class
     {
         builder.ToTable(table);

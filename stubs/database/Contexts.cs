@@ -93,8 +93,7 @@ public class FilesDbContext : TenantScopedSqlDbContext
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         base.OnModelCreating(modelBuilder);
-        modelBuilder.ApplyConfigurationsFromAssembly(typeof(File).Assembly, type => type.Namespace == typeof(File).Namespace
-            && type.GetInterfaces().Any(i => i.IsGenericType && ScanEngineEntities.Files.Contains(i.GetGenericArguments()[0])));
+        modelBuilder.ApplyScanEngineConfigurations(ScanEngineEntities.Files);
         ApplyTenantFilter<File>(modelBuilder);
         ApplyTenantFilter<CoreScanResult>(modelBuilder);
         ApplyTenantFilter<ArchiveScanResult>(modelBuilder);
@@ -119,8 +118,7 @@ public class CommonDbContext : TenantScopedSqlDbContext
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         base.OnModelCreating(modelBuilder);
-        modelBuilder.ApplyConfigurationsFromAssembly(typeof(File).Assembly, type => type.Namespace == typeof(File).Namespace
-            && type.GetInterfaces().Any(i => i.IsGenericType && ScanEngineEntities.Common.Contains(i.GetGenericArguments()[0])));
+        modelBuilder.ApplyScanEngineConfigurations(ScanEngineEntities.Common);
         ApplyTenantFilter<Settings>(modelBuilder);
         ApplyTenantFilter<MdssEvent>(modelBuilder);
         ApplyTenantFilter<OcmInformation>(modelBuilder);
@@ -143,7 +141,6 @@ public class CrossTenantCommonDbContext : DbContext
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         base.OnModelCreating(modelBuilder);
-        modelBuilder.ApplyConfigurationsFromAssembly(typeof(File).Assembly, type => type.Namespace == typeof(File).Namespace
-            && type.GetInterfaces().Any(i => i.IsGenericType && (i.GetGenericArguments()[0] == typeof(Tenant) || i.GetGenericArguments()[0] == typeof(Settings))));
+        modelBuilder.ApplyScanEngineConfigurations(typeof(Tenant), typeof(Settings));
     }
 }
