@@ -1,4 +1,7 @@
+using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.database.common;
+using Mddso.Common.Data.Projections;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using MddsoDbContext = Mddso.Common.Data.Contexts.DbContext;
@@ -37,7 +40,8 @@ public static class TestDatabase
         await context.Database.MigrateAsync();
     }
 
-    private static readonly Lazy<NpgsqlDataSource> DataSource = new(() => DataSourceBuilder.BuildContextDataSource(1, 5));
+    /// <summary>One pool for every context the tests make themselves.</summary>
+    internal static readonly Lazy<NpgsqlDataSource> DataSource = new(() => DataSourceBuilder.BuildContextDataSource(1, 10));
 
     public static MddsoDbContext CreateContext(jalridex.mdcs.common.ITenantProvider tenantProvider)
     {
@@ -45,6 +49,21 @@ public static class TestDatabase
             .UseNpgsql(DataSource.Value)
             .Options;
         return new MddsoDbContext(options, tenantProvider);
+    }
+
+    /// <summary>A scan row (the scan engine owns the table) for the tenant of the calling flow.</summary>
+    public static async Task<string> AddScanAsync(IServiceProvider services, string storageId, string? workflowId,
+        ScanningState state = default)
+    {
+        var id = Guid.NewGuid().ToString();
+        await using var context = await services.GetRequiredService<IDbContextFactory<MddsoDbContext>>().CreateDbContextAsync();
+        context.ScanWithProps.Add(new ScanCompositeProjectionSql
+        {
+            Id = id, Name = "scan", StorageId = storageId, UserId = "user", ScanningState = state, StartTime = DateTime.UtcNow,
+            StopTime = DateTime.UtcNow, RealTimeStartDate = DateTime.UtcNow, AdditionalProperties = new AdditionalProperties { WorkflowId = workflowId }
+        });
+        await context.SaveChangesAsync();
+        return id;
     }
 
     private static async Task ExecuteAsync(string connectionString, string sql)

@@ -1,13 +1,10 @@
 using jalridex.mdcs.common;
 using jalridex.mdss.core.infrastructure;
 using Mddso.Common.Data.Entities;
-using Mddso.Common.Data.Projections;
 using Mddso.Common.Extensions;
 using Mddso.Common.Mediator.DiscoverArchive;
 using Mddso.Common.Providers;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using MddsoDbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Tests.Archive;
 
@@ -37,19 +34,8 @@ internal static class ArchiveServices
     }
 
     /// <summary>A scan row (the scan engine owns the table) for the tenant of the calling flow.</summary>
-    public static async Task<string> AddScan(IServiceProvider services, ScanningState state)
-    {
-        var id = Guid.NewGuid().ToString();
-        await using var context = await services.GetRequiredService<IDbContextFactory<MddsoDbContext>>().CreateDbContextAsync();
-        context.ScanWithProps.Add(new ScanCompositeProjectionSql
-        {
-            Id = id, Name = "archive scan", StorageId = "storage-1", UserId = "user", ScanningState = state,
-            StartTime = DateTime.UtcNow, StopTime = DateTime.UtcNow, RealTimeStartDate = DateTime.UtcNow,
-            AdditionalProperties = new AdditionalProperties { WorkflowId = "wf" }
-        });
-        await context.SaveChangesAsync();
-        return id;
-    }
+    public static Task<string> AddScan(IServiceProvider services, ScanningState state) =>
+        TestDatabase.AddScanAsync(services, "storage-1", "wf", state);
 
     /// <summary>A folder with one file under the data root, as an extraction leaves it.</summary>
     public static string NewFolder()

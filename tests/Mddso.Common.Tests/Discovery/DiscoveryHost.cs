@@ -24,13 +24,11 @@ using Mddso.Common.Services.Interfaces.ServiceSpecific;
 using Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies;
 using Mddso.Common.Services.Interfaces.StrategyResolvers;
 using Mddso.Common.Tests.CrossDomain;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using static Mddso.Common.Tests.EventBus.BusHost;
 using static Mddso.Common.Tests.Storage.StorageHost;
-using MddsoDbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Tests.Discovery;
 
@@ -91,18 +89,7 @@ internal sealed class DiscoveryHost : IAsyncDisposable
     }
 
     /// <summary>A scan row (the scan engine owns the table) run by the given workflow, for the tenant of the calling flow.</summary>
-    public async Task<string> AddScan(string? workflowId)
-    {
-        var id = Guid.NewGuid().ToString();
-        await using var context = await Services.GetRequiredService<IDbContextFactory<MddsoDbContext>>().CreateDbContextAsync();
-        context.ScanWithProps.Add(new ScanCompositeProjectionSql
-        {
-            Id = id, Name = "share scan", StorageId = "share-1", UserId = "user", StartTime = DateTime.UtcNow, StopTime = DateTime.UtcNow,
-            RealTimeStartDate = DateTime.UtcNow, AdditionalProperties = new AdditionalProperties { WorkflowId = workflowId }
-        });
-        await context.SaveChangesAsync();
-        return id;
-    }
+    public Task<string> AddScan(string? workflowId) => TestDatabase.AddScanAsync(Services, "share-1", workflowId);
 
     /// <summary>A stored workflow whose discovery filter rescans after the given days (null: filter off).</summary>
     public async Task<string> AddWorkflow(int? daysBeforeRescan)

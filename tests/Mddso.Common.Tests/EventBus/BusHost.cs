@@ -12,6 +12,20 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Mddso.Common.Tests.EventBus;
 
+internal static class BusServices
+{
+    /// <summary>The bus, cache, tenant, bus services and account provider that every bus host of these tests registers.</summary>
+    public static IServiceCollection AddBusServices(this IServiceCollection services) => services
+        .AddLogging()
+        .AddInProcessEventBus()
+        .AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>()
+        .AddTransient<ICacheServiceFactory, CacheServiceFactory>()
+        .AddTransient<IEventBusTenantProvider, MdsscTenantProvider>()
+        .AddSingleton<ICommonEventBusService, CommonEventBusService>()
+        .AddSingleton<IStorageEventBusService, StorageEventBusService>()
+        .AddTransient<IReadCachedProvider<AccountDto>, AccountDtoCachedProvider>();
+}
+
 /// <summary>
 /// The library's bus services and cached providers, registered as a host registers them, over one in-process bus.
 /// The cache is process-wide, so tests key it with fresh ids.
@@ -21,15 +35,8 @@ internal sealed class BusHost : IDisposable
     private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
 
     private readonly ServiceProvider _provider = new ServiceCollection()
-        .AddLogging()
-        .AddInProcessEventBus()
-        .AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>()
-        .AddTransient<ICacheServiceFactory, CacheServiceFactory>()
-        .AddTransient<IEventBusTenantProvider, MdsscTenantProvider>()
-        .AddSingleton<ICommonEventBusService, CommonEventBusService>()
-        .AddSingleton<IStorageEventBusService, StorageEventBusService>()
+        .AddBusServices()
         .AddSingleton<IEventBusService, EventBusService>()
-        .AddTransient<IReadCachedProvider<AccountDto>, AccountDtoCachedProvider>()
         .AddTransient<IReadCachedProvider<ScanCompositeBase.ScanComposite>, ScanCachedProvider>()
         .AddSingleton<IStorageClient, StorageClient>()
         .BuildServiceProvider();

@@ -1,8 +1,6 @@
 using System.Collections.Immutable;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Mddso.Common.Caching;
-using Mddso.Common.Classes;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Accounts.AccountDbQuery;
 using Mddso.Common.Events.Discovery;
@@ -13,12 +11,12 @@ using Mddso.Common.Services.Interfaces;
 using Mddso.Common.Services.Interfaces.ServiceSpecific;
 using Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies;
 using Mddso.Common.Services.Interfaces.StrategyResolvers;
-using jalridex.mdss.caching;
 using jalridex.mdss.core.infrastructure;
 using jalridex.mdss.eventbus.common;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Mddso.Common.Tests.EventBus;
 using static Mddso.Common.Tests.EventBus.BusHost;
 
 namespace Mddso.Common.Tests.Storage;
@@ -50,14 +48,7 @@ internal sealed class StorageHost : IAsyncDisposable
     public static async Task<StorageHost> Start()
     {
         var host = new HostBuilder().ConfigureServices(services => services
-            .AddLogging()
-            .AddInProcessEventBus()
-            .AddTransient<ICacheServiceRetryPolicy, CacheServiceRetryPolicy>()
-            .AddTransient<ICacheServiceFactory, CacheServiceFactory>()
-            .AddTransient<IEventBusTenantProvider, MdsscTenantProvider>()
-            .AddSingleton<ICommonEventBusService, CommonEventBusService>()
-            .AddSingleton<IStorageEventBusService, StorageEventBusService>()
-            .AddTransient<IReadCachedProvider<AccountDto>, AccountDtoCachedProvider>()
+            .AddBusServices()
             .AddMediatR(c => c.RegisterServicesFromAssembly(typeof(StorageService).Assembly))
             .AddTransient<ITestConnectionStrategyResolver, TestConnectionStrategyResolver>()
             .AddSingleton<IEventBusHostedService, StorageService>()

@@ -12,11 +12,10 @@ namespace Mddso.Common.Tests.Data.Repositories;
 
 /// <summary>
 /// Builds repositories over the test database for one fresh tenant, with what the host's container would hand
-/// them: the context factories, the tenant provider and loggers. All contexts share one data source.
+/// them: the context factories, the tenant provider and loggers. All contexts share the test database's data source.
 /// </summary>
 internal sealed class RepositoryHost
 {
-    private static readonly Lazy<NpgsqlDataSource> DataSource = new(() => DataSourceBuilder.BuildContextDataSource(1, 10));
     private readonly IServiceProvider _services;
 
     private RepositoryHost(FixedTenant tenant)
@@ -53,6 +52,6 @@ internal sealed class RepositoryHost
     private sealed class Factory<TContext>(Func<DbContextOptions<TContext>, TContext> create) : IDbContextFactory<TContext>
         where TContext : Microsoft.EntityFrameworkCore.DbContext
     {
-        public TContext CreateDbContext() => create(new DbContextOptionsBuilder<TContext>().UseNpgsql(DataSource.Value).Options);
+        public TContext CreateDbContext() => create(new DbContextOptionsBuilder<TContext>().UseNpgsql(TestDatabase.DataSource.Value).Options);
     }
 }
