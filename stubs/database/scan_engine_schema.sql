@@ -253,6 +253,8 @@ CREATE TABLE IF NOT EXISTS workflow_statistics (
 CREATE TABLE IF NOT EXISTS file_versions (
     "Id" text NOT NULL,
     "ScanCompletedTime" timestamp with time zone NOT NULL,
+    "ObjectIdentityId" text,
+    "ObjectIdentityHash" text,
     "ScanResultId" text,
     "FileId" text,
     "FileScanCompletedTime" timestamp with time zone,

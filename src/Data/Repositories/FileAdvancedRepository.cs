@@ -147,7 +147,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
     private static async Task<PaginatedResult<FileWithScanResult>> GetScanResultsWithPredicate(FilesDbContext context, Expression<Func<File, bool>> filterPredicate, QueryOptions? queryOptions, CancellationToken cancellationToken)
     {
-        var query = context.Files.AsNoTracking().Where(filterPredicate);
+        var query = context.Files.AsNoTracking().Include(f => f.ScanResult).Where(filterPredicate);
         query = ApplySearch(queryOptions, query);
 
         query = ApplySort(queryOptions, query);
@@ -172,7 +172,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
     private static async Task<PaginatedResult<ArchiveFileWithScanResult>> GetArchiveFilesWithScanResultWithPredicate(FilesDbContext context, Expression<Func<File, bool>> filterPredicate, QueryOptions? queryOptions, CancellationToken cancellationToken)
     {
-        var query = context.Files.AsNoTracking().Where(filterPredicate);
+        var query = context.Files.AsNoTracking().Include(f => f.ScanResult).Where(filterPredicate);
         query = ApplySearch(queryOptions, query);
 
         query = ApplySort(queryOptions, query);

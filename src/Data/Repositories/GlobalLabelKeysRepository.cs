@@ -75,7 +75,10 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
+        // Tracked, because the registered contexts do not track by default and the edits below
+        // are saved through it.
         var existingKey = await context.GlobalLabelKeys
+            .AsTracking()
             .FirstOrDefaultAsync(x => x.Id == globalKey.Id, cancellationToken);
 
         if (existingKey is null)

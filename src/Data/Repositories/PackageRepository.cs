@@ -215,34 +215,39 @@ public sealed class PackageRepository : IPackageRepository
         ValidateId(id, nameof(id));
 
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
-        await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
-        List<string> labelKeys;
+        List<string> labelKeys = new();
 
-        try
+        // The registered contexts retry on failure, so the transaction runs through their execution
+        // strategy as one retriable unit.
+        await context.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
         {
-            var packageToDelete = await context.Package
-                .FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
-
-            if (packageToDelete == null)
+            await using var transaction = await context.Database.BeginTransactionAsync(cancellationToken);
+            try
             {
-                logger?.LogDebug("Package {PackageId} not found for deletion", id);
-                return;
+                var packageToDelete = await context.Package
+                    .FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
+
+                if (packageToDelete == null)
+                {
+                    logger?.LogDebug("Package {PackageId} not found for deletion", id);
+                    return;
+                }
+
+                // Collect package labels for cleanup
+                labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
+
+                context.Package.Remove(packageToDelete);
+                await context.SaveChangesAsync(cancellationToken);
+
+                await transaction.CommitAsync(cancellationToken);
+                logger?.LogDebug("Deleted package {PackageId} with {LabelsCount} labels", id, labelKeys.Count);
             }
-
-            // Collect package labels for cleanup
-            labelKeys = packageToDelete.Labels?.Select(l => l.Key).ToList() ?? new List<string>();
-
-            context.Package.Remove(packageToDelete);
-            await context.SaveChangesAsync(cancellationToken);
-
-            await transaction.CommitAsync(cancellationToken);
-            logger?.LogDebug("Deleted package {PackageId} with {LabelsCount} labels", id, labelKeys.Count);
-        }
-        catch
-        {
-            await transaction.RollbackAsync(cancellationToken);
-            throw;
-        }
+            catch
+            {
+                await transaction.RollbackAsync(cancellationToken);
+                throw;
+            }
+        });
 
         // Check if any orphaned labels need to be cleaned up
         foreach (var labelKey in labelKeys)

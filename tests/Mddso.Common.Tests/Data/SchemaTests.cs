@@ -1,5 +1,8 @@
 using Mddso.Common.Data.Entities;
+using jalridex.mdss.database.common;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using MddsoDbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Tests.Data;
 
@@ -8,7 +11,7 @@ public class SchemaTests
     [Fact]
     public async Task Fresh_database_takes_the_migration_and_every_mapped_table_can_be_read()
     {
-        await TestDatabase.EnsureReadyAsync();
+        var services = await DataServices.CreateAsync();
         await using var context = TestDatabase.CreateContext(new FixedTenant("t1"));
 
         Assert.Contains("20251024105540_Mdssc_initial", await context.Database.GetAppliedMigrationsAsync());
@@ -16,9 +19,13 @@ public class SchemaTests
         Assert.False(context.Database.HasPendingModelChanges());
 
         var read = typeof(SchemaTests).GetMethod(nameof(ReadOne), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
-        foreach (var entityType in context.Model.GetEntityTypes().Where(e => e.GetTableName() is not null && !e.IsOwned()))
+        foreach (var contextType in new[] { typeof(MddsoDbContext), typeof(FilesDbContext), typeof(CommonDbContext), typeof(CrossTenantCommonDbContext) })
         {
-            await (Task)read.MakeGenericMethod(entityType.ClrType).Invoke(null, [context])!;
+            await using var registered = (Microsoft.EntityFrameworkCore.DbContext)services.GetRequiredService(contextType);
+            foreach (var entityType in registered.Model.GetEntityTypes().Where(e => e.GetTableName() is not null && !e.IsOwned()))
+            {
+                await (Task)read.MakeGenericMethod(entityType.ClrType).Invoke(null, [registered])!;
+            }
         }
     }
 

@@ -17,10 +17,10 @@ public sealed record FileAggregateProjection
 {
     // Required database properties
     public required string Id { get; init; }
-    public required string ScanResultId { get; init; }
+    public required string? ScanResultId { get; init; }
     public required string Name { get; init; }
     public required string Path { get; init; }
-    public required string PathForDisplay { get; init; }
+    public required string? PathForDisplay { get; init; }
     public required long Size { get; init; }
     public required string Hash { get; init; }
     public required ProcessingState ProcessingState { get; init; }

@@ -10,8 +10,8 @@ public class CrossDomainRepositoryTests
     public async Task Lowside_and_highside_configurations_are_found_by_storage_and_validity_is_set_in_place()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ILowsideConfigurationRepository lowside = host.Create<LowsideConfigurationRepository>();
-        IHighsideConfigurationRepository highside = host.Create<HighsideConfigurationRepository>();
+        var lowside = host.Get<ILowsideConfigurationRepository>();
+        var highside = host.Get<IHighsideConfigurationRepository>();
         var (source, other, target) = (RepositoryHost.NewId(), RepositoryHost.NewId(), RepositoryHost.NewId());
         var config = await lowside.Create(new LowsideConfiguration { Id = RepositoryHost.NewId(), StorageId = source, StorageName = "Lab Share" }, default);
         await lowside.Create(new LowsideConfiguration { Id = RepositoryHost.NewId(), StorageId = other, StorageName = "Archive" }, default);
@@ -32,7 +32,7 @@ public class CrossDomainRepositoryTests
     public async Task A_transmission_log_entry_is_advanced_in_place_by_its_transmission_id()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ICrossDomainLogRepository logs = host.Create<CrossDomainLogRepository>();
+        var logs = host.Get<ICrossDomainLogRepository>();
         var transmission = RepositoryHost.NewId();
         await logs.Create(new CrossDomainLog
         {
@@ -54,7 +54,7 @@ public class CrossDomainRepositoryTests
     public async Task Storage_notifications_are_listed_and_removed_by_storage_name()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ICrossDomainNotificationRepository notifications = host.Create<CrossDomainNotificationRepository>();
+        var notifications = host.Get<ICrossDomainNotificationRepository>();
         foreach (var (name, change) in new[] { ("share", NotificationChangeType.Added), ("share", NotificationChangeType.Deleted), ("other", NotificationChangeType.Moved) })
         {
             await notifications.Create(new CrossDomainNotification { Id = RepositoryHost.NewId(), StorageName = name, ChangeType = change, ReceivedAt = DateTime.UtcNow }, default);

@@ -42,6 +42,18 @@ public class FileRepositoryTests
     }
 
     [Fact]
+    public async Task A_file_is_read_with_its_versions()
+    {
+        TenantProvider.SetCurrentTenant("versions-tenant");
+        var files = (await DataServices.CreateAsync()).GetRequiredService<IFileRepository>();
+        var file = NewFile(Guid.NewGuid().ToString(), "versioned.txt", DateTime.UtcNow);
+        file.Versions = [new FileVersion { Id = Guid.NewGuid().ToString(), ScanCompletedTime = DateTime.UtcNow, ObjectIdentityHash = "h" }];
+        await files.AddFile(file);
+
+        Assert.Equal("h", Assert.Single((await files.GetByIdWithFileVersions(file.Id))!.Versions).ObjectIdentityHash);
+    }
+
+    [Fact]
     public async Task Only_empty_monthly_partitions_older_than_the_date_are_dropped()
     {
         TenantProvider.SetCurrentTenant("partition-tenant");

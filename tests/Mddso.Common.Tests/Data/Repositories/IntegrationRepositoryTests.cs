@@ -10,7 +10,7 @@ public class IntegrationRepositoryTests
     public async Task The_single_smtp_configuration_starts_disabled_and_is_replaced_in_place()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ISmtpRepository smtp = host.Create<SmtpRepository>();
+        var smtp = host.Get<ISmtpRepository>();
 
         var initial = (await smtp.GetSmtp())!;
         Assert.False(initial.IsEnabled);
@@ -33,7 +33,7 @@ public class IntegrationRepositoryTests
     public async Task Jira_connections_are_stored_found_by_name_updated_and_deleted()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IJiraRepository jira = host.Create<JiraRepository>();
+        var jira = host.Get<IJiraRepository>();
         var id = RepositoryHost.NewId();
 
         await jira.Create(new Jira { Id = id, Name = $"jira-{id}", ApiKey = "k", BaseAddress = "https://jira", ProductAddress = "p", Username = "u" });
@@ -50,7 +50,7 @@ public class IntegrationRepositoryTests
     public async Task Teams_webhooks_go_through_the_generic_repository_including_a_search()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ITeamsRepository teams = host.Create<TeamsRepository>();
+        var teams = host.Get<ITeamsRepository>();
         var first = await teams.Create(new Teams { Id = RepositoryHost.NewId(), Name = "alerts", WebhookUrl = "https://hook/1" }, default);
         await teams.Create(new Teams { Id = RepositoryHost.NewId(), Name = "reports", WebhookUrl = "https://hook/2" }, default);
 

@@ -32,7 +32,7 @@ public class PackageRepositoryTests
     public async Task Creating_a_known_package_merges_its_scans_and_cves()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IPackageRepository packages = host.Create<PackageRepository>();
+        var packages = host.Get<IPackageRepository>();
         var id = RepositoryHost.NewId();
 
         await packages.CreatePackage(NewPackage(id, "scan-1", "CVE-1"));
@@ -53,8 +53,8 @@ public class PackageRepositoryTests
     public async Task Deleting_a_package_removes_the_label_keys_no_other_package_uses()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IPackageRepository packages = host.Create<PackageRepository>();
-        IGlobalLabelKeysRepository keys = host.Create<GlobalLabelKeysRepository>();
+        var packages = host.Get<IPackageRepository>();
+        var keys = host.Get<IGlobalLabelKeysRepository>();
         var orphan = await NewKey(keys, "team");
         var shared = await NewKey(keys, "owner");
         var system = await NewKey(keys, "Maintainer");
@@ -80,7 +80,7 @@ public class PackageRepositoryTests
     public async Task Labels_are_set_changed_found_and_removed_by_key()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IPackageRepository packages = host.Create<PackageRepository>();
+        var packages = host.Get<IPackageRepository>();
         var id = RepositoryHost.NewId();
         await packages.CreatePackage(NewPackage(id, "scan-1"));
 
@@ -99,7 +99,7 @@ public class PackageRepositoryTests
     public async Task System_label_keys_cannot_be_deleted_renamed_or_retyped()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IGlobalLabelKeysRepository keys = host.Create<GlobalLabelKeysRepository>();
+        var keys = host.Get<IGlobalLabelKeysRepository>();
         var system = await NewKey(keys, "End of Life", "Date");
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => keys.DeleteGlobalLabelKey(system.Id));
@@ -117,8 +117,8 @@ public class PackageRepositoryTests
     public async Task Changing_a_key_type_resets_its_labels_and_deleting_the_key_removes_them()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IPackageRepository packages = host.Create<PackageRepository>();
-        IGlobalLabelKeysRepository keys = host.Create<GlobalLabelKeysRepository>();
+        var packages = host.Get<IPackageRepository>();
+        var keys = host.Get<IGlobalLabelKeysRepository>();
         var key = await NewKey(keys, "stage");
         var id = RepositoryHost.NewId();
         await packages.CreatePackage(NewPackage(id, "scan-1"));

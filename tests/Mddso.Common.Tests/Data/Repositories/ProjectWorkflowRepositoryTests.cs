@@ -18,8 +18,8 @@ public class ProjectWorkflowRepositoryTests
     public async Task A_project_links_workflows_and_storages_and_is_renamed_and_deleted()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IProjectRepository projects = host.Create<ProjectRepository>();
-        var workflows = host.CreateDecoratedWorkflowRepository();
+        var projects = host.Get<IProjectRepository>();
+        var workflows = host.Get<IWorkflowRepository>();
         var (w1, w2) = (NewWorkflow("w1"), NewWorkflow("w2"));
         await workflows.Create(w1);
         await workflows.Create(w2);
@@ -50,7 +50,7 @@ public class ProjectWorkflowRepositoryTests
     public async Task The_default_workflow_is_answered_in_code_and_others_come_from_the_database()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var workflows = host.CreateDecoratedWorkflowRepository();
+        var workflows = host.Get<IWorkflowRepository>();
         var stored = NewWorkflow("b-flow");
 
         Assert.Equal("Default Workflow", (await workflows.GetById(WorkflowConstants.DefaultWorkflowId))?.Name);
@@ -64,7 +64,7 @@ public class ProjectWorkflowRepositoryTests
     public async Task Updating_from_an_entity_keeps_remediations_and_skips_deleted_workflows()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var workflows = host.CreateDecoratedWorkflowRepository();
+        var workflows = host.Get<IWorkflowRepository>();
         var jira = RepositoryHost.NewId();
         var original = NewWorkflow("a-flow", new JiraRemediation { JiraId = jira, IsEnabled = true });
         await workflows.Create(original);

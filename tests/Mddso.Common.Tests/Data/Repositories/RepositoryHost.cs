@@ -1,57 +1,32 @@
 using jalridex.mdcs.common;
-using jalridex.mdss.database.common;
-using Mddso.Common.Data.Repositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
-using Npgsql;
 using MddsoDbContext = Mddso.Common.Data.Contexts.DbContext;
 
 namespace Mddso.Common.Tests.Data.Repositories;
 
 /// <summary>
-/// Builds repositories over the test database for one fresh tenant, with what the host's container would hand
-/// them: the context factories, the tenant provider and loggers. All contexts share the test database's data source.
+/// Repositories as the host resolves them from AddPostgresDbServices (DataServices), for one fresh tenant set
+/// on the calling test's flow.
 /// </summary>
 internal sealed class RepositoryHost
 {
     private readonly IServiceProvider _services;
 
-    private RepositoryHost(FixedTenant tenant)
+    private RepositoryHost(IServiceProvider services) => _services = services;
+
+    /// <summary>Not async, so the tenant it sets stays on the caller's flow.</summary>
+    public static Task<RepositoryHost> ForNewTenantAsync()
     {
-        Tenant = tenant;
-        _services = new ServiceCollection()
-            .AddSingleton<ITenantProvider>(tenant)
-            .AddSingleton<IDbContextFactory<MddsoDbContext>>(new Factory<MddsoDbContext>(o => new MddsoDbContext(o, tenant)))
-            .AddSingleton<IDbContextFactory<CommonDbContext>>(new Factory<CommonDbContext>(o => new CommonDbContext(o, tenant)))
-            .AddSingleton(typeof(ILogger<>), typeof(NullLogger<>))
-            .AddTransient<IGlobalLabelKeysRepository, GlobalLabelKeysRepository>()
-            .BuildServiceProvider();
+        TenantProvider.SetCurrentTenant($"tenant-{Guid.NewGuid():N}");
+        return CreateAsync();
     }
 
-    public FixedTenant Tenant { get; }
+    private static async Task<RepositoryHost> CreateAsync() => new(await DataServices.CreateAsync());
 
-    public static async Task<RepositoryHost> ForNewTenantAsync()
-    {
-        await TestDatabase.EnsureReadyAsync();
-        return new RepositoryHost(new FixedTenant($"tenant-{Guid.NewGuid():N}"));
-    }
+    public T Get<T>() where T : notnull => _services.GetRequiredService<T>();
 
-    public T Create<T>() => ActivatorUtilities.CreateInstance<T>(_services);
-
-    /// <summary>The workflow repository as the host registers it: behind the default-workflow decorator.</summary>
-    public IWorkflowRepository CreateDecoratedWorkflowRepository() => (IWorkflowRepository)Activator.CreateInstance(
-        typeof(IWorkflowRepository).Assembly.GetType("Mddso.Common.Data.Repositories.DefaultWorkflowRepositoryDecorator")!,
-        Create<WorkflowRepository>())!;
-
-    public MddsoDbContext Context() => _services.GetRequiredService<IDbContextFactory<MddsoDbContext>>().CreateDbContext();
+    public MddsoDbContext Context() => Get<IDbContextFactory<MddsoDbContext>>().CreateDbContext();
 
     public static string NewId() => Guid.NewGuid().ToString("N");
-
-    private sealed class Factory<TContext>(Func<DbContextOptions<TContext>, TContext> create) : IDbContextFactory<TContext>
-        where TContext : Microsoft.EntityFrameworkCore.DbContext
-    {
-        public TContext CreateDbContext() => create(new DbContextOptionsBuilder<TContext>().UseNpgsql(TestDatabase.DataSource.Value).Options);
-    }
 }

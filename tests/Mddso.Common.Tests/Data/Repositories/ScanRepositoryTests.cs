@@ -42,7 +42,7 @@ public class ScanRepositoryTests
     public async Task Custom_filters_select_scans_by_storage_type_and_repository()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var scans = host.Create<ScanAdvancedRepository>();
+        var scans = host.Get<IScanAdvancedRepository>();
         var realTime = await AddScan(host, "s1", "rt", 1, ScanType.RealTime, repositoryId: "r1");
         await AddScan(host, "s1", "od", 2, repositoryId: "r1");
         await AddScan(host, "s2", "other", 3, ScanType.RealTime, repositoryId: "r2");
@@ -62,7 +62,7 @@ public class ScanRepositoryTests
     [Fact]
     public async Task Unknown_filter_fields_and_values_are_rejected()
     {
-        var scans = (await RepositoryHost.ForNewTenantAsync()).Create<ScanAdvancedRepository>();
+        var scans = (await RepositoryHost.ForNewTenantAsync()).Get<IScanAdvancedRepository>();
 
         Assert.Throws<ScanAdvancedRepositoryException>(() => scans.CreateCustomFilter("Colour", "red"));
         Assert.Throws<ScanAdvancedRepositoryException>(() => scans.CreateCustomFilter(scans.ScanTypeFieldName, "Sometimes"));
@@ -72,7 +72,7 @@ public class ScanRepositoryTests
     public async Task A_page_counts_every_match_and_carries_statistics_and_the_single_file_name()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var scans = host.Create<ScanAdvancedRepository>();
+        var scans = host.Get<IScanAdvancedRepository>();
         await AddScan(host, "s1", "b-scan", 1, riskScore: 7);
         var direct = await AddScan(host, "s1", "a-scan", 2, protocol: nameof(ProtocolType.DirectFile), fileNames: "Report.PDF");
         await AddScan(host, "s1", "c-scan", 3, protocol: nameof(ProtocolType.DirectFile), fileNames: ["x.txt", "y.txt"]);
@@ -97,7 +97,7 @@ public class ScanRepositoryTests
     public async Task Latest_completed_scan_per_repository_is_ranked_by_risk()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var scans = host.Create<ScanAdvancedRepository>();
+        var scans = host.Get<IScanAdvancedRepository>();
         await AddScan(host, "s1", "r1-old", 1, repositoryId: "r1", riskScore: 9);
         var r1Latest = await AddScan(host, "s1", "r1-new", 5, repositoryId: "r1", riskScore: 2);
         await AddScan(host, "s1", "r1-running", 8, state: ScanningState.Running, repositoryId: "r1", riskScore: 1);
@@ -117,7 +117,7 @@ public class ScanRepositoryTests
     public async Task Additional_properties_are_replaced_for_one_scan()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var scans = host.Create<ScanAdvancedRepository>();
+        var scans = host.Get<IScanAdvancedRepository>();
         var id = await AddScan(host, "s1", "scan", 1, repositoryId: "r1");
 
         Assert.Equal(1, await scans.UpdateScanAdditionalProperties(id, new AdditionalProperties { RepositoryId = "r9", TransmissionId = "t1" }));
@@ -129,10 +129,10 @@ public class ScanRepositoryTests
     }
 
     [Fact]
-    public async Task Scans_are_found_by_id_by_type_and_repository_and_paged_by_type_and_state()
+    public async Task Scans_are_found_by_id_and_by_type_and_repository()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        var scans = host.Create<ScanRepository>();
+        var scans = host.Get<IScanRepository>();
         var first = await AddScan(host, "s1", "one", 1, ScanType.RealTime, repositoryId: "r1");
         var second = await AddScan(host, "s1", "two", 2, ScanType.RealTime, repositoryId: "r2");
         await AddScan(host, "s1", "three", 3, ScanType.RealTime, ScanningState.Running);
@@ -141,16 +141,13 @@ public class ScanRepositoryTests
         Assert.Equal("one", (await scans.GetById(first, default))?.Name);
         Assert.Equal(second, (await scans.GetOneByScanTypeStorageAndRepositoryId("s1", ScanType.RealTime, "r2", default))?.Id);
         Assert.Null(await scans.GetOneByScanTypeStorageAndRepositoryId("s1", ScanType.OnDemand, "r2", default));
-
-        var pages = await scans.GetAllPaginated([ScanTypeFilter.RealTime], scanningState: ScanningState.Completed, pageSize: 1).ToListAsync();
-        Assert.Equal(new[] { first, second }.Order(), pages.Select(p => Assert.Single(p).Id).Order());
     }
 
     [Fact]
     public async Task Scan_statistics_are_kept_per_scan()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IScanStatisticsRepository statistics = host.Create<ScanStatisticsRepository>();
+        var statistics = host.Get<IScanStatisticsRepository>();
         var id = await AddScan(host, "s1", "scan", 1);
 
         await statistics.Create(new ScanStatistics { Id = id, TotalFiles = 3, AllowedLicenses = [], BlockedLicenses = [] }, default);

@@ -57,16 +57,20 @@ public class ScanResultRepositoryTests
 
         var page = await advanced.GetScanResultsByScanId(scanId, new QueryOptions(0, 10));
         Assert.Equal(["bundle.zip", "setup.exe"], page.Items.Select(f => f.Name).Order());
+        Assert.Equal(resultId, page.Items.Single(f => f.Name == "setup.exe").ScanResult?.Id);
 
+        // A file still waiting for its result is listed without one.
+        await services.GetRequiredService<IFileRepository>().AddFile(FileRepositoryTests.NewFile(scanId, "waiting.txt", DateTime.UtcNow, ProcessingState.Available));
         var findings = await advanced.GetFilesWithScanFindingsByScanId(scanId, new QueryOptions(0, 10));
         var infected = Assert.Single(findings.Items, f => f.Name == "setup.exe");
         Assert.True(infected.IsMalware);
         Assert.False(infected.IsArchive);
         Assert.True(Assert.Single(findings.Items, f => f.Name == "bundle.zip").IsArchive);
         Assert.Equal("CVE-1", Assert.Single(infected.Vulnerabilities).Id);
+        Assert.False(Assert.Single(findings.Items, f => f.Name == "waiting.txt").HasCoreResult);
 
         var summary = await advanced.GetScanSummaryByScanId(scanId);
-        Assert.Equal(2, summary.TotalFiles);
+        Assert.Equal(3, summary.TotalFiles);
         Assert.Equal(1, summary.MalwareFiles);
         Assert.Equal(1, summary.Critical);
 

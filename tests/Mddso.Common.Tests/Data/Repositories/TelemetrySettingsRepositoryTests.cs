@@ -12,7 +12,7 @@ public class TelemetrySettingsRepositoryTests
     public async Task Collectors_are_added_updated_and_removed_by_endpoint_in_the_tenants_settings()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        ITelemetrySettingsRepository telemetry = host.Create<TelemetrySettingsRepository>();
+        var telemetry = host.Get<ITelemetrySettingsRepository>();
 
         var initial = await telemetry.GetSettings(default);
         Assert.False(initial.Enabled);
@@ -27,7 +27,8 @@ public class TelemetrySettingsRepositoryTests
         var stored = await telemetry.GetSettings(default);
         Assert.True(stored.Enabled);
         Assert.Equal(Collector("https://a", enabled: true), Assert.Single(stored.Collectors));
-        Assert.Empty((await (await RepositoryHost.ForNewTenantAsync()).Create<TelemetrySettingsRepository>().GetSettings(default)).Collectors);
+        // Another tenant, on a flow of its own so this test keeps its tenant, sees none of them.
+        Assert.Empty((await Task.Run(async () => await (await RepositoryHost.ForNewTenantAsync()).Get<ITelemetrySettingsRepository>().GetSettings(default))).Collectors);
 
         Assert.True(await telemetry.RemoveCollector("https://a", default));
         Assert.False(await telemetry.RemoveCollector("https://a", default));
@@ -38,15 +39,15 @@ public class TelemetrySettingsRepositoryTests
     public async Task Concurrent_changes_are_retried_from_a_fresh_read_and_none_is_lost()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        await host.Create<TelemetrySettingsRepository>().SetEnabled(true, default);
+        await host.Get<ITelemetrySettingsRepository>().SetEnabled(true, default);
 
         for (var round = 0; round < 30; round++)
         {
             var added = await Task.WhenAll(Enumerable.Range(0, 2).Select(i =>
-                host.Create<TelemetrySettingsRepository>().AddCollector(Collector($"https://{round}/{i}"), default)));
+                host.Get<ITelemetrySettingsRepository>().AddCollector(Collector($"https://{round}/{i}"), default)));
             Assert.All(added, Assert.True);
         }
 
-        Assert.Equal(60, (await host.Create<TelemetrySettingsRepository>().GetSettings(default)).Collectors.Count);
+        Assert.Equal(60, (await host.Get<ITelemetrySettingsRepository>().GetSettings(default)).Collectors.Count);
     }
 }

@@ -22,7 +22,7 @@ public class UserTokenRepositoryTests
     public async Task Users_are_read_with_their_extension_and_the_tutorial_flag_is_set()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IUserRepository users = host.Create<UserRepository>();
+        var users = host.Get<IUserRepository>();
         var admin = await AddUser(host, "b-admin", Admin);
         var inactive = await AddUser(host, "a-inactive", UserRole.Inactive);
         await AddUser(host, "c-no-extension", Admin);
@@ -50,7 +50,7 @@ public class UserTokenRepositoryTests
     public async Task The_newest_unexpired_token_is_the_users_token_and_expired_ones_are_listed()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
-        IAuthTokenRepository tokens = host.Create<AuthTokenRepository>();
+        var tokens = host.Get<IAuthTokenRepository>();
         var userId = RepositoryHost.NewId();
         AuthToken Token(int hours) => new()
         {
