@@ -573,6 +573,9 @@ public sealed class PackageRepository : IPackageRepository
             repoRef.Scanned = scan.StartTime;
         }
 
+        // The reference is changed in place, so EF is told that the jsonb column changed.
+        context.Entry(package).Property(p => p.Repositories).IsModified = true;
+
         await context.SaveChangesAsync(cancellationToken);
         logger?.LogDebug("Added scan ID {ScanId} to repository reference for package {PackageId}", scanId, packageId);
     }

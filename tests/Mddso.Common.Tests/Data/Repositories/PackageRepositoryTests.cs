@@ -38,10 +38,11 @@ public class PackageRepositoryTests
         await packages.CreatePackage(NewPackage(id, "scan-1", "CVE-1"));
         await packages.CreatePackage(NewPackage(id, "scan-2", "CVE-1", "CVE-2"));
         await packages.CreatePackage(NewPackage(RepositoryHost.NewId(), "scan-2"));
+        await packages.AddScanToPackageRepository(id, "c", "repo", "main", "scan-3");
 
         var stored = await packages.GetPackageById(id);
         Assert.Equal(["CVE-1", "CVE-2"], stored!.Vulnerabilities!.Select(v => v.Id).Order());
-        Assert.Equal(["scan-1", "scan-2"], Assert.Single(stored.Repositories!).ScanIds);
+        Assert.Equal(["scan-1", "scan-2", "scan-3"], Assert.Single(stored.Repositories!).ScanIds);
         Assert.Equal(id, (await packages.GetPackageByUid($"uid-{id}"))?.Id);
         Assert.Equal(2, (await packages.GetFilteredPackages(p => p.Ecosystem == "npm" && p.Name == "left-pad")).Count);
         Assert.Equal(2, await packages.CountPackagesForScan("scan-2"));
