@@ -119,6 +119,7 @@ internal class FileRepository : IFileRepository
     {
         await using var objectDbContext = await this.contextFactory.CreateDbContextAsync(cancellationToken);
         DateTime? lastDiscoveryStarted = null;
+        string? lastId = null;
 
         while (true)
         {
@@ -129,14 +130,14 @@ internal class FileRepository : IFileRepository
             if (includeFileVersions)
                 query = query.Include(x => x.Versions);
 
-            // apply cursor
-            if (lastDiscoveryStarted.HasValue)
-                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted);
+            // apply cursor; Id breaks ties, so files sharing the boundary timestamp are not skipped
+            if (lastId != null)
+                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted || (f.DiscoveryStarted == lastDiscoveryStarted && string.Compare(f.Id, lastId) > 0));
 
             // Every batch runs against the same context; AsNoTracking keeps that context from
             // accumulating entities across batches.
             var nextFiles = await query
-                                .OrderBy(f => f.DiscoveryStarted)
+                                .OrderBy(f => f.DiscoveryStarted).ThenBy(f => f.Id)
                                 .Take(fileEnumerationFilter.Count)
                                 .Include(x => x.ScanResult)
                                 .Include(x => x.ScanResult != null ? x.ScanResult.CoreEnginesInformation : null)
@@ -149,6 +150,7 @@ internal class FileRepository : IFileRepository
 
             // Lunam asta dupa DiscoveryStarted pentru ca trebuie lucrate fisierele in aceeasi ordinea
             lastDiscoveryStarted = nextFiles[nextFiles.Count - 1].DiscoveryStarted;
+            lastId = nextFiles[nextFiles.Count - 1].Id;
 
             yield return nextFiles;
 
@@ -344,6 +346,7 @@ internal class FileRepository : IFileRepository
     {
         await using var objectDbContext = await this.contextFactory.CreateDbContextAsync(cancellationToken);
         DateTime? lastDiscoveryStarted = null;
+        string? lastId = null;
 
         while (true)
         {
@@ -353,12 +356,12 @@ internal class FileRepository : IFileRepository
                 .AsNoTracking()
                 .Where(f => f.ScanId == scanId && (int) f.ProcessingState == (int) FileState.Failed && f.ProcessingRetryCount < 3);
 
-            // apply cursor
-            if (lastDiscoveryStarted.HasValue)
-                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted);
+            // apply cursor; Id breaks ties, so files sharing the boundary timestamp are not skipped
+            if (lastId != null)
+                query = query.Where(f => f.DiscoveryStarted > lastDiscoveryStarted || (f.DiscoveryStarted == lastDiscoveryStarted && string.Compare(f.Id, lastId) > 0));
 
             var nextFiles = await query
-                                .OrderBy(f => f.DiscoveryStarted)
+                                .OrderBy(f => f.DiscoveryStarted).ThenBy(f => f.Id)
                                 .Take(pageSize)
                                 .Include(x => x.ScanResult)
                                 .Include(x => x.ScanResult != null ? x.ScanResult.CoreEnginesInformation : null)
@@ -369,9 +372,9 @@ internal class FileRepository : IFileRepository
             if (nextFiles.Count == 0)
                 yield break;
 
-            // This uses the same strict DiscoveryStarted cursor as GetPaginatedFilesIteration, so
-            // files that share the boundary timestamp can be missed in the same way.
+            // This uses the same DiscoveryStarted and Id cursor as GetPaginatedFilesIteration.
             lastDiscoveryStarted = nextFiles[nextFiles.Count - 1].DiscoveryStarted;
+            lastId = nextFiles[nextFiles.Count - 1].Id;
 
             yield return nextFiles;
 
@@ -492,12 +495,11 @@ internal class FileRepository : IFileRepository
     {
         await using var objectDbContext = await this.contextFactory.CreateDbContextAsync(cancellationToken);
         {
-            // Despite its name, this method sets the progress on every call; no condition on the
-            // current value appears in the query.
+            // A file whose upload progress has reached 100 is left as it is and gives false.
             var rowsAffected = await objectDbContext.Files
-                .Where(o => o.Id == fileId)
+                .Where(o => o.Id == fileId && o.ProgressUpload < 100)
                 .ExecuteAuditedUpdateAsync(files => files
-                    .SetProperty(f => f.ProcessingProgress, progressValue),
+                    .SetProperty(f => f.ProgressUpload, progressValue),
                     this.tenantProvider,
                     cancellationToken);
 

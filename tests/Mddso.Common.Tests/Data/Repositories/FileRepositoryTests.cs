@@ -42,6 +42,42 @@ public class FileRepositoryTests
     }
 
     [Fact]
+    public async Task Files_sharing_a_discovery_time_across_a_page_boundary_are_all_iterated_and_reprocessed()
+    {
+        TenantProvider.SetCurrentTenant("cursor-tenant");
+        var files = (await DataServices.CreateAsync()).GetRequiredService<IFileRepository>();
+        var scanId = Guid.NewGuid().ToString();
+        var discovered = DateTime.UtcNow.AddMinutes(-5);
+        foreach (var name in new[] { "a.txt", "b.txt", "c.txt" })
+        {
+            var file = NewFile(scanId, name, discovered, ProcessingState.Failed);
+            file.ProcessingRetryCount = 0;
+            await files.AddFile(file);
+        }
+
+        var filter = new FileEnumerationFilter(0, 2, new CustomFileFilter { ScanIdFilter = [scanId] }, new CustomFileSort(null, null));
+        Assert.Equal(3, (await files.GetPaginatedFilesIteration(filter).ToListAsync()).Sum(page => page.Count()));
+        Assert.Equal(3, (await files.GetFailedFilesPaginatedForReprocess(scanId, 2).ToListAsync()).Sum(page => page.Count()));
+    }
+
+    [Fact]
+    public async Task Upload_progress_is_set_only_while_below_100()
+    {
+        TenantProvider.SetCurrentTenant("progress-tenant");
+        var files = (await DataServices.CreateAsync()).GetRequiredService<IFileRepository>();
+        var uploading = NewFile(Guid.NewGuid().ToString(), "uploading.txt", DateTime.UtcNow);
+        uploading.ProgressUpload = 10;
+        var uploaded = NewFile(uploading.ScanId, "uploaded.txt", DateTime.UtcNow);
+        uploaded.ProgressUpload = 100;
+        await files.AddFile(uploading);
+        await files.AddFile(uploaded);
+
+        Assert.True(await files.UpdateProgressUploadIfLessThan100(uploading.Id, 40));
+        Assert.False(await files.UpdateProgressUploadIfLessThan100(uploaded.Id, 40));
+        Assert.Equal((40, 100), ((await files.GetById(uploading.Id))!.ProgressUpload, (await files.GetById(uploaded.Id))!.ProgressUpload));
+    }
+
+    [Fact]
     public async Task A_file_is_read_with_its_versions()
     {
         TenantProvider.SetCurrentTenant("versions-tenant");
