@@ -139,7 +139,7 @@ public sealed class ScanCompositeBase
                scanProjection.StartTime,
                scanProjection.StopTime,
                scanProjection.ExecutionId ?? "",
-               scanProjection.Errors ?? [""],
+               scanProjection.Errors ?? [],
                scanProjection.Priority,
                scanProjection.RealTimeIsEnabled,
                scanProjection.RealTimeStartDate,

@@ -44,10 +44,9 @@ namespace Mddso.Common.Data.Repositories
                 query = query.Where(file => file.Name.Contains(queryOptions.Search));
             }
 
-            // Files are ordered by the verdict value, highest first, before paging. This keeps
-            // pages stable against the verdict order, but ties between equal verdicts have no
-            // defined order.
-            return (await query.OrderByDescending(file => file.ScanResult.ResultI)
+            // Files are ordered by the verdict value, highest first, before paging; ties between
+            // equal verdicts are broken by Id, so pages neither repeat nor skip a file.
+            return (await query.OrderByDescending(file => file.ScanResult.ResultI).ThenBy(file => file.Id)
                 .Select(file => new FileBase
                 {
                     Id = file.Id,

@@ -22,11 +22,11 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         query = ApplySearch(queryOptions, query);
         query = ApplySort(queryOptions, query);
 
-        // The scan-result ordering is applied after ApplySort, so it becomes the primary key and
-        // the options' sort only breaks ties within equal results; files without a scan result
-        // sort as default(ResultI).
-        return await query
-            .OrderByDescending(f => f.ScanResult != null ? f.ScanResult.ResultI : default(ResultI))
+        // ApplySort always orders, so the scan-result ordering follows its keys with ThenBy; a
+        // second OrderBy would replace the options' sort. Files without a scan result sort as
+        // default(ResultI).
+        return await ((IOrderedQueryable<File>)query)
+            .ThenByDescending(f => f.ScanResult != null ? f.ScanResult.ResultI : default(ResultI))
             .Select(file => new FileWithScanResult
             {
                 Id = file.Id,

@@ -194,7 +194,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
     }
 
     private static IQueryable<File> ApplySearch(QueryOptions queryOptions, IQueryable<File> fileQuery) =>
-        queryOptions?.Search is not null ? fileQuery.Where(f => f.Name.ToLower().Contains(queryOptions.Search)) : fileQuery;
+        queryOptions?.Search is not null ? fileQuery.Where(f => f.Name.ToLower().Contains(queryOptions.Search.ToLower())) : fileQuery;
 
     private static IQueryable<File> ApplySort(QueryOptions queryOptions, IQueryable<File> fileQuery)
     {

@@ -35,14 +35,14 @@ public sealed record FileAggregateProjection
     public required bool IsVulnerable { get; init; }
     
     // JSON properties from database (nullable)
-    public required string? VulnerabilitiesJson { get; init; }
-    public required string? DependencyVulnerabilitiesJson { get; init; }
-    public required string? AllowedLicensesJson { get; init; }
-    public required string? BlockedLicensesJson { get; init; }
+    public required string? VulnerabilitiesJson { get; init { field = value; _vulnerabilities = null; } }
+    public required string? DependencyVulnerabilitiesJson { get; init { field = value; _dependencyVulnerabilities = null; } }
+    public required string? AllowedLicensesJson { get; init { field = value; _allowedLicenses = null; } }
+    public required string? BlockedLicensesJson { get; init { field = value; _blockedLicenses = null; } }
     /// <summary>
     /// Not required, unlike the other JSON columns, so initializers may omit it.
     /// </summary>
-    public string? StepsJson { get; init; }
+    public string? StepsJson { get; init { field = value; _stepsParsed = false; } }
     
     // Lazy-loaded deserialized properties
     private IReadOnlyList<SbomVulnerability>? _vulnerabilities;

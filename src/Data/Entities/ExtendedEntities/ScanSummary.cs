@@ -9,8 +9,8 @@ namespace Mddso.Common.Data.Entities.ExtendedEntities;
 public sealed record ScanSummary
 {
     /// <summary>
-    /// Cached on first read of the matching property; a `with` copy also copies these fields, so a
-    /// copy that changes the JSON keeps any list already read.
+    /// Cached on first read of the matching property; a `with` copy also copies these fields, so
+    /// setting a JSON column clears its cache and a copy that changes the JSON parses it anew.
     /// </summary>
     private IReadOnlyList<Mddso.Common.Models.LicenseInfo>? _allowedLicenses;
     private IReadOnlyList<Mddso.Common.Models.LicenseInfo>? _blockedLicenses;
@@ -49,10 +49,10 @@ public sealed record ScanSummary
     public required int VulnerablePackages { get; init; }
 
     /// <summary>JSON serialized array of allowed licenses</summary>
-    public required string? AllowedLicensesJson { get; init; }
+    public required string? AllowedLicensesJson { get; init { field = value; _allowedLicenses = null; } }
 
     /// <summary>JSON serialized array of blocked licenses</summary>
-    public required string? BlockedLicensesJson { get; init; }
+    public required string? BlockedLicensesJson { get; init { field = value; _blockedLicenses = null; } }
 
     /// <summary>Allowed licenses (parsed from JSON)</summary>
     [NotMapped]

@@ -54,6 +54,7 @@ public class ScanRepositoryTests
         Assert.Equal(realTime, found.Id);
         Assert.Equal("wf", found.WorkflowId);
         Assert.Equal("r1", found.ScanExtProps.RepositoryId);
+        Assert.Empty(found.Errors);
         Assert.Equal(2, await scans.CountByCustomFilters(scans.CreateCustomFilter(scans.RepositoryIdFieldName, "r1")));
         Assert.Equal(realTime, (await scans.GetRealTimeScanForRepository("r1"))?.Id);
         Assert.Equal(2, (await scans.GetRealTimeScansForWorkflow("wf")).Count);

@@ -58,6 +58,8 @@ public class ScanResultRepositoryTests
         var page = await advanced.GetScanResultsByScanId(scanId, new QueryOptions(0, 10));
         Assert.Equal(["bundle.zip", "setup.exe"], page.Items.Select(f => f.Name).Order());
         Assert.Equal(resultId, page.Items.Single(f => f.Name == "setup.exe").ScanResult?.Id);
+        var searched = await advanced.GetScanResultsByScanId(scanId, new QueryOptions(0, 10, search: "Setup"));
+        Assert.Equal("setup.exe", Assert.Single(searched.Items).Name);
 
         // A file still waiting for its result is listed without one.
         await services.GetRequiredService<IFileRepository>().AddFile(FileRepositoryTests.NewFile(scanId, "waiting.txt", DateTime.UtcNow, ProcessingState.Available));
@@ -73,10 +75,32 @@ public class ScanResultRepositoryTests
         Assert.Equal(3, summary.TotalFiles);
         Assert.Equal(1, summary.MalwareFiles);
         Assert.Equal(1, summary.Critical);
+        Assert.Empty(summary.AllowedLicenses);
+        Assert.Equal("MIT", Assert.Single((summary with { AllowedLicensesJson = """[{"id":"MIT"}]""" }).AllowedLicenses).Id);
 
         Assert.Equal(["GPL-3.0"], await advanced.GetBlockedLicenseIdsByScanId(scanId));
         Assert.Contains(await advanced.StreamSbomInfoByScanId(scanId).ToListAsync(), s => s?.FinalVerdict.Verdict == "Deny");
         Assert.Equal("d1", (await advanced.GetFileScanResult(resultId, CancellationToken.None)).DataId);
+    }
+
+    [Fact]
+    public async Task Pages_of_completed_files_with_equal_verdicts_neither_repeat_nor_skip_a_file()
+    {
+        TenantProvider.SetCurrentTenant("results-tenant");
+        var (services, scanId, resultId) = await SeedAsync();
+        for (var i = 0; i < 6; i++)
+        {
+            await services.GetRequiredService<IFileRepository>().AddFile(
+                FileRepositoryTests.NewFile(scanId, $"{i}.txt", DateTime.UtcNow, ProcessingState.Completed, resultId));
+        }
+
+        var names = new List<string>();
+        for (var page = 0; page < 4; page++)
+        {
+            names.AddRange((await services.GetRequiredService<IFileAdvancedRepository>().GetFilesByScanId(scanId, new QueryOptions(page, 2))).Select(f => f.Name));
+        }
+
+        Assert.Equal(8, names.Distinct().Count());
     }
 
     [Fact]
