@@ -308,10 +308,12 @@ namespace Mddso.Common.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("Name")
+                    b.HasIndex("Name");
+
+                    b.HasIndex("Name", "TenantId")
                         .IsUnique();
 
-                    b.HasIndex("Name", "TenantId");
+                    NpgsqlIndexBuilderExtensions.AreNullsDistinct(b.HasIndex("Name", "TenantId"), false);
 
                     b.ToTable("jira", (string)null);
                 });
@@ -598,7 +600,14 @@ namespace Mddso.Common.Migrations
 
             modelBuilder.Entity("Mddso.Common.Data.Entities.ScanReuseCacheEntry", b =>
                 {
+                    b.Property<long>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("bigint");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<long>("Id"));
+
                     b.Property<string>("ContentHash")
+                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("CoreScanResultId")
@@ -608,7 +617,15 @@ namespace Mddso.Common.Migrations
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp with time zone");
 
-                    b.HasKey("ContentHash");
+                    b.Property<string>("TenantId")
+                        .HasColumnType("text");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("TenantId", "ContentHash")
+                        .IsUnique();
+
+                    NpgsqlIndexBuilderExtensions.AreNullsDistinct(b.HasIndex("TenantId", "ContentHash"), false);
 
                     b.ToTable("mddso_scan_reuse_cache", (string)null);
                 });

@@ -128,13 +128,16 @@ namespace Mddso.Common.Migrations
                 name: "mddso_scan_reuse_cache",
                 columns: table => new
                 {
+                    Id = table.Column<long>(type: "bigint", nullable: false)
+                        .Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn),
                     ContentHash = table.Column<string>(type: "text", nullable: false),
                     CoreScanResultId = table.Column<string>(type: "text", nullable: false),
-                    CreatedAt = table.Column<DateTime>(type: "timestamp with time zone", nullable: false)
+                    CreatedAt = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
+                    TenantId = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
-                    table.PrimaryKey("PK_mddso_scan_reuse_cache", x => x.ContentHash);
+                    table.PrimaryKey("PK_mddso_scan_reuse_cache", x => x.Id);
                 });
 
             migrationBuilder.CreateTable(
@@ -394,13 +397,14 @@ namespace Mddso.Common.Migrations
             migrationBuilder.CreateIndex(
                 name: "IX_jira_Name",
                 table: "jira",
-                column: "Name",
-                unique: true);
+                column: "Name");
 
             migrationBuilder.CreateIndex(
                 name: "IX_jira_Name_TenantId",
                 table: "jira",
-                columns: new[] { "Name", "TenantId" });
+                columns: new[] { "Name", "TenantId" },
+                unique: true)
+                .Annotation("Npgsql:NullsDistinct", false);
 
             migrationBuilder.CreateIndex(
                 name: "IX_label_keys_Name",
@@ -418,6 +422,13 @@ namespace Mddso.Common.Migrations
                 table: "lowside_configurations",
                 column: "StorageId",
                 unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_mddso_scan_reuse_cache_TenantId_ContentHash",
+                table: "mddso_scan_reuse_cache",
+                columns: new[] { "TenantId", "ContentHash" },
+                unique: true)
+                .Annotation("Npgsql:NullsDistinct", false);
 
             migrationBuilder.CreateIndex(
                 name: "IX_packages_Name_Version",

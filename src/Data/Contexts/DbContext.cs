@@ -460,20 +460,22 @@ public sealed class DbContext : TenantScopedSqlDbContext
         });
         #endregion
 
-        // Scan-reuse verdict cache: key is the content hash of the file,
+        // Scan-reuse verdict cache: key is the content hash of the file within its tenant,
         // value is the CoreScanResult Id whose row holds the cached verdict.
         modelBuilder.Entity<ScanReuseCacheEntry>(entity =>
         {
             // This table has no ExcludedFromMigrations flag, so migrations of this context create
             // and alter it. That differs from the shared scan-engine tables mapped above.
             entity.ToTable("mddso_scan_reuse_cache");
-            // The content hash is the primary key, so each hash has at most one entry. Adding a
-            // second entry for the same hash conflicts with the key rather than creating a new
-            // row, so refreshing a verdict means updating the existing row.
-            entity.HasKey(x => x.ContentHash);
+            // The content hash is unique per tenant, so each tenant has at most one entry per hash.
+            // Adding a second entry for the same hash in the same tenant conflicts with the index
+            // rather than creating a new row, so refreshing a verdict means updating the existing row.
+            entity.HasKey(x => x.Id);
+            entity.HasIndex(x => new { x.TenantId, x.ContentHash }).IsUnique().AreNullsDistinct(false);
             entity.Property(x => x.ContentHash).IsRequired();
             entity.Property(x => x.CoreScanResultId).IsRequired();
             entity.Property(x => x.CreatedAt).IsRequired();
         });
+        ApplyTenantFilter<ScanReuseCacheEntry>(modelBuilder);
     }
 }

@@ -62,7 +62,7 @@ internal sealed class JiraEntityTypeConfiguration : IEntityTypeConfiguration<Jir
         builder.Property(x => x.TenantId);
         
         // create the indexes
-        builder.HasIndex(x => x.Name).IsUnique();
-        builder.HasIndex(x => new { x.Name, x.TenantId });
+        builder.HasIndex(x => x.Name);
+        builder.HasIndex(x => new { x.Name, x.TenantId }).IsUnique().AreNullsDistinct(false);
     }
 }

@@ -7,8 +7,10 @@ namespace Mddso.Common.Data.Entities
     /// </summary>
     public class ScanReuseCacheEntry
     {
+        public long Id { get; init; }
         public string ContentHash { get; init; } = string.Empty;
         public string CoreScanResultId { get; init; } = string.Empty;
         public DateTime CreatedAt { get; init; }
+        public string? TenantId { get; init; }
     }
 }

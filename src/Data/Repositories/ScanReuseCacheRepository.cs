@@ -35,8 +35,8 @@ public class ScanReuseCacheRepository : IScanReuseCacheRepository
             .AsNoTracking()
             .Where(e => contentHashes.Contains(e.ContentHash))
             .ToListAsync(cancellationToken);
-        // ContentHash is the ON CONFLICT key of the table, so each hash has at most one row and
-        // the dictionary keys are unique.
+        // ContentHash is unique per tenant and the tenant filter limits the rows to the caller's
+        // tenant, so each hash has at most one row and the dictionary keys are unique.
         return entries.ToDictionary(e => e.ContentHash);
     }
 
@@ -90,8 +90,8 @@ public class ScanReuseCacheRepository : IScanReuseCacheRepository
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         // One content hash ↔ one CoreScanResult.id. ON CONFLICT overwrites the pointer with the
         // freshly scanned one. SkippedScan=true rows are excluded.
-        return await context.Database.ExecuteSqlInterpolatedAsync($@"INSERT INTO mddso_scan_reuse_cache (""ContentHash"", ""CoreScanResultId"", ""CreatedAt"")
-SELECT DISTINCT ON (f.""Hash"") f.""Hash"", f.""ScanResultId"", {createdAt}
+        return await context.Database.ExecuteSqlInterpolatedAsync($@"INSERT INTO mddso_scan_reuse_cache (""ContentHash"", ""CoreScanResultId"", ""CreatedAt"", ""TenantId"")
+SELECT DISTINCT ON (f.""Hash"") f.""Hash"", f.""ScanResultId"", {createdAt}, f.""TenantId""
 FROM files f
 WHERE f.""ScanId"" = {scanId}
   AND f.""ScanResultId"" IS NOT NULL
@@ -99,7 +99,7 @@ WHERE f.""ScanId"" = {scanId}
   -- sha256 or sha1 only; sha1 collision risk accepted (Nexus exposes only sha1).
   AND length(CASE WHEN f.""Hash"" LIKE 'sha256:%' THEN substring(f.""Hash"" FROM 8) ELSE f.""Hash"" END) IN ({40}, {64})
 ORDER BY f.""Hash""
-ON CONFLICT (""ContentHash"") DO UPDATE
+ON CONFLICT (""TenantId"", ""ContentHash"") DO UPDATE
   SET ""CoreScanResultId"" = EXCLUDED.""CoreScanResultId"", ""CreatedAt"" = EXCLUDED.""CreatedAt""",
             cancellationToken);
     }

@@ -37,6 +37,22 @@ public class DiscoverySelectorTests
     }
 
     [Fact]
+    public async Task Each_tenant_keeps_its_own_cached_result_for_the_same_content()
+    {
+        TenantProvider.SetCurrentTenant("selector-tenant");
+        var (services, _, resultId) = await ArrangeAsync();
+        var (hash, cache) = (NewHash(), services.GetRequiredService<IScanReuseCacheRepository>());
+        await cache.Upsert(hash, resultId, DateTime.UtcNow);
+
+        TenantProvider.SetCurrentTenant("other-selector-tenant");
+        Assert.Empty(await cache.GetByHashes([hash]));
+        await cache.Upsert(hash, "other-result", DateTime.UtcNow);
+
+        TenantProvider.SetCurrentTenant("selector-tenant");
+        Assert.Equal(resultId, (await cache.GetByHashes([hash]))[hash].CoreScanResultId);
+    }
+
+    [Fact]
     public async Task A_git_object_scanned_at_the_same_path_and_hash_within_the_period_is_dropped_and_recorded_as_a_skipped_file()
     {
         // Set in the test's own flow: a value set inside an awaited method does not flow back.

@@ -1,6 +1,7 @@
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Data.Repositories.Generics;
+using Microsoft.EntityFrameworkCore;
 
 namespace Mddso.Common.Tests.Data.Repositories;
 
@@ -44,6 +45,19 @@ public class IntegrationRepositoryTests
         Assert.True(await jira.Delete(id));
         Assert.Null(await jira.GetById(id));
         Assert.False(await jira.Update(id, calls => calls.SetProperty(j => j.ApiKey, "k3")));
+    }
+
+    [Fact]
+    public async Task A_jira_connection_name_is_unique_within_a_tenant_only()
+    {
+        var name = $"jira-{RepositoryHost.NewId()}";
+        Jira NewJira() => new() { Id = RepositoryHost.NewId(), Name = name, ApiKey = "k", BaseAddress = "https://jira", ProductAddress = "p", Username = "u" };
+        await (await RepositoryHost.ForNewTenantAsync()).Get<IJiraRepository>().Create(NewJira());
+
+        var jira = (await RepositoryHost.ForNewTenantAsync()).Get<IJiraRepository>();
+        await jira.Create(NewJira());
+        Assert.Equal(name, Assert.Single(await jira.GetAll()).Name);
+        await Assert.ThrowsAsync<DbUpdateException>(() => jira.Create(NewJira()));
     }
 
     [Fact]
