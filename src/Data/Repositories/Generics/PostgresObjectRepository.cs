@@ -33,9 +33,23 @@ namespace Mddso.Common.Data.Repositories.Generics
             // Attaching as Modified writes every mapped property of obj, so fields left unset on
             // obj overwrite the stored values.
             context.Entry(obj).State = EntityState.Modified;
-            var updated = await context.SaveChangesAsync(cancellationToken);
-            // False when no row was affected.
-            return updated > 0;
+            try
+            {
+                var updated = await context.SaveChangesAsync(cancellationToken);
+                // False when no row was affected.
+                return updated > 0;
+            }
+            catch (DbUpdateConcurrencyException)
+            {
+                // EF reports an UPDATE that matched no row as a concurrency conflict. A missing row
+                // yields false; an existing row whose RowVersion changed still throws.
+                if (await context.Set<T>().AnyAsync(x => x.Id == obj.Id, cancellationToken))
+                {
+                    throw;
+                }
+
+                return false;
+            }
         }
 
         public async Task<bool> Delete(string id, CancellationToken cancellationToken)

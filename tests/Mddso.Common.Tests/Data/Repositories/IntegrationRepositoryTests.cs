@@ -77,5 +77,6 @@ public class IntegrationRepositoryTests
         Assert.Equal("reports", (await teams.GetSingleByPredicate(t => t.WebhookUrl == "https://hook/2", default))?.Name);
         Assert.True(await teams.Delete(first.Id, default));
         Assert.False(await teams.Delete(first.Id, default));
+        Assert.False(await teams.Update(first, default));
     }
 }
