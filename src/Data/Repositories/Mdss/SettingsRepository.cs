@@ -272,7 +272,8 @@ internal sealed class SettingsRepository : ISettingsRepository
 
     public async Task UpdateTelemetryConfig(TelemetryConfig telemetryConfig, CancellationToken cancellationToken = default)
     {
-        await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
+        // The cross-tenant context, as GetTelemetryConfig reads it: one row for all tenants.
+        await using var context = await _crossTenantContextFactory.CreateDbContextAsync(cancellationToken);
 
         var telemetryConfigJson = System.Text.Json.JsonSerializer.Serialize(telemetryConfig);
 

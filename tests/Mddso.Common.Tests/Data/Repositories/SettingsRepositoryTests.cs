@@ -33,6 +33,20 @@ public class SettingsRepositoryTests
     }
 
     [Fact]
+    public async Task The_telemetry_config_is_one_row_that_every_tenant_updates()
+    {
+        var services = await DataServices.CreateAsync();
+        var settings = services.GetRequiredService<ISettingsRepository>();
+        foreach (var enabled in new[] { false, true })
+        {
+            TenantProvider.SetCurrentTenant("telemetry-" + Guid.NewGuid().ToString("N"));
+            await settings.UpdateTelemetryConfig(new TelemetryConfig { IsEnabled = enabled });
+        }
+
+        Assert.True((await settings.GetTelemetryConfig()).IsEnabled);
+    }
+
+    [Fact]
     public async Task Single_row_configurations_tenants_and_events_are_stored_and_read_back()
     {
         TenantProvider.SetCurrentTenant("config-" + Guid.NewGuid().ToString("N"));
