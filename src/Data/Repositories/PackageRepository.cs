@@ -776,6 +776,8 @@ public sealed class PackageRepository : IPackageRepository
             Archive = package.Archive,
             Executable = package.Executable,
             Uid = package.Uid ?? "",
+            OsName = package.OsName,
+            OsVersion = package.OsVersion,
             LastUpdated = DateTime.UtcNow,
             Latest = package.Latest,
             PackageType = package.PackageType,

@@ -51,6 +51,19 @@ public class PackageRepositoryTests
     }
 
     [Fact]
+    public async Task A_new_package_keeps_its_operating_system()
+    {
+        var host = await RepositoryHost.ForNewTenantAsync();
+        var packages = host.Get<IPackageRepository>();
+        var id = RepositoryHost.NewId();
+
+        await packages.CreatePackage(new Package { Id = id, Name = "libc6", Version = "2.36", Ecosystem = "deb", Uid = $"uid-{id}", OsName = "debian", OsVersion = "12" });
+
+        var stored = await packages.GetPackageById(id);
+        Assert.Equal(("debian", "12"), (stored!.OsName, stored.OsVersion));
+    }
+
+    [Fact]
     public async Task Deleting_a_package_removes_the_label_keys_no_other_package_uses()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
