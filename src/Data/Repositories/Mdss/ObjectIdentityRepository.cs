@@ -201,9 +201,9 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 				.Take(pageSize)
 				.ExecuteTenantDeleteAsync(tenantProvider, cancellationToken);
 
-			// Only reached on the first pass with zero rows, or when a later batch finds nothing
-			// after a full batch; both log the nothing-deleted message.
-			var haveRecordsBeenAffected = recordsAffected > 0;
+			// Only the first pass with zero rows logs the nothing-deleted message; a later batch
+			// that finds nothing after a full batch ends the loop below.
+			var haveRecordsBeenAffected = recordsAffected > 0 || totalDeletedCount > 0;
 			if (!haveRecordsBeenAffected)
 			{
 				Log.Information("No file identities were cleaned up for scan {ScanId}", scanId);
@@ -216,7 +216,7 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 		Log.Information("Cleaned up files for scan {ScanId}. Total deleted count: {TotalDeletedCount}",
 			scanId, totalDeletedCount);
 
-		return recordsAffected > 0;
+		return totalDeletedCount > 0;
 	}
 
 	/// <summary>
