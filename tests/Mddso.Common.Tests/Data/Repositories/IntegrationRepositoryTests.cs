@@ -1,6 +1,7 @@
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Repositories;
 using Mddso.Common.Data.Repositories.Generics;
+using Microsoft.EntityFrameworkCore;
 
 namespace Mddso.Common.Tests.Data.Repositories;
 
@@ -47,6 +48,19 @@ public class IntegrationRepositoryTests
     }
 
     [Fact]
+    public async Task A_jira_connection_name_is_unique_within_a_tenant_only()
+    {
+        var name = $"jira-{RepositoryHost.NewId()}";
+        Jira NewJira() => new() { Id = RepositoryHost.NewId(), Name = name, ApiKey = "k", BaseAddress = "https://jira", ProductAddress = "p", Username = "u" };
+        await (await RepositoryHost.ForNewTenantAsync()).Get<IJiraRepository>().Create(NewJira());
+
+        var jira = (await RepositoryHost.ForNewTenantAsync()).Get<IJiraRepository>();
+        await jira.Create(NewJira());
+        Assert.Equal(name, Assert.Single(await jira.GetAll()).Name);
+        await Assert.ThrowsAsync<DbUpdateException>(() => jira.Create(NewJira()));
+    }
+
+    [Fact]
     public async Task Teams_webhooks_go_through_the_generic_repository_including_a_search()
     {
         var host = await RepositoryHost.ForNewTenantAsync();
@@ -63,5 +77,6 @@ public class IntegrationRepositoryTests
         Assert.Equal("reports", (await teams.GetSingleByPredicate(t => t.WebhookUrl == "https://hook/2", default))?.Name);
         Assert.True(await teams.Delete(first.Id, default));
         Assert.False(await teams.Delete(first.Id, default));
+        Assert.False(await teams.Update(first, default));
     }
 }
