@@ -34,7 +34,7 @@ public sealed class InternalFileReconstructor: IInternalFileReconstructor
         CancellationToken cancellationToken = default)
     {
         var fileInfo = downloadStream.FileInfo;
-        var outputPath = Path.Combine(outputDirectory, fileInfo.FileName);
+        var outputPath = Path.Combine(outputDirectory, Path.GetFileName(fileInfo.FileName));
 
         var logContext = new CrossDomainLogContext { TransmissionId = transmissionId };
 

@@ -34,6 +34,11 @@ public class CrossDomainTransferTests
         var status = await host.Services.GetRequiredService<ICrossDomainTransferTracker>().GetStatus(id);
         Assert.Equal((CrossDomainLogStep.Imported, CrossDomainLogStatus.Successful, 3L, 3L, (long)FramingStrategy.Bundle.Length),
             (status!.Step, status.StepStatus, status.ChunksTotal, status.ChunksDone, status.Size));
+
+        // A bundle named after a repository in a group ("group/repo.bundle") is rebuilt in the staging folder all the same.
+        var grouped = Guid.NewGuid().ToString();
+        await Upload(host.Services, grouped, lowside, repository: "group/repo");
+        Assert.Equal(FramingStrategy.Bundle, _transfers.Imported[grouped]);
     }
 
     [Fact]
@@ -100,7 +105,8 @@ public class CrossDomainTransferTests
         services.GetRequiredService<IAdvancedSettingsRepository>().SetGlobalHighsideConfiguration(
             new GlobalHighsideConfiguration { PushBehaviour = default, Enabled = enabled });
 
-    private static Task Upload(IServiceProvider services, string transmissionId, string lowsideName, string reference = "main") =>
+    private static Task Upload(IServiceProvider services, string transmissionId, string lowsideName, string reference = "main",
+        string repository = "repo") =>
         services.GetRequiredService<ICrossDomainBundleUploader>().StartUpload(new CrossDomainBundleReceivedEvent
         {
             ProtocolType = (ProtocolType)7,
@@ -108,7 +114,7 @@ public class CrossDomainTransferTests
             TransmissionId = transmissionId,
             LowsideStorageName = lowsideName,
             Credentials = "{}",
-            RepositoryName = "repo",
+            RepositoryName = repository,
             Reference = reference
         });
 }
