@@ -28,21 +28,14 @@ public class RemediationHelper<T> : IRemediationHelper<T>
     /// </summary>
     public async Task<List<File>> FetchAllFiles(string scanId, CancellationToken cancellationToken)
     {
-        // Build filter
-        var serviceFileFilter = new CustomFileFilter()
-        {
-            ScanIdFilter = [scanId],
-        };
-        var totalFilesProcessed = await _fileRepository.GetTotalFilesCount(
-            serviceFileFilter,
-            false,
-            cancellationToken);
+        // The filtered count stops past 10000, so the scan's files are counted in full here.
+        var totalFilesProcessed = await _fileRepository.GetTotalFilesCountByScanId(scanId, cancellationToken);
         var files = new List<File>((int)totalFilesProcessed);
 
         // Fetch all files in batches
         var startIndex = 0;
-        // The loop depends on each page returning at least one file. An empty page while the count
-        // is still above zero leaves the remaining count unchanged, so the loop never ends.
+        // An empty page ends the loop even while the count is above zero, since files counted
+        // before may have been removed meanwhile.
         while (totalFilesProcessed > 0)
         {
             FileEnumerationFilter filter = new(
@@ -68,6 +61,10 @@ public class RemediationHelper<T> : IRemediationHelper<T>
             }
 
             var fileCount = filesBatch.Count();
+            if (fileCount == 0)
+            {
+                break;
+            }
             // Add the files to the result list
             files.AddRange(filesBatch);
 

@@ -35,13 +35,9 @@ namespace Mddso.Common.Helpers.Files
         public async Task<List<FileBatchTasks>> GetFileBatchTasks(string scanId, int batchSize, CancellationToken cancellationToken)
         {
 
-            // Step 1: Get total count of files
-            long totalFiles = await _fileRepository.GetTotalFilesCount(new CustomFileFilter
-            {
-                ScanIdFilter = [scanId],
-            },
-            useIlikeFilter: false,
-            cancellationToken);
+            // Step 1: Get total count of files; the filtered count stops past 10000, so the scan's
+            // files are counted in full here.
+            long totalFiles = await _fileRepository.GetTotalFilesCountByScanId(scanId, cancellationToken);
 
             // Step 2: Create tasks for each batch
             var tasks = new List<FileBatchTasks>((int)System.Math.Ceiling(totalFiles / (double)batchSize));

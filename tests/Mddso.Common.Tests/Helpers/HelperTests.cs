@@ -1,6 +1,16 @@
+using System.Reflection;
+using jalridex.mdcs.common;
+using jalridex.mdss.database.common;
+using Mddso.Common.Data.Repositories;
 using Mddso.Common.Helpers;
 using Mddso.Common.Helpers.Containers;
+using Mddso.Common.Helpers.Files;
 using Mddso.Common.Models.Pagination;
+using Mddso.Common.Tests.Data;
+using Mddso.Common.Tests.Data.Repositories;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Mddso.Common.Tests.Helpers;
 
@@ -60,5 +70,38 @@ public class HelperTests
         Assert.Equal(["release/3.0"], result.Page);
         Assert.Equal(3u, result.Total);
         Assert.Equal(5u, ReferenceSearchHelper.SearchAndPaginate(references, null, new Pagination(2)).Total);
+    }
+
+    [Fact]
+    public async Task Every_file_of_a_scan_past_ten_thousand_is_paged_and_fetched()
+    {
+        TenantProvider.SetCurrentTenant("large-scan-tenant");
+        var services = await DataServices.CreateAsync();
+        var scanId = Guid.NewGuid().ToString();
+        await using (var context = await services.GetRequiredService<IDbContextFactory<FilesDbContext>>().CreateDbContextAsync())
+        {
+            context.Files.AddRange(Enumerable.Range(0, 10101).Select(i => FileRepositoryTests.NewFile(scanId, $"{i}.txt", DateTime.UtcNow.AddSeconds(-i))));
+            await context.SaveChangesAsync();
+        }
+
+        var files = services.GetRequiredService<IFileRepository>();
+        var fileHelper = new FileHelper(services.GetRequiredService<IFileAdvancedRepository>(), files);
+        Assert.Equal([0, 10100], (await fileHelper.GetFileBatchTasks(scanId, 10100, default)).Select(p => p.StartIndex));
+        Assert.Equal(10101, (await new RemediationHelper<HelperTests>(NullLogger<HelperTests>.Instance, files, fileHelper).FetchAllFiles(scanId, default)).Count);
+    }
+
+    [Fact]
+    public async Task Fetching_all_files_ends_when_the_counted_files_are_gone_before_their_page()
+    {
+        var helper = new RemediationHelper<HelperTests>(NullLogger<HelperTests>.Instance, DispatchProxy.Create<IFileRepository, RemovedFiles>(), null!);
+
+        Assert.Empty(await Task.Run(() => helper.FetchAllFiles("scan-1", default)).WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
+    /// <summary>A scan whose counted file is removed before any page is read.</summary>
+    public class RemovedFiles : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.ReturnType == typeof(Task<long>) ? Task.FromResult(1L) : Task.FromResult(Enumerable.Empty<jalridex.mdss.database.common.File>());
     }
 }
