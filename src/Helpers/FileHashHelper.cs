@@ -88,10 +88,7 @@ public class FileHashHelper(ILogger<FileHashHelper> logger) : IFileHashHelper
                 // The hash is fed exactly the bytes just written, so it matches the file on disk.
                 hasher.TransformBlock(buffer, 0, bytesRead, null, 0);
 
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    break;
-                }
+                cancellationToken.ThrowIfCancellationRequested();
             }
 
             // final block
