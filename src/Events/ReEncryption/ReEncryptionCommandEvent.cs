@@ -5,11 +5,12 @@ using jalridex.mdss.eventbus.common;
 namespace Mddso.Common.Events.ReEncryption;
 
 /// <summary>
-/// Only ReEncryptSsoEvent is registered as a derived type here, so only it is written with a type
+/// Both commands are registered as derived types here, so each is written with a type
 /// discriminator when serialized as the base type.
 /// </summary>
 [SerializableAttribute]
 [JsonDerivedType(typeof(ReEncryptSsoEvent), nameof(ReEncryptSsoEvent))]
+[JsonDerivedType(typeof(ReEncryptSmtpEvent), nameof(ReEncryptSmtpEvent))]
 [ExcludeFromCodeCoverageAttribute(Justification = "We do not have unit tests for Events")]
 public abstract class ReEncryptionCommandEvent : EventBusInternalMessage
 {

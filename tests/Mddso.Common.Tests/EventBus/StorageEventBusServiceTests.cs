@@ -1,6 +1,8 @@
+using System.Text.Json;
 using Mddso.Common.Classes;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Discovery;
+using Mddso.Common.Events.ReEncryption;
 using Mddso.Common.Models;
 using Mddso.Common.RpcResponses;
 using Mddso.Common.Services.Interfaces;
@@ -104,6 +106,14 @@ public sealed class StorageEventBusServiceTests : IDisposable
 
         Assert.Equal(new[] { "sub" }, (await finished).DiscoveryRequestFinishedInformation.SubFolders);
         Assert.IsType<DirectoryDiscoveryInformation>((await started).DiscoveryInformation);
+    }
+
+    [Fact]
+    public void Smtp_re_encryption_command_keeps_its_type_through_the_base_command_type()
+    {
+        var json = JsonSerializer.Serialize<ReEncryptionCommandEvent>(new ReEncryptSmtpEvent { Id = "1", SagaId = "saga-1", NewKey = "key" });
+
+        Assert.IsType<ReEncryptSmtpEvent>(JsonSerializer.Deserialize<ReEncryptionCommandEvent>(json));
     }
 
     [Fact]
