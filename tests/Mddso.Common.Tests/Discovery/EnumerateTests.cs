@@ -72,12 +72,14 @@ public sealed class EnumerateTests : IAsyncLifetime
         var unreadable = await Content(new JsonObject { ["Id"] = "s1" });
         var unknown = await Content(Share("unknown-account"));
         var garbled = await Workspaces(JsonValue.Create("not json"));
+        var garbledReferences = await References("main", new Pagination(2, 1), JsonValue.Create("not json"));
 
         Assert.Equal(Error, unreadable.Result);
         Assert.Contains("missing required properties", unreadable.ResponseMessage);
         Assert.Equal((Error, "Cannot create a service connection without valid credentials. Please provide authentication information."),
             (unknown.Result, unknown.ResponseMessage));
         Assert.Equal((Failure, "Failed to deserialize credentials"), (garbled.Result, garbled.ResponseMessage));
+        Assert.Equal((Failure, "Failed to deserialize credentials"), (garbledReferences.Result, garbledReferences.ResponseMessage));
     }
 
     [Fact]
@@ -134,11 +136,11 @@ public sealed class EnumerateTests : IAsyncLifetime
             StorageId = "s1", ProtocolType = ProtocolType.Git, VendorType = default, StorageCredentials = credentials
         }, ApiExchange, "enumerate_storage_resources_content_Git");
 
-    private Task<EnumerateRepositoryReferenceResponse> References(string search, Pagination pagination) =>
+    private Task<EnumerateRepositoryReferenceResponse> References(string search, Pagination pagination, JsonNode? credentials = null) =>
         _host.Ask<EnumerateRepositoryReferencesEvent, EnumerateRepositoryReferenceResponse>(new EnumerateRepositoryReferencesEvent
         {
             StorageId = "s1", RepositoryId = "r1", ProtocolType = ProtocolType.Git, VendorType = default,
-            StorageCredentials = JsonNode.Parse(Login(Password))!, Search = search, Pagination = pagination
+            StorageCredentials = credentials ?? JsonNode.Parse(Login(Password))!, Search = search, Pagination = pagination
         }, ApiExchange, "enumerate_repository_references_Git");
 
     /// <summary>A bundle the other domain announces for the protocol; no highside storage is paired with "lab".</summary>

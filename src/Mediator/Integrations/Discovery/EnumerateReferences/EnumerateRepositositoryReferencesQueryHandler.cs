@@ -46,10 +46,17 @@ public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<
         cancellationToken.ThrowIfCancellationRequested();
 
         var repoEvent = request.EnumerateRepositoryReferencesEvent;
-        // The parse result is ignored. The strategy is called even when parsing fails, with
-        // whatever credentials the out parameter holds.
-        _credentialsDeserializer.TryDeserializeCredentials(repoEvent.StorageCredentials.ToJsonString()!,
-            repoEvent.ProtocolType, out var credentials);
+        // Credentials that cannot be parsed for the protocol end the query before any strategy runs.
+        if (!_credentialsDeserializer.TryDeserializeCredentials(repoEvent.StorageCredentials.ToJsonString()!,
+                repoEvent.ProtocolType, out var credentials) || credentials is null)
+        {
+            return new EnumerateRepositoryReferencesQueryResponse
+            {
+                Result = jalridex.mdcs.common.HandlerResponse.ResultType.Failure,
+                ResponseMessage = "Failed to deserialize credentials",
+                References = []
+            };
+        }
 
         var strategy = _strategyResolver.ResolveEnumerateReferencesStrategy(request.EnumerateRepositoryReferencesEvent.ProtocolType);
 
