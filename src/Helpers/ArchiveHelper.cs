@@ -33,6 +33,7 @@ public class ArchiveHelper : IArchiveHelper
         var archivePath = Path.Combine(CommonEnvironmentVariables.GetStagingRoot(), archiveId + archiveType.GetExtension()) ??
                           throw new ArchiveException("Can't access the temp folder");
 
+        Archive? archiveToReturn = null;
         try
         {
             var extractor = _extractorFactory.GetExtractor(archiveType);
@@ -65,7 +66,7 @@ public class ArchiveHelper : IArchiveHelper
             // which is how DeleteArchive finds both from the id alone.
             var extractionPath = Path.Combine(CommonEnvironmentVariables.GetStagingRoot(), archiveId.ToString());
 
-            var archiveToReturn = new Archive
+            archiveToReturn = new Archive
             {
                 ArchiveId = archiveId,
                 ArchivePath = archivePath,
@@ -87,8 +88,11 @@ public class ArchiveHelper : IArchiveHelper
         catch (Exception e)
         {
             _logger.LogError(e, "Failed to create archive {ArchiveName} : {ErrorMessage}", downloadResult.FileName, e.Message);
-            // Removes the partly written archive file; the extraction folder is created only on
-            // success, so there is nothing else to remove here.
+            // Closes the archive stream if it was opened, then removes the partly written archive
+            // file; the extraction folder is created only on success, so there is nothing else to
+            // remove here.
+            if (archiveToReturn is not null)
+                await archiveToReturn.DisposeAsync();
             File.Delete(archivePath);
             throw new ArchiveException("Failed to create archive : " + e.Message);
         }

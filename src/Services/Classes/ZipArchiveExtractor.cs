@@ -35,8 +35,9 @@ public class ZipArchiveExtractor : IArchiveExtractor
             //      DirectoryName: "archives/file.zip/extracted/folder"
             //      FilePath: "archives/file.zip/extracted/folder/file.ext"
             var directoryName = Path.GetDirectoryName(zipEntry.Name) ?? string.Empty;
-            //remove archive name from path
-            directoryName = directoryName.Replace(archive.ArchiveName, string.Empty);
+            //remove archive name from path, where it is the leading folder
+            if (directoryName == archive.ArchiveName || directoryName.StartsWith(archive.ArchiveName + Path.DirectorySeparatorChar))
+                directoryName = directoryName[archive.ArchiveName.Length..];
 
             //if file is in archive root => ZipEntry: "/archives/file.zip/file.ext" => FilePath: "/file.ext"
             if (directoryName.IsNullOrWhiteSpace())
@@ -53,8 +54,9 @@ public class ZipArchiveExtractor : IArchiveExtractor
                 ? fileName
                 : safeDirPart + "_" + fileName;
 
-            // Different entries that flatten to the same name map to the same path on disk.
-            var pathOnDisk = Path.Combine(stagingRoot, archive.ArchiveId.ToString(), flatFileName);
+            // The entry's index keeps apart entries that flatten to the same name, such as
+            // "a/b.txt" and "a_b.txt".
+            var pathOnDisk = Path.Combine(stagingRoot, archive.ArchiveId.ToString(), zipEntry.ZipFileIndex + "_" + flatFileName);
 
             var file = new ZipFileInArchive
             {

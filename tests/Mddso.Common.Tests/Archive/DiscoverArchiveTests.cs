@@ -44,6 +44,7 @@ public sealed class DiscoverArchiveTests : IAsyncLifetime
         _app = builder.Build();
         _app.ConfigureGrpcSlimApp(GrpcServers.ObjectOperations);
         _app.MapGet("/bundle.zip", () => Results.File(Zip(("README", Readme), ("bin/", []), ("bin/tool.exe", Tool)), "application/zip", "bundle.zip"));
+        _app.MapGet("/clash.zip", () => Results.File(Zip(("docs/a.txt", Readme), ("docs_a.txt", Tool)), "application/zip", "clash.zip"));
         _app.MapGet("/corrupt.zip", () => Results.File("not a zip at all"u8.ToArray(), "application/zip"));
         await _app.StartAsync();
     }
@@ -86,6 +87,16 @@ public sealed class DiscoverArchiveTests : IAsyncLifetime
         // The extraction folder is tracked under the scan, so deleting the scan's files removes it.
         await _app.Services.GetRequiredService<IResourceTracker>().Remove(scanId);
         Assert.False(Directory.Exists(Path.GetDirectoryName(tool.ObjectPath)));
+    }
+
+    [Fact]
+    public async Task Entries_whose_paths_flatten_to_the_same_name_are_staged_apart()
+    {
+        var response = await Discover(Guid.NewGuid().ToString(), "clash.zip");
+
+        var paths = response.DiscoveredFiles.OrderBy(e => e.ObjectInformation.Name, StringComparer.Ordinal)
+            .Select(e => ((GrpcDownloadObjectInformation)e.DownloadObjectInformation).ObjectPath);
+        Assert.Equal([Readme, Tool], paths.Select(File.ReadAllBytes));
     }
 
     [Fact]
