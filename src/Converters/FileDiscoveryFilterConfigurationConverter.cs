@@ -30,7 +30,7 @@ public class FileDiscoveryFilterConfigurationConverter : JsonConverter<FileDisco
 
 			switch (propertyName) {
 				case "IsEnabled":
-					isEnabled = reader.GetBoolean();
+					isEnabled = reader.TokenType == JsonTokenType.Null ? null : reader.GetBoolean();
 					break;
 				case "DaysBeforeRescan":
 					daysBeforeRescan = ReadInt32(ref reader);

@@ -5,8 +5,8 @@ using Polly.Retry;
 namespace Mddso.Common.Resilience;
 
 /// <summary>
-/// Retries on DbUpdateException up to 15 times, starting near 100ms and growing exponentially, with
-/// each wait capped at 2s.
+/// Retries on DbUpdateConcurrencyException up to 15 times, starting near 100ms and growing
+/// exponentially, with each wait capped at 2s.
 /// </summary>
 public static class OptimisticConcurrencyPolicy
 {
@@ -20,7 +20,7 @@ public static class OptimisticConcurrencyPolicy
             .AddRetry(new RetryStrategyOptions
             {
                 ShouldHandle = new PredicateBuilder()
-                    .Handle<DbUpdateException>(),
+                    .Handle<DbUpdateConcurrencyException>(),
                 MaxRetryAttempts = MaxRetryAttempts,
                 BackoffType = DelayBackoffType.Exponential,
                 UseJitter = true,

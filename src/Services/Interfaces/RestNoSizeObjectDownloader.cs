@@ -41,7 +41,16 @@ public class RestNoSizeObjectDownloader : IObjectDownloader
         var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
         // A non-success status throws here, before any result is built, so callers only ever
         // receive successful responses.
-        response.EnsureSuccessStatusCode();
+        try
+        {
+            response.EnsureSuccessStatusCode();
+        }
+        catch
+        {
+            // Nothing takes ownership of a failed response, so it is released here.
+            response.Dispose();
+            throw;
+        }
         
         var length = response.Content.Headers.ContentLength;
         _logger.LogDebug(
@@ -54,7 +63,7 @@ public class RestNoSizeObjectDownloader : IObjectDownloader
         // requested name, and a missing Content-Type to octet-stream.
         return new StreamDownloadResult
         {
-            FileName = response.Content.Headers.ContentDisposition?.FileName ?? downloadInfo.FileName,
+            FileName = response.Content.Headers.ContentDisposition?.FileName?.Trim('"') ?? downloadInfo.FileName,
             Response = response,
             Length = length,
             ContentType = response.Content.Headers.ContentType?.MediaType ?? "application/octet-stream"
