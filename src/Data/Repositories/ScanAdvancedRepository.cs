@@ -55,7 +55,7 @@ namespace Mddso.Common.Data.Repositories
                 "RepositoryId" => BuildRepositoryPredicate(fieldValue),
                 "WorkflowId" => s => s.AdditionalProperties != null
                                      && s.AdditionalProperties.WorkflowId == fieldValue,
-                _ => throw LogAndThrow($"Unsupported field '{fieldName}'. Allowed: ScanType, ScanningState, StorageId, RepositoryId, WorkflowId.")
+                _ => throw LogAndCreateException($"Unsupported field '{fieldName}'. Allowed: ScanType, ScanningState, StorageId, RepositoryId, WorkflowId.")
             };
         }
 
@@ -283,7 +283,7 @@ namespace Mddso.Common.Data.Repositories
             // strings also parse with Enum.TryParse, including numbers that do not match a defined
             // member.
             if (!Enum.TryParse<ScanType>(value, true, out var st))
-                throw LogAndThrow($"Invalid ScanType '{value}'.");
+                throw LogAndCreateException($"Invalid ScanType '{value}'.");
 
             return s => s.ScanType == st;
         }
@@ -291,7 +291,7 @@ namespace Mddso.Common.Data.Repositories
         private Expression<Func<ScanCompositeProjectionSql, bool>> BuildScanningStatePredicate(string value)
         {
             if (!Enum.TryParse<ScanningState>(value, true, out var state))
-                throw LogAndThrow($"Invalid ScanningState '{value}'.");
+                throw LogAndCreateException($"Invalid ScanningState '{value}'.");
             return s => s.ScanningState == state;
         }
         private Expression<Func<ScanCompositeProjectionSql, bool>> BuildRepositoryPredicate(string repositoryId)
@@ -330,7 +330,7 @@ namespace Mddso.Common.Data.Repositories
         /// Logs the message and returns the exception without throwing it. The caller writes throw,
         /// so the switch arm still ends with an exception.
         /// </summary>
-        private ScanAdvancedRepositoryException LogAndThrow(string message)
+        private ScanAdvancedRepositoryException LogAndCreateException(string message)
         {
             _logger.LogError("{Message}", message);
             return new ScanAdvancedRepositoryException(message);
