@@ -12,7 +12,7 @@ public interface IArchiveCoreScanResultRepository
     Task<bool> Add(ArchiveScanResult archiveScanResult, CancellationToken cancellationToken = default);
     Task<bool> AddRange(IEnumerable<ArchiveScanResult> archiveScanResults, CancellationToken cancellationToken = default);
     Task<bool> Update(string id, Expression<Func<SetPropertyCalls<ArchiveScanResult>, SetPropertyCalls<ArchiveScanResult>>> updateDefinition, CancellationToken cancellationToken = default);
-    Task<bool> DeleteById(string scanResultId, CancellationToken cancellationToken = default);
+    Task<bool> DeleteById(string id, CancellationToken cancellationToken = default);
 }
 
 public interface ICoreScanResultRepository

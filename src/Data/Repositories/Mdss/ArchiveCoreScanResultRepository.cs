@@ -98,12 +98,12 @@ namespace Mddso.Common.Data.Repositories.Mdss
         /// The delete goes through the tenant helper and runs directly in the database. False means
         /// no row with this id was removed.
         /// </summary>
-        public async Task<bool> DeleteById(string scanResultId, CancellationToken cancellationToken = default)
+        public async Task<bool> DeleteById(string id, CancellationToken cancellationToken = default)
         {
             await using DbContext objectsDbContext = await _contextFactory.CreateDbContextAsync(cancellationToken: cancellationToken);
 
             int numberOfChanges = await objectsDbContext.ArchiveScanResults
-                .Where(o => o.Id == scanResultId)
+                .Where(o => o.Id == id)
                 .ExecuteTenantDeleteAsync(_tenantProvider, cancellationToken);
         
             return numberOfChanges > 0;
