@@ -57,9 +57,9 @@ namespace Mddso.Common.Data.Repositories.Generics
             await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
             // ExecuteDeleteAsync sends a single DELETE without loading the entity into the change
             // tracker; an unknown id affects no rows and yields false.
-            var queryBatchSize = await context.Set<T>().Where(o => o.Id == id).ExecuteDeleteAsync(cancellationToken);
+            var deletedCount = await context.Set<T>().Where(o => o.Id == id).ExecuteDeleteAsync(cancellationToken);
 
-            return queryBatchSize > 0;
+            return deletedCount > 0;
         }
 
         public async Task<PaginatedResult<T>> GetAll(QueryOptions? pagination, CancellationToken cancellationToken)

@@ -64,7 +64,7 @@ internal sealed class TenantRepository(IDbContextFactory<CrossTenantCommonDbCont
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
         // ExecuteDeleteAsync issues the delete directly in the database, without loading the row
         // or checking RowVersion. An unknown Id deletes nothing and returns false.
-        var deletedTenant = await context.Tenants.Where(x => x.Id == id).ExecuteDeleteAsync(cancellationToken);
-        return deletedTenant > 0;
+        var deletedCount = await context.Tenants.Where(x => x.Id == id).ExecuteDeleteAsync(cancellationToken);
+        return deletedCount > 0;
     }
 }
