@@ -21,7 +21,7 @@ namespace Mddso.Common.Data.Repositories;
 public sealed class PackageRepository : IPackageRepository
 {
     private readonly IDbContextFactory<DbContext> contextFactory;
-    private readonly ITenantProvider tenant;
+    private readonly ITenantProvider tenantProvider;
     private readonly IGlobalLabelKeysRepository? globalLabelKeysRepo;
     private readonly ILogger<PackageRepository>? logger;
 
@@ -34,12 +34,12 @@ public sealed class PackageRepository : IPackageRepository
 
     public PackageRepository(
         IDbContextFactory<DbContext> contextFactory,
-        ITenantProvider tenant,
+        ITenantProvider tenantProvider,
         IGlobalLabelKeysRepository? globalLabelKeysRepo = null,
         ILogger<PackageRepository>? logger = null)
     {
         this.contextFactory = contextFactory;
-        this.tenant = tenant;
+        this.tenantProvider = tenantProvider;
         this.globalLabelKeysRepo = globalLabelKeysRepo;
         this.logger = logger;
     }

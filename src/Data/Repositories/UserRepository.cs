@@ -18,12 +18,12 @@ namespace Mddso.Common.Data.Repositories;
 public sealed class UserRepository : IUserRepository
 {
     private readonly IDbContextFactory<DbContext> _contextFactory;
-    private readonly ITenantProvider _tenant;
+    private readonly ITenantProvider _tenantProvider;
 
-    public UserRepository(IDbContextFactory<DbContext> contextFactory, ITenantProvider tenant)
+    public UserRepository(IDbContextFactory<DbContext> contextFactory, ITenantProvider tenantProvider)
     {
         _contextFactory = contextFactory;
-        _tenant = tenant;
+        _tenantProvider = tenantProvider;
     }
 
     // ================================================================
@@ -86,7 +86,7 @@ public sealed class UserRepository : IUserRepository
         // tenant is passed to the audited update; false means no user has this id.
         int rows = await context.Set<User>()
             .Where(x => x.Id == id)
-            .ExecuteAuditedUpdateAsync(update, _tenant, cancellationToken);
+            .ExecuteAuditedUpdateAsync(update, _tenantProvider, cancellationToken);
         return rows > 0;
     }
 
@@ -109,7 +109,7 @@ public sealed class UserRepository : IUserRepository
         // row.
         int rows = await context.UserExt
             .Where(x => x.UserId == userId)
-            .ExecuteAuditedUpdateAsync(update, _tenant, cancellationToken);
+            .ExecuteAuditedUpdateAsync(update, _tenantProvider, cancellationToken);
         return rows > 0;
     }
 
