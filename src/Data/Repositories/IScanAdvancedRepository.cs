@@ -189,7 +189,7 @@ public interface IScanAdvancedRepository
     /// Replaces the scan's additional properties. The returned int is the number of rows affected,
     /// so 0 means the scan id was not found.
     /// </summary>
-    Task<int> UpdateScanAdditionalProperties(string scanId, AdditionalProperties additionalPropertiesJson, CancellationToken cancellationToken = default);
+    Task<int> UpdateScanAdditionalProperties(string scanId, AdditionalProperties additionalProperties, CancellationToken cancellationToken = default);
     /// <summary>
     /// Ids with no matching scan are absent from the result rather than reported as errors.
     /// </summary>

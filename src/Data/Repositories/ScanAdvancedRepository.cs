@@ -341,7 +341,7 @@ namespace Mddso.Common.Data.Repositories
         /// </summary>
         public async Task<int> UpdateScanAdditionalProperties(
                 string scanId,
-                AdditionalProperties additionalPropertiesJson,
+                AdditionalProperties additionalProperties,
                 CancellationToken cancellationToken = default)
         {
             // Cancellation is checked before argument validation, so a cancelled token throws even
@@ -351,13 +351,13 @@ namespace Mddso.Common.Data.Repositories
             if (string.IsNullOrEmpty(scanId))
                 throw new ArgumentNullException(nameof(scanId), "ScanId cannot be null or empty.");
 
-            if (additionalPropertiesJson == null)
-                throw new ArgumentNullException(nameof(additionalPropertiesJson), "AdditionalProperties cannot be null.");
+            if (additionalProperties == null)
+                throw new ArgumentNullException(nameof(additionalProperties), "AdditionalProperties cannot be null.");
 
             await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
             // Serialize the properties to a JSON string for DB storage
-            var jsonString = JsonSerializer.Serialize(additionalPropertiesJson);
+            var jsonString = JsonSerializer.Serialize(additionalProperties);
 
             // Values are passed as parameters and the JSON is cast to jsonb on the server. The
             // whole column is replaced, not merged. A scanId with no match updates 0 rows and does
