@@ -645,7 +645,7 @@ public sealed class PackageRepository : IPackageRepository
                 foreach (var package in affectedPackages)
                 {
                     // Remove scanId from repositories and check if repository has no more scans
-                    if (HasPackagesRepositoriesChanged(package, scanId))
+                    if (RemoveScanFromPackageRepositories(package, scanId))
                     {
                         // These checks run after the scan was removed, so they describe the
                         // package as it will be stored.
@@ -697,7 +697,7 @@ public sealed class PackageRepository : IPackageRepository
         }
     }
 
-    private bool HasPackagesRepositoriesChanged(Package package, string scanId)
+    private bool RemoveScanFromPackageRepositories(Package package, string scanId)
     {
         // This changes the package passed in. ScanIds lists are edited in place, and Repositories
         // is replaced only when a scan Id was actually removed.
