@@ -56,11 +56,11 @@ public partial record QueryOptions
     public int CalculateTotalPages(int totalCount)
         => (int)Math.Ceiling(totalCount / (double)PageSize.GetValueOrDefault(1));
 
-    public static int CalculatePage(int count, int skip)
+    public static int CalculatePage(int pageSize, int skip)
     {
-        // Guards the division against a zero count.
-        if (count <= 0) return 0;
-        return skip / count;
+        // Guards the division against a zero page size.
+        if (pageSize <= 0) return 0;
+        return skip / pageSize;
     }
 
     public static readonly QueryOptions Default = new QueryOptions();
