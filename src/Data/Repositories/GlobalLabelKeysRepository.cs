@@ -136,13 +136,13 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
         // This loads the labels of every labelled package into memory and searches them
         // client-side, so its cost grows with the whole package table.
-        var batches = await context.Package
+        var labelLists = await context.Package
             .AsNoTracking()
             .Where(p => p.Labels != null && p.Labels.Count > 0)
             .Select(p => p.Labels)
             .ToListAsync(cancellationToken);
 
-        foreach (var labels in batches)
+        foreach (var labels in labelLists)
         {
             if (labels != null && labels.Any(l => l.Key == globalKeyId))
             {
