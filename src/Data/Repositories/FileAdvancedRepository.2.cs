@@ -154,11 +154,11 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 
         // Each method creates and disposes its own context so that the command timeout set here
         // does not leak to other queries.
-        var evalContext = _contextFactory.CreateDbContext();
+        var findingsContext = _contextFactory.CreateDbContext();
         try
         {
-            evalContext.Database.SetCommandTimeout(StreamCommandTimeoutSeconds);
-            var projected = await evalContext.Database
+            findingsContext.Database.SetCommandTimeout(StreamCommandTimeoutSeconds);
+            var projected = await findingsContext.Database
                 .SqlQueryRaw<FileAggregateProjection>(EscapeBracesForFormat(sql), parameters)
                 .ToListAsync(cancellationToken);
 
@@ -177,9 +177,9 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         }
         finally
         {
-            if (evalContext != null)
+            if (findingsContext != null)
             {
-                await evalContext.DisposeAsync();
+                await findingsContext.DisposeAsync();
             }
         }
     }
