@@ -63,14 +63,14 @@ public sealed class TelemetrySettingsRepository : ITelemetrySettingsRepository
             }
 
             var items = settings.Collectors.ToArray();
-            var slot = new MdsscTelemetryCollector
+            var defaultCollector = new MdsscTelemetryCollector
             {
                 Type = TelemetryCollectorType.Opswat,
                 Enabled = false,
                 EndpointUrl = endpointUrl,
                 Protocol = protocol
             };
-            return settings with { Collectors = [.. items, slot] };
+            return settings with { Collectors = [.. items, defaultCollector] };
         }, cancellationToken);
 
     public Task<bool> AddCollector(MdsscTelemetryCollector collector, CancellationToken cancellationToken) =>
