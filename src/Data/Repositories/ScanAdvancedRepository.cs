@@ -282,10 +282,10 @@ namespace Mddso.Common.Data.Repositories
             // The ignoreCase argument is true, so "realtime" and "RealTime" both parse. Numeric
             // strings also parse with Enum.TryParse, including numbers that do not match a defined
             // member.
-            if (!Enum.TryParse<ScanType>(value, true, out var st))
+            if (!Enum.TryParse<ScanType>(value, true, out var scanType))
                 throw LogAndCreateException($"Invalid ScanType '{value}'.");
 
-            return s => s.ScanType == st;
+            return s => s.ScanType == scanType;
         }
 
         private Expression<Func<ScanCompositeProjectionSql, bool>> BuildScanningStatePredicate(string value)
