@@ -68,7 +68,7 @@ public interface IObjectIdentityRepository
     Task<ObjectIdentity?> GetByObjectIdentityHash(string objectIdentityHash, CancellationToken cancellationToken = default);
     Task<ObjectIdentity?> GetById(string identityId, CancellationToken cancellationToken = default);
     Task<bool> Update(string identityId, Expression<Func<SetPropertyCalls<ObjectIdentity>, SetPropertyCalls<ObjectIdentity>>> updateDefinition, CancellationToken cancellationToken = default);
-    Task<bool> DeleteByIds(IEnumerable<string> objectIdentitiesId, CancellationToken cancellationToken = default);
+    Task<bool> DeleteByIds(IEnumerable<string> objectIdentityIds, CancellationToken cancellationToken = default);
     IAsyncEnumerable<IEnumerable<ObjectIdentity>> GetAllPaginated(int pageSize = 1000, CancellationToken cancellationToken = default);
     Task<bool> DeletePaginated(Expression<Func<ObjectIdentity, bool>> filterDefinition, string scanId, int pageSize = 1000, CancellationToken cancellationToken = default);
     Task<int> DeleteOrphanedObjectIdentities(CancellationToken cancellationToken = default);

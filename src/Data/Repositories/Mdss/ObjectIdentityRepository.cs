@@ -130,14 +130,14 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 	/// An empty id list deletes nothing and returns false.
 	/// </summary>
 	public async Task<bool> DeleteByIds(
-		IEnumerable<string> objectIdentitiesId,
+		IEnumerable<string> objectIdentityIds,
 		CancellationToken cancellationToken = default)
 	{
 		await using var dbContext = await contextFactory
 			.CreateDbContextAsync(cancellationToken);
 
 		var recordsAffected = await dbContext.ObjectIdentity
-			.Where(o => objectIdentitiesId.Contains(o.Id))
+			.Where(o => objectIdentityIds.Contains(o.Id))
 			.ExecuteTenantDeleteAsync(tenantProvider, cancellationToken);
 
 		return recordsAffected > 0;
