@@ -29,8 +29,8 @@ public interface IEventsRepository
 {
     Task<IEnumerable<MdssEvent>> GetAll(CancellationToken cancellationToken = default);
     Task<IEnumerable<MdssEvent>> GetByEventName(string eventName, CancellationToken cancellationToken = default);
-    Task<bool> Add(MdssEvent eventSql, CancellationToken cancellationToken = default);
-    Task<bool> AddRange(IEnumerable<MdssEvent> eventSqls, CancellationToken cancellationToken = default);
+    Task<bool> Add(MdssEvent mdssEvent, CancellationToken cancellationToken = default);
+    Task<bool> AddRange(IEnumerable<MdssEvent> mdssEvents, CancellationToken cancellationToken = default);
     Task<MdssEvent?> GetById(string id, CancellationToken cancellationToken = default);
     Task<bool> Delete(string id, CancellationToken cancellationToken = default);
 }

@@ -39,10 +39,10 @@ internal sealed class EventsRepository : IEventsRepository
         return await context.Events.AsNoTracking().Where(e => e.EventName == eventName).ToListAsync(cancellationToken);
     }
 
-    public async Task<bool> Add(MdssEvent eventSql, CancellationToken cancellationToken = default)
+    public async Task<bool> Add(MdssEvent mdssEvent, CancellationToken cancellationToken = default)
     {
         await using DbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken: cancellationToken);
-        context.Events.Add(eventSql);
+        context.Events.Add(mdssEvent);
         int result = await context.SaveChangesAsync(cancellationToken);
         return result > 0;
     }
@@ -50,10 +50,10 @@ internal sealed class EventsRepository : IEventsRepository
     /// <summary>
     /// Adding an empty collection writes nothing and returns false.
     /// </summary>
-    public async Task<bool> AddRange(IEnumerable<MdssEvent> eventSqls, CancellationToken cancellationToken = default)
+    public async Task<bool> AddRange(IEnumerable<MdssEvent> mdssEvents, CancellationToken cancellationToken = default)
     {
         await using DbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken: cancellationToken);
-        context.Events.AddRange(eventSqls);
+        context.Events.AddRange(mdssEvents);
         int result = await context.SaveChangesAsync(cancellationToken);
         return result > 0;
     }
