@@ -197,7 +197,7 @@ public sealed class DbContext : TenantScopedSqlDbContext
         new ScanPoolEntityTypeConfiguration().Configure(modelBuilder.Entity<ScanPool>());
         ApplyTenantFilter<ScanPool>(modelBuilder);
 
-        new ScheduleScanEntityTypeConfiguration().Configure(modelBuilder.Entity<ScanSchedule>());
+        new ScanScheduleEntityTypeConfiguration().Configure(modelBuilder.Entity<ScanSchedule>());
         ApplyTenantFilter<ScanSchedule>(modelBuilder);
 
         new UserEntityTypeConfiguration().Configure(modelBuilder.Entity<User>());

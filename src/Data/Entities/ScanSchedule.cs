@@ -52,7 +52,7 @@ namespace Mddso.Common.Data.Entities
     }
 
     [ExcludeFromCodeCoverage(Justification = "We do not have unit tests for Entity Configs")]
-    internal class ScheduleScanEntityTypeConfiguration : IEntityTypeConfiguration<ScanSchedule>
+    internal class ScanScheduleEntityTypeConfiguration : IEntityTypeConfiguration<ScanSchedule>
     {
         public void Configure(EntityTypeBuilder<ScanSchedule> builder)
         {
