@@ -25,11 +25,11 @@ public sealed class Jira : IAuditable
     /// </summary>
     public override bool Equals(object? obj)
     {
-        if (obj is not Jira di) return false;
+        if (obj is not Jira other) return false;
 
-        return Username == di.Username &&
-               ApiKey == di.ApiKey &&
-               BaseAddress == di.BaseAddress;
+        return Username == other.Username &&
+               ApiKey == other.ApiKey &&
+               BaseAddress == other.BaseAddress;
     }
 
     /// <summary>
