@@ -31,11 +31,11 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
                 ParentId = archiveScanResult.ParentId ?? string.Empty,
                 CoreResultString = archiveScanResult.CoreScanResult,
                 ResultI = archiveScanResult.ResultI,
-                ScanAllResultI = (int)archiveScanResult.ScanAllResultI,
-                Vulnerabilities = (int?)archiveScanResult.Vulnerabilities,
+                ScanAllResultI = archiveScanResult.ScanAllResultI,
+                Vulnerabilities = archiveScanResult.Vulnerabilities,
                 HasVulnerability = archiveScanResult.HasVulnerability,
-                DlpVerdict = (long?)archiveScanResult.DlpVerdict,
-                TotalDetections = (int?)archiveScanResult.TotalDetections
+                DlpVerdict = archiveScanResult.DlpVerdict,
+                TotalDetections = archiveScanResult.TotalDetections
             })
             .PaginateObjects(queryOptions, cancellationToken);
         // The scan id is passed as a delegate, so it is only evaluated if the diagnostics are

@@ -31,7 +31,7 @@ namespace Mddso.Common.Data.Repositories
             // Start with the base query
             var query = context.Files.AsNoTracking()
                 .Where(file => file.ScanId == scanId
-                               && (int)file.ProcessingState == (int)ProcessingState.Completed
+                               && file.ProcessingState == ProcessingState.Completed
                                && file.ScanResultId != null);
 
             // Apply filter from QueryOptions

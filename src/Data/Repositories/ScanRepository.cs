@@ -50,10 +50,10 @@ namespace Mddso.Common.Data.Repositories
 
             await using (context)
             {
-                // The scan type is compared as int on both sides, and repositoryId is matched
+                // The scan type is compared directly, and repositoryId is matched
                 // against ScanPartition; the first match is returned, or null if there is none.
                 return await context.ScanWithProps
-                    .Where(x => x.StorageId == storageId && (int)x.ScanType == (int)scanType && x.ScanPartition == repositoryId)
+                    .Where(x => x.StorageId == storageId && x.ScanType == scanType && x.ScanPartition == repositoryId)
                     .FirstOrDefaultAsync(cancellationToken);
             }
         }

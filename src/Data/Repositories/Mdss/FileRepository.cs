@@ -407,7 +407,7 @@ internal class FileRepository : IFileRepository
         {
             // Counts files in the scan that have at least one Active remediation action and are
             // not in the Cleaned state.
-            return await objectDbContext.Files.AsNoTracking().Where(file => file.ScanId == scanId && file.ObjectRemediationActions.Any(o => ((int) o.ObjectActionState) == ((int) ObjectActionStates.Active)) && ((int) file.ProcessingState) != ((int) FileState.Cleaned)).LongCountAsync(cancellationToken);
+            return await objectDbContext.Files.AsNoTracking().Where(file => file.ScanId == scanId && file.ObjectRemediationActions.Any(o => o.ObjectActionState == ObjectActionStates.Active) && ((int) file.ProcessingState) != ((int) FileState.Cleaned)).LongCountAsync(cancellationToken);
         }
     }
 
