@@ -3,6 +3,7 @@ using Mddso.Common.Data.Entities.ExtendedEntities;
 using Mddso.Common.Data.Repositories.Generics;
 using Microsoft.EntityFrameworkCore;
 using File = jalridex.mdss.database.common.File;
+using ProcessingState = jalridex.mdss.database.common.ProcessingState;
 
 namespace Mddso.Common.Data.Repositories;
 
@@ -10,7 +11,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
 {
     /// <summary>
     /// Returns one page of the archive scan results of every file in the scan whose processing
-    /// state is 3 and that has a scan result. Files without a scan result add nothing to the page.
+    /// state is Completed and that has a scan result. Files without a scan result add nothing to the page.
     /// </summary>
     public async Task<PaginatedResult<ArchiveScanResult>> GetArchiveScanResults(string scanId,
         QueryOptions queryOptions, CancellationToken cancellationToken = default)
@@ -21,7 +22,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         // No tracking is needed because the rows are projected into new objects and never saved.
         var result = await context.Files
             .AsNoTracking()
-            .Where(file => file.ScanId == scanId && (int)file.ProcessingState == 3 &&
+            .Where(file => file.ScanId == scanId && file.ProcessingState == ProcessingState.Completed &&
                            file.ScanResultId != null)
             .SelectMany(file => file.ScanResult.ArchiveScanResults)
             .Select(archiveScanResult => new ArchiveScanResult()

@@ -128,7 +128,7 @@ namespace Mddso.Common.Data.Repositories
 
             // Bad paging input is corrected rather than rejected: a negative skip becomes 0, and a
             // zero or negative take becomes 20. Take has no upper cap here.
-            if (skip < 0) skip = 0;
+            if (skip < 0) skip = DefaultSkip;
             if (take <= 0) take = DefaultPageSize;
 
             await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using Mddso.Common.Constants;
 using Mddso.Common.Data.Contexts;
 using Mddso.Common.Data.Entities;
 using Polly;
@@ -97,7 +98,7 @@ WHERE f.""ScanId"" = {scanId}
   AND f.""ScanResultId"" IS NOT NULL
   AND f.""SkippedScan"" = false
   -- sha256 or sha1 only; sha1 collision risk accepted (Nexus exposes only sha1).
-  AND length(CASE WHEN f.""Hash"" LIKE 'sha256:%' THEN substring(f.""Hash"" FROM 8) ELSE f.""Hash"" END) IN ({40}, {64})
+  AND length(CASE WHEN f.""Hash"" LIKE 'sha256:%' THEN substring(f.""Hash"" FROM 8) ELSE f.""Hash"" END) IN ({HashHexLengths.Sha1}, {HashHexLengths.Sha256})
 ORDER BY f.""Hash""
 ON CONFLICT (""TenantId"", ""ContentHash"") DO UPDATE
   SET ""CoreScanResultId"" = EXCLUDED.""CoreScanResultId"", ""CreatedAt"" = EXCLUDED.""CreatedAt""",
