@@ -39,8 +39,8 @@ public sealed class ScanCompositeProjectionSql : BaseObject
     {
         Id = string.Empty,
         Name = string.Empty,
-        DiscoveryState = 0,
-        ScanningState = 0,
+        DiscoveryState = DiscoveryState.NotStarted,
+        ScanningState = ScanningState.NotStarted,
         ScanType = 0,
         StartTime = DateTime.UtcNow,
         StopTime = DateTime.UtcNow,
