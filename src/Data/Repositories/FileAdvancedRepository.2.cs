@@ -423,13 +423,11 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         {
             // Only completed files that have a ScanResultId are counted. Each file contributes
             // every archive result under its scan result.
-            var count = await filesContext.Files
+            return await filesContext.Files
                 .AsNoTracking()
                 .Where(file => file.ScanId == scanId && file.ProcessingState == ProcessingState.Completed && file.ScanResultId != null)
                 .SelectMany(file => file.ScanResult!.ArchiveScanResults)
                 .LongCountAsync(cancellationToken);
-
-            return count;
         }
         finally
         {

@@ -45,7 +45,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         cancellationToken.ThrowIfCancellationRequested();
 
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
-        var file = await context.Files.AsNoTracking()
+        return await context.Files.AsNoTracking()
             .Where(f => f.Id == fileId)
             .Select(f => new FileWithScanResult
             {
@@ -56,8 +56,6 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
                 Size = f.Size,
                 ScanResult = f.ScanResult
             }).FirstOrDefaultAsync(cancellationToken);
-
-        return file;
     }
 
     public async Task<ArchiveFileWithScanResult?> GetArchiveFileWithScanResultById(string fileId, CancellationToken cancellationToken = default)
@@ -65,7 +63,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         cancellationToken.ThrowIfCancellationRequested();
 
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
-        var file = await context.Files.AsNoTracking()
+        return await context.Files.AsNoTracking()
             .Where(f => f.Id == fileId)
             .Select(f => new ArchiveFileWithScanResult
             {
@@ -77,7 +75,6 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
                 ScanResult = f.ScanResult
             })
             .FirstOrDefaultAsync(cancellationToken);
-        return file;
     }
 
     public async Task<PaginatedResult<FileWithScanResult>> GetScanResultsByScanId(string scanId, QueryOptions queryOptions, CancellationToken cancellationToken = default)

@@ -33,12 +33,10 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
     {
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
-        var keys = await context.GlobalLabelKeys
+        return await context.GlobalLabelKeys
             .AsNoTracking()
             .OrderBy(x => x.Name)
             .ToListAsync(cancellationToken);
-
-        return keys;
     }
 
     public async Task<GlobalLabelKey?> GetGlobalLabelKeyById(string id, CancellationToken cancellationToken = default)

@@ -35,12 +35,11 @@ public sealed class ProjectRepository : IProjectRepository
         await using var db = await contextFactory.CreateDbContextAsync(cancellationToken);
         // AsNoTracking returns detached entities; changes made to them are never saved unless a
         // caller attaches them to another context.
-        var project = await db.Set<Project>()
+        return await db.Set<Project>()
             .Include(p => p.ProjectWorkflows)
             .Include(p => p.ProjectStorages)
             .AsNoTracking()
             .FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
-        return project;
     }
 
     /// <inheritdoc />
@@ -49,14 +48,12 @@ public sealed class ProjectRepository : IProjectRepository
         await using var db = await contextFactory.CreateDbContextAsync(cancellationToken);
         // Loads every project with both link collections in one unpaged query, so result size
         // grows with the whole table.
-        List<Project> projects = await db.Set<Project>()
+        return await db.Set<Project>()
             .Include(p => p.ProjectWorkflows)
             .Include(p => p.ProjectStorages)
             .AsNoTracking()
             .OrderBy(p => p.Name)
             .ToListAsync(cancellationToken);
-
-        return projects;
     }
 
     /// <inheritdoc />

@@ -509,7 +509,7 @@ new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
                 .Where(filter)
                 .Where(s => s.AdditionalProperties != null);
 
-            var result = await filtered
+            return await filtered
                 .GroupBy(s => new
                     {
                         RepositoryId = s.AdditionalProperties!.RepositoryId,
@@ -517,8 +517,6 @@ new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
                     })
                 .Select(g => g.OrderByDescending(x => x.StartTime).Select(x => x.Id).First())
                 .ToListAsync(cancellationToken);
-
-            return result;
         }
     }
 }

@@ -194,10 +194,8 @@ public sealed class WorkflowRepository : IWorkflowRepository
         // non-deleted workflow's Remediations has been loaded, so cost grows with the total number
         // of workflows and remediations. A disabled remediation carrying the same JiraId does not
         // count as in use.
-        var isInUse = workflowsWithRemediations
+        return workflowsWithRemediations
             .Any(w => w.Remediations.OfType<JiraRemediation>().Any(j => j.JiraId == jiraId && j.IsEnabled));
-
-        return isInUse;
     }
 
     /// <summary>
@@ -220,9 +218,7 @@ public sealed class WorkflowRepository : IWorkflowRepository
         // Filtering by TeamsRemediation type, TeamsId and IsEnabled happens in memory after
         // loading the Remediations of every non-deleted workflow. Only enabled remediations count,
         // and the match is exact string equality.
-        var isInUse = workflowsWithRemediations
+        return workflowsWithRemediations
             .Any(w => w.Remediations.OfType<TeamsRemediation>().Any(t => t.TeamsId == teamsId && t.IsEnabled));
-
-        return isInUse;
     }
 }

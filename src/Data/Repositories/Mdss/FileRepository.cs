@@ -285,12 +285,10 @@ internal class FileRepository : IFileRepository
         {
             // This takes the lowest Id among the matching files, whereas
             // GetLastFileByObjectIdentityIdAndScanId takes the highest.
-            var file = await objectDbContext.Files
+            return await objectDbContext.Files
                             .AsNoTracking()
                             .OrderBy(f => f.Id)
                             .FirstOrDefaultAsync(f => f.ScanId == scanId && f.ObjectIdentityId == objectIdentityId, cancellationToken);
-
-            return file;
         }
     }
 
@@ -298,13 +296,11 @@ internal class FileRepository : IFileRepository
     {
         await using var objectDbContext = await this.contextFactory.CreateDbContextAsync(cancellationToken);
         {
-            var file = await objectDbContext.Files
+            return await objectDbContext.Files
                             .AsNoTracking()
                             .Where(f => f.ObjectIdentityId == objectIdentityId && f.ScanId == scanId)
                             .OrderByDescending(f => f.Id)
                             .FirstOrDefaultAsync(cancellationToken);
-
-            return file;
         }
     }
 
@@ -395,10 +391,8 @@ internal class FileRepository : IFileRepository
             ? DateTime.UtcNow 
             : DateTimeOffset.FromUnixTimeSeconds(snapshotStopTimestamp).UtcDateTime;
 
-        var projection = await TimeMeasure.Measure(measureLog, async() => 
+        return await TimeMeasure.Measure(measureLog, async() => 
             await remediationsStatisticsProjectionHelper.BuildProjection(scanId, startTimeStamp, stopTimeStamp, snapshotId, cancellationToken));
-        
-        return projection;
 
     }
     public async Task<long> GetRemediatedFiles(string scanId, CancellationToken cancellationToken)
@@ -415,10 +409,8 @@ internal class FileRepository : IFileRepository
     {
         var measureLog = new TemplateLog($"({{libraryName}}) FileRepository.GetDailyScanStatsProjection for scanId: {scanId}, date: {minDate:yyyy-MM-dd}", [LoggerName.Runtime]);
         
-        var projection = await TimeMeasure.Measure(measureLog, async () => 
+        return await TimeMeasure.Measure(measureLog, async () => 
             await dailyScanStatsProjectionHelper.BuildProjection(scanId, minDate, cancellationToken));
-        
-        return projection;
     }
 
     public async Task<bool> DeletePaginated(Expression<Func<File, bool>> filterDefinition, string scanId, int pageSize = 1000, CancellationToken cancellationToken = default)

@@ -52,7 +52,7 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 
 		// Newest row by Id wins when several share the hash and processing type; returns null when
 		// none match.
-		var foundObjectIdentities = await dbContext.ObjectIdentity
+		return await dbContext.ObjectIdentity
 			.AsNoTracking()
 			.Include(o => o.ObjectIdentityActions)
 			.OrderByDescending(o => o.Id)
@@ -60,8 +60,6 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 					// ReSharper disable once EntityFramework.ClientSideDbFunctionCall
 					Equals(o.ObjectIdentityHash, objectIdentityHash) && Equals(o.ProcessingType, processingType)
 				, cancellationToken);
-
-		return foundObjectIdentities;
 	}
 
 	public async Task<ObjectIdentity?> GetByObjectIdentityHash(
@@ -73,7 +71,7 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 
 		// Same as the overload above but ignores processing type, so the newest row for the hash
 		// across all types is returned.
-		var foundObjectIdentities = await dbContext.ObjectIdentity
+		return await dbContext.ObjectIdentity
 			.AsNoTracking()
 			.Include(o => o.ObjectIdentityActions)
 			.OrderByDescending(o => o.Id)
@@ -81,8 +79,6 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 					// ReSharper disable once EntityFramework.ClientSideDbFunctionCall
 					Equals(o.ObjectIdentityHash, objectIdentityHash)
 				, cancellationToken);
-
-		return foundObjectIdentities;
 	}
 
 	public async Task<ObjectIdentity?> GetById(
@@ -92,7 +88,7 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 		await using var dbContext = await contextFactory
 			.CreateDbContextAsync(cancellationToken);
 
-		var foundObjectIdentities = await dbContext.ObjectIdentity
+		return await dbContext.ObjectIdentity
 			.AsNoTracking()
 			.Include(x => x.ObjectIdentityActions)
 			.OrderByDescending(o => o.Id)
@@ -100,8 +96,6 @@ public class ObjectIdentityRepository : IObjectIdentityRepository
 					// ReSharper disable once EntityFramework.ClientSideDbFunctionCall
 					Equals(o.Id, identityId)
 				, cancellationToken);
-
-		return foundObjectIdentities;
 	}
 
 	/// <summary>
