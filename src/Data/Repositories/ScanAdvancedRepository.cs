@@ -20,7 +20,6 @@ namespace Mddso.Common.Data.Repositories
 {
     public sealed partial class ScanAdvancedRepository : IScanAdvancedRepository
     {
-        private ILogger<ScanAdvancedRepository> _injectedLogger;
         private readonly IDbContextFactory<Mddso.Common.Data.Contexts.DbContext> _contextFactory;
         private readonly ILogger<ScanAdvancedRepository> _logger;
 
@@ -29,9 +28,8 @@ namespace Mddso.Common.Data.Repositories
         public const int DefaultSkip = 0;
         public ScanAdvancedRepository(IDbContextFactory<Mddso.Common.Data.Contexts.DbContext> contextFactory, ILogger<ScanAdvancedRepository> logger)
         {
-            _injectedLogger = logger;
             _contextFactory = contextFactory;
-            _logger = _injectedLogger;
+            _logger = logger;
             ScanTypeFieldName = "ScanType";
             StorageIdFieldName = "StorageId";
             RepositoryIdFieldName = "RepositoryId";
@@ -366,7 +364,7 @@ namespace Mddso.Common.Data.Repositories
                  UPDATE ""scans"" SET ""AdditionalProperties"" = @p0::jsonb WHERE ""Id"" = @p1 ",
 new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
 
-            _injectedLogger.LogInformation(
+            _logger.LogInformation(
                 "Updated AdditionalProperties jsonb for Scan {ScanId}. Rows affected: {Affected}",
                 scanId, affected);
 
