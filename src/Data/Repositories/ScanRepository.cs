@@ -20,12 +20,9 @@ namespace Mddso.Common.Data.Repositories
     [ExcludeFromCodeCoverage(Justification = "Repository related")]
     public partial class ScanRepository : PostgresObjectRepository<ScanCompositeProjectionSql>, IScanRepository
     {
-        private readonly IDbContextFactory<DbContext> _contextFactory;
-
         public ScanRepository(IDbContextFactory<DbContext> contextFactory)
             : base(contextFactory)
         {
-            _contextFactory = contextFactory;
         }
 
         public async Task<ScanCompositeProjectionSql> GetById(string scanId, CancellationToken cancellationToken)
