@@ -138,7 +138,7 @@ WHERE f.""ScanId"" = @scanId
 ORDER BY f.""Id""";
 
             // Rows are ordered by file id, so repeated streams of the same scan yield files in a
-            // stable order; the first stream has no ORDER BY.
+            // stable order.
             int rowCount = 0;
             // Each row maps to FileStatisticsProjection by column alias, so the quoted aliases in
             // the SQL must keep matching its property names exactly.

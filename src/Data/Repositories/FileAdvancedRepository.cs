@@ -230,7 +230,7 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
     }
     #endregion IFileAdvancedRepository
 
-    #region IScanRepository
+    #region IFileAdvancedRepository scan results
 
     public async Task<CoreScanResultRest?> GetFileScanResult(string scanResultId, CancellationToken cancellationToken)
     {
@@ -269,5 +269,5 @@ public sealed partial class FileAdvancedRepository : IFileAdvancedRepository
         return new PaginatedResult<CoreScanResultRest>(items, hasMore);
     }
 
-    #endregion IScanRepository
+    #endregion IFileAdvancedRepository scan results
 }

@@ -11,7 +11,7 @@ namespace Mddso.Common.Data.Repositories;
 /// </summary>
 public interface IScanAdvancedRepository
 {
-    #region New IQueryable based methods. Lambdas to be expressed in ScanCompositeProjectionSql space.
+    #region IQueryable-based methods. Lambdas are expressed in ScanCompositeProjectionSql space.
 
     /// <summary>
     /// These field names are used to build filter lambdas against ScanCompositeProjectionSql at
