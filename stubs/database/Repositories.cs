@@ -12,7 +12,7 @@ public interface IArchiveCoreScanResultRepository
     Task<bool> Add(ArchiveScanResult archiveScanResult, CancellationToken cancellationToken = default);
     Task<bool> AddRange(IEnumerable<ArchiveScanResult> archiveScanResults, CancellationToken cancellationToken = default);
     Task<bool> Update(string id, Expression<Func<SetPropertyCalls<ArchiveScanResult>, SetPropertyCalls<ArchiveScanResult>>> updateDefinition, CancellationToken cancellationToken = default);
-    Task<bool> DeleteById(string scanResultId, CancellationToken cancellationToken = default);
+    Task<bool> DeleteById(string id, CancellationToken cancellationToken = default);
 }
 
 public interface ICoreScanResultRepository
@@ -29,8 +29,8 @@ public interface IEventsRepository
 {
     Task<IEnumerable<MdssEvent>> GetAll(CancellationToken cancellationToken = default);
     Task<IEnumerable<MdssEvent>> GetByEventName(string eventName, CancellationToken cancellationToken = default);
-    Task<bool> Add(MdssEvent eventSql, CancellationToken cancellationToken = default);
-    Task<bool> AddRange(IEnumerable<MdssEvent> eventSqls, CancellationToken cancellationToken = default);
+    Task<bool> Add(MdssEvent mdssEvent, CancellationToken cancellationToken = default);
+    Task<bool> AddRange(IEnumerable<MdssEvent> mdssEvents, CancellationToken cancellationToken = default);
     Task<MdssEvent?> GetById(string id, CancellationToken cancellationToken = default);
     Task<bool> Delete(string id, CancellationToken cancellationToken = default);
 }
@@ -68,7 +68,7 @@ public interface IObjectIdentityRepository
     Task<ObjectIdentity?> GetByObjectIdentityHash(string objectIdentityHash, CancellationToken cancellationToken = default);
     Task<ObjectIdentity?> GetById(string identityId, CancellationToken cancellationToken = default);
     Task<bool> Update(string identityId, Expression<Func<SetPropertyCalls<ObjectIdentity>, SetPropertyCalls<ObjectIdentity>>> updateDefinition, CancellationToken cancellationToken = default);
-    Task<bool> DeleteByIds(IEnumerable<string> objectIdentitiesId, CancellationToken cancellationToken = default);
+    Task<bool> DeleteByIds(IEnumerable<string> objectIdentityIds, CancellationToken cancellationToken = default);
     IAsyncEnumerable<IEnumerable<ObjectIdentity>> GetAllPaginated(int pageSize = 1000, CancellationToken cancellationToken = default);
     Task<bool> DeletePaginated(Expression<Func<ObjectIdentity, bool>> filterDefinition, string scanId, int pageSize = 1000, CancellationToken cancellationToken = default);
     Task<int> DeleteOrphanedObjectIdentities(CancellationToken cancellationToken = default);

@@ -33,12 +33,10 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
     {
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
-        var keys = await context.GlobalLabelKeys
+        return await context.GlobalLabelKeys
             .AsNoTracking()
             .OrderBy(x => x.Name)
             .ToListAsync(cancellationToken);
-
-        return keys;
     }
 
     public async Task<GlobalLabelKey?> GetGlobalLabelKeyById(string id, CancellationToken cancellationToken = default)
@@ -136,13 +134,13 @@ public sealed class GlobalLabelKeysRepository : IGlobalLabelKeysRepository
 
         // This loads the labels of every labelled package into memory and searches them
         // client-side, so its cost grows with the whole package table.
-        var batches = await context.Package
+        var labelLists = await context.Package
             .AsNoTracking()
             .Where(p => p.Labels != null && p.Labels.Count > 0)
             .Select(p => p.Labels)
             .ToListAsync(cancellationToken);
 
-        foreach (var labels in batches)
+        foreach (var labels in labelLists)
         {
             if (labels != null && labels.Any(l => l.Key == globalKeyId))
             {

@@ -20,7 +20,6 @@ namespace Mddso.Common.Data.Repositories
 {
     public sealed partial class ScanAdvancedRepository : IScanAdvancedRepository
     {
-        private ILogger<ScanAdvancedRepository> _injectedLogger;
         private readonly IDbContextFactory<Mddso.Common.Data.Contexts.DbContext> _contextFactory;
         private readonly ILogger<ScanAdvancedRepository> _logger;
 
@@ -29,9 +28,8 @@ namespace Mddso.Common.Data.Repositories
         public const int DefaultSkip = 0;
         public ScanAdvancedRepository(IDbContextFactory<Mddso.Common.Data.Contexts.DbContext> contextFactory, ILogger<ScanAdvancedRepository> logger)
         {
-            _injectedLogger = logger;
             _contextFactory = contextFactory;
-            _logger = _injectedLogger;
+            _logger = logger;
             ScanTypeFieldName = "ScanType";
             StorageIdFieldName = "StorageId";
             RepositoryIdFieldName = "RepositoryId";
@@ -55,7 +53,7 @@ namespace Mddso.Common.Data.Repositories
                 "RepositoryId" => BuildRepositoryPredicate(fieldValue),
                 "WorkflowId" => s => s.AdditionalProperties != null
                                      && s.AdditionalProperties.WorkflowId == fieldValue,
-                _ => throw LogAndThrow($"Unsupported field '{fieldName}'. Allowed: ScanType, ScanningState, StorageId, RepositoryId, WorkflowId.")
+                _ => throw LogAndCreateException($"Unsupported field '{fieldName}'. Allowed: ScanType, ScanningState, StorageId, RepositoryId, WorkflowId.")
             };
         }
 
@@ -128,7 +126,7 @@ namespace Mddso.Common.Data.Repositories
 
             // Bad paging input is corrected rather than rejected: a negative skip becomes 0, and a
             // zero or negative take becomes 20. Take has no upper cap here.
-            if (skip < 0) skip = 0;
+            if (skip < 0) skip = DefaultSkip;
             if (take <= 0) take = DefaultPageSize;
 
             await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
@@ -282,16 +280,16 @@ namespace Mddso.Common.Data.Repositories
             // The ignoreCase argument is true, so "realtime" and "RealTime" both parse. Numeric
             // strings also parse with Enum.TryParse, including numbers that do not match a defined
             // member.
-            if (!Enum.TryParse<ScanType>(value, true, out var st))
-                throw LogAndThrow($"Invalid ScanType '{value}'.");
+            if (!Enum.TryParse<ScanType>(value, true, out var scanType))
+                throw LogAndCreateException($"Invalid ScanType '{value}'.");
 
-            return s => s.ScanType == st;
+            return s => s.ScanType == scanType;
         }
 
         private Expression<Func<ScanCompositeProjectionSql, bool>> BuildScanningStatePredicate(string value)
         {
             if (!Enum.TryParse<ScanningState>(value, true, out var state))
-                throw LogAndThrow($"Invalid ScanningState '{value}'.");
+                throw LogAndCreateException($"Invalid ScanningState '{value}'.");
             return s => s.ScanningState == state;
         }
         private Expression<Func<ScanCompositeProjectionSql, bool>> BuildRepositoryPredicate(string repositoryId)
@@ -330,7 +328,7 @@ namespace Mddso.Common.Data.Repositories
         /// Logs the message and returns the exception without throwing it. The caller writes throw,
         /// so the switch arm still ends with an exception.
         /// </summary>
-        private ScanAdvancedRepositoryException LogAndThrow(string message)
+        private ScanAdvancedRepositoryException LogAndCreateException(string message)
         {
             _logger.LogError("{Message}", message);
             return new ScanAdvancedRepositoryException(message);
@@ -341,7 +339,7 @@ namespace Mddso.Common.Data.Repositories
         /// </summary>
         public async Task<int> UpdateScanAdditionalProperties(
                 string scanId,
-                AdditionalProperties additionalPropertiesJson,
+                AdditionalProperties additionalProperties,
                 CancellationToken cancellationToken = default)
         {
             // Cancellation is checked before argument validation, so a cancelled token throws even
@@ -351,13 +349,13 @@ namespace Mddso.Common.Data.Repositories
             if (string.IsNullOrEmpty(scanId))
                 throw new ArgumentNullException(nameof(scanId), "ScanId cannot be null or empty.");
 
-            if (additionalPropertiesJson == null)
-                throw new ArgumentNullException(nameof(additionalPropertiesJson), "AdditionalProperties cannot be null.");
+            if (additionalProperties == null)
+                throw new ArgumentNullException(nameof(additionalProperties), "AdditionalProperties cannot be null.");
 
             await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
             // Serialize the properties to a JSON string for DB storage
-            var jsonString = JsonSerializer.Serialize(additionalPropertiesJson);
+            var jsonString = JsonSerializer.Serialize(additionalProperties);
 
             // Values are passed as parameters and the JSON is cast to jsonb on the server. The
             // whole column is replaced, not merged. A scanId with no match updates 0 rows and does
@@ -366,7 +364,7 @@ namespace Mddso.Common.Data.Repositories
                  UPDATE ""scans"" SET ""AdditionalProperties"" = @p0::jsonb WHERE ""Id"" = @p1 ",
 new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
 
-            _injectedLogger.LogInformation(
+            _logger.LogInformation(
                 "Updated AdditionalProperties jsonb for Scan {ScanId}. Rows affected: {Affected}",
                 scanId, affected);
 
@@ -509,7 +507,7 @@ new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
                 .Where(filter)
                 .Where(s => s.AdditionalProperties != null);
 
-            var result = await filtered
+            return await filtered
                 .GroupBy(s => new
                     {
                         RepositoryId = s.AdditionalProperties!.RepositoryId,
@@ -517,8 +515,6 @@ new object[] { jsonString, scanId }, cancellationToken: cancellationToken);
                     })
                 .Select(g => g.OrderByDescending(x => x.StartTime).Select(x => x.Id).First())
                 .ToListAsync(cancellationToken);
-
-            return result;
         }
     }
 }

@@ -20,12 +20,9 @@ namespace Mddso.Common.Data.Repositories
     [ExcludeFromCodeCoverage(Justification = "Repository related")]
     public partial class ScanRepository : PostgresObjectRepository<ScanCompositeProjectionSql>, IScanRepository
     {
-        private readonly IDbContextFactory<DbContext> _contextFactory;
-
         public ScanRepository(IDbContextFactory<DbContext> contextFactory)
             : base(contextFactory)
         {
-            _contextFactory = contextFactory;
         }
 
         public async Task<ScanCompositeProjectionSql> GetById(string scanId, CancellationToken cancellationToken)
@@ -50,10 +47,10 @@ namespace Mddso.Common.Data.Repositories
 
             await using (context)
             {
-                // The scan type is compared as int on both sides, and repositoryId is matched
+                // The scan type is compared directly, and repositoryId is matched
                 // against ScanPartition; the first match is returned, or null if there is none.
                 return await context.ScanWithProps
-                    .Where(x => x.StorageId == storageId && (int)x.ScanType == (int)scanType && x.ScanPartition == repositoryId)
+                    .Where(x => x.StorageId == storageId && x.ScanType == scanType && x.ScanPartition == repositoryId)
                     .FirstOrDefaultAsync(cancellationToken);
             }
         }
