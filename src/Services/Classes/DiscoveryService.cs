@@ -320,7 +320,7 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
         try
         {
             var enumerateRepositoryReferencesQueryResponse = await _mediator.Send(
-                new EnumerateRepositositoryReferencesQueryRequest
+                new EnumerateRepositoryReferencesQueryRequest
                 {
                     EnumerateRepositoryReferencesEvent = getRepositoryBranchEvent
                 },

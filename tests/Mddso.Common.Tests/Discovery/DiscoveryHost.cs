@@ -220,7 +220,7 @@ internal sealed class Branches : IEnumerateReferencesStrategy
 {
     public static readonly string[] All = ["main", "release/1.0", "release/2.0", "feature/login", "Release/3.0"];
 
-    public Task<EnumerateRepositoryReferenceResponse> EnumerateReferences(EnumerateRepositositoryReferencesQueryRequest request,
+    public Task<EnumerateRepositoryReferenceResponse> EnumerateReferences(EnumerateRepositoryReferencesQueryRequest request,
         CredentialsMessage credentials, CancellationToken cancellationToken)
     {
         var repository = request.EnumerateRepositoryReferencesEvent;

@@ -10,7 +10,7 @@ namespace Mddso.Common.Services.Interfaces.ServiceSpecific.Strategies;
 public interface IEnumerateReferencesStrategy
 {
     public Task<EnumerateRepositoryReferenceResponse> EnumerateReferences(
-        EnumerateRepositositoryReferencesQueryRequest request, 
+        EnumerateRepositoryReferencesQueryRequest request, 
         CredentialsMessage credentials, 
         CancellationToken cancellationToken);
 }

@@ -9,7 +9,7 @@ namespace Mddso.Common.Mediator.Integrations.Discovery.EnumerateReferences;
 /// <summary>
 /// Carries the event whose credentials and protocol select the reference-enumeration strategy.
 /// </summary>
-public sealed class EnumerateRepositositoryReferencesQueryRequest : IRequest<EnumerateRepositoryReferencesQueryResponse>
+public sealed class EnumerateRepositoryReferencesQueryRequest : IRequest<EnumerateRepositoryReferencesQueryResponse>
 {
     public required Events.EnumerateRepositoryReferencesEvent EnumerateRepositoryReferencesEvent { get; set; }
 }
@@ -28,7 +28,7 @@ public class EnumerateRepositoryReferencesQueryResponse : jalridex.mdcs.common.H
 /// Lists a repository's references through the strategy for the event's protocol. Unlike the
 /// storage handler, it has no account lookup.
 /// </summary>
-public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<EnumerateRepositositoryReferencesQueryRequest, EnumerateRepositoryReferencesQueryResponse>
+public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<EnumerateRepositoryReferencesQueryRequest, EnumerateRepositoryReferencesQueryResponse>
 {
     private readonly ICredentialsDeserializer _credentialsDeserializer;
     private readonly IEnumerateReferencesStrategyResolver _strategyResolver;
@@ -41,7 +41,7 @@ public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<
         _strategyResolver = strategyResolver;
     }
 
-    public async Task<EnumerateRepositoryReferencesQueryResponse> Handle(EnumerateRepositositoryReferencesQueryRequest request, CancellationToken cancellationToken)
+    public async Task<EnumerateRepositoryReferencesQueryResponse> Handle(EnumerateRepositoryReferencesQueryRequest request, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
