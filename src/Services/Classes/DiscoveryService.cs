@@ -303,13 +303,13 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
     /// <summary>
     /// Handles <see cref="EnumerateRepositoryReferencesEvent"/> events.
     /// </summary>
-    /// <param name="getRepositoryBranchEvent">
+    /// <param name="enumerateRepositoryReferencesEvent">
     /// A <see cref="EnumerateRepositoryReferencesEvent"/> event.
     /// </param>
     /// <param name="cancellationToken">A cancellation token to cancel the operation if needed.</param>
     /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
     private async Task<EnumerateRepositoryReferenceResponse> EnumerateRepositoryReferencesEventHandler(
-        EnumerateRepositoryReferencesEvent getRepositoryBranchEvent,
+        EnumerateRepositoryReferencesEvent enumerateRepositoryReferencesEvent,
         CancellationToken cancellationToken
     )
     {
@@ -322,7 +322,7 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
             var enumerateRepositoryReferencesQueryResponse = await _mediator.Send(
                 new EnumerateRepositoryReferencesQueryRequest
                 {
-                    EnumerateRepositoryReferencesEvent = getRepositoryBranchEvent
+                    EnumerateRepositoryReferencesEvent = enumerateRepositoryReferencesEvent
                 },
                 cancellationToken
             );
@@ -343,7 +343,7 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
         {
             _logger.LogError(exception,
                 "Enumerate repository references for protocol type {ProtocolType} has failed.",
-                getRepositoryBranchEvent.ProtocolType);
+                enumerateRepositoryReferencesEvent.ProtocolType);
 
             return new EnumerateRepositoryReferenceResponse
             {
@@ -356,13 +356,13 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
     /// <summary>
     /// Handles <see cref="EnumerateStorageResourcesEvent"/> events.
     /// </summary>
-    /// <param name="getStorageResourcesEvent">
+    /// <param name="enumerateStorageResourcesEvent">
     /// An <see cref="EnumerateStorageResourcesEvent"/> event.
     /// </param>
     /// <param name="cancellationToken">A cancellation token to cancel the operation if needed.</param>
     /// <returns>A <see cref="Task"/> representing the asynchronous operation.</returns>
     private async Task<EnumerateStorageResourcesResponse> EnumerateStorageResourcesEventHandler(
-        EnumerateStorageResourcesEvent getStorageResourcesEvent,
+        EnumerateStorageResourcesEvent enumerateStorageResourcesEvent,
         CancellationToken cancellationToken
     )
     {
@@ -373,7 +373,7 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
             var enumerateWorkspacesQueryResponse = await _mediator.Send(
                 new EnumerateWorkspacesQueryRequest
                 {
-                    EnumerateStorageResourcesEvent = getStorageResourcesEvent
+                    EnumerateStorageResourcesEvent = enumerateStorageResourcesEvent
                 },
                 cancellationToken
             );
@@ -390,7 +390,7 @@ public sealed class DiscoveryService : IDiscoveryService, IEventBusHostedService
             _logger.LogError(
                 exception,
                 "Enumerate storage workspaces for protocol type {ProtocolType} has failed.",
-                getStorageResourcesEvent.ProtocolType);
+                enumerateStorageResourcesEvent.ProtocolType);
 
             return new EnumerateStorageResourcesResponse
             {
