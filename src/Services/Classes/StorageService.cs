@@ -93,7 +93,7 @@ public sealed class StorageService(
          * Retries are in place to correlate the microservice starts up time with the time it takes for the Storage Management Service
          * to save the discovery configurations.
          */
-        var credentialsDto = await Policy<AccountDto?>
+        var account = await Policy<AccountDto?>
             .HandleResult(accountDto => accountDto is null)
             .Or<Exception>()
             .WaitAndRetryAsync(3,
@@ -115,7 +115,7 @@ public sealed class StorageService(
 
         // Null here means the account was still absent, or the lookup still threw, after all
         // retries.
-        if (credentialsDto is null)
+        if (account is null)
         {
             const string cannotCreateConnectionMessage =
                 "Cannot create a service connection without valid credentials. Please provide authentication information.";
@@ -131,7 +131,7 @@ public sealed class StorageService(
         var protocolType = createStorageRpcEvent.ProtocolType;
         // The event's StorageInformation is mutated in place so the mediator command carries the
         // account's stored credentials, not those sent with the event.
-        createStorageRpcEvent.StorageInformation!.Credentials = credentialsDto.Credentials;
+        createStorageRpcEvent.StorageInformation!.Credentials = account.Credentials;
         var success = _credentialsDeserializer.TryDeserializeCredentials(
             createStorageRpcEvent.StorageInformation.Credentials,
             protocolType,
@@ -187,10 +187,10 @@ public sealed class StorageService(
         cancellationToken.ThrowIfCancellationRequested();
         _logger.LogInformation("Received {EventName} with ID: {EventId}", nameof(EditStorageEvent), editStorageRpcEvent.Id);
 
-        var credentialsDto = await _accountCachedProvider.GetById(
+        var account = await _accountCachedProvider.GetById(
             editStorageRpcEvent.StorageInformation.AccountId, cancellationToken);
 
-        if (credentialsDto is null)
+        if (account is null)
         {
             _logger.LogError("Could not retrieve service credentials for service with ID: {StorageId} and AccountId: {AccountId}",
                 editStorageRpcEvent.Storage.Id, editStorageRpcEvent.StorageInformation.AccountId);
@@ -206,10 +206,10 @@ public sealed class StorageService(
 
         // Overwrites the event's credentials with the account's stored ones before building the
         // edit command.
-        editStorageRpcEvent.StorageInformation.Credentials = credentialsDto.Credentials;
+        editStorageRpcEvent.StorageInformation.Credentials = account.Credentials;
         var protocolType = editStorageRpcEvent.ProtocolType;
 
-        var success = _credentialsDeserializer.TryDeserializeCredentials(credentialsDto.Credentials,
+        var success = _credentialsDeserializer.TryDeserializeCredentials(account.Credentials,
             protocolType, out var credentialsMessage);
 
         if (!success || credentialsMessage is null)
