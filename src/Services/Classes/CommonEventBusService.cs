@@ -28,9 +28,7 @@ public class CommonEventBusService : EventBusServiceBase, ICommonEventBusService
     {
         cancellationToken.ThrowIfCancellationRequested();
         var optionsValues = GetOptions<TMessage>();
-        var responseValue = await EventBus.PublishRpc<TMessage, TResponse>(message, optionsValues, cancellationToken);
-
-        return responseValue;
+        return await EventBus.PublishRpc<TMessage, TResponse>(message, optionsValues, cancellationToken);
     }
 
     public async Task<GetServiceAddressRpcResponse?> PublishGetServiceAddressRpc(GetServiceAddressRpcEvent message, CancellationToken cancellationToken = default)

@@ -168,13 +168,11 @@ public sealed class StorageService(
             };
         }
 
-        var message = new CreateStorageRpcResponse
+        return new CreateStorageRpcResponse
         {
             Result = RpcResponse.ResultType.Success,
             StorageMessage = createStorageResult.StorageMessage,
         };
-
-        return message;
     }
 
     /// <summary>
@@ -283,9 +281,7 @@ public sealed class StorageService(
     {
         cancellationToken.ThrowIfCancellationRequested();
         // Returns a response with default flags, where ShouldNotPerformUpdate is true.
-        Task<UpdateOtherStoragesRpcResponse> updateOtherStoragesRpcResponse = Task.FromResult(new UpdateOtherStoragesRpcResponse() { });
-
-        return updateOtherStoragesRpcResponse;
+        return Task.FromResult(new UpdateOtherStoragesRpcResponse() { });
     }
 
     private async Task<TestConnectionEventRpcResponse> TestConnectionEventHandler(
