@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Mddso.Common.Constants;
 using Mddso.Common.Data.Entities;
 using Mddso.Common.Data.Projections;
 using Mddso.Common.Data.Repositories;
@@ -121,7 +122,7 @@ public class ReuseCacheDiscoverySelector : IFileDiscoverySelector
             ? hash["sha256:".Length..]
             : hash;
 
-        return normalized.Length is 40 or 64;
+        return normalized.Length is HashHexLengths.Sha1 or HashHexLengths.Sha256;
     }
 
     /// <summary>

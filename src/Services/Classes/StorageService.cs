@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using MediatR;
+using Mddso.Common.Constants;
 using Mddso.Common.Events;
 using Mddso.Common.Events.Connections;
 using Mddso.Common.Events.Discovery;
@@ -96,7 +97,7 @@ public sealed class StorageService(
         var account = await Policy<AccountDto?>
             .HandleResult(accountDto => accountDto is null)
             .Or<Exception>()
-            .WaitAndRetryAsync(3,
+            .WaitAndRetryAsync(DefaultValues.AccountFetchRetryLimit,
                 attempt =>
                 {
                     // Linear backoff of 5s, 10s and 15s over three retries, so a missing account
