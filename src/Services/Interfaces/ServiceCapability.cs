@@ -2,7 +2,7 @@ namespace Mddso.Common.Services.Interfaces;
 
 /// <summary>
 /// What a service offers besides its protocols; the names become queue names
-/// (discover_service_address_{name}). src names no value yet.
+/// (discover_service_address_{name}). The library names no value.
 /// </summary>
 public enum ServiceCapability
 {
