@@ -10,7 +10,7 @@ namespace Mddso.Common.Events.Interfaces;
 
 public sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedHandler
 {
-    private readonly IFileRepository _dbContext;
+    private readonly IFileRepository _fileRepository;
     private readonly IStorageEventBusService _eventBusService;
     private readonly IEventBusTenantProvider _tenantProvider;
     private readonly ILogger<DiscoveryRequestFinishedHandler> _logger;
@@ -21,7 +21,7 @@ public sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedH
         IEventBusTenantProvider tenantProvider,
         ILogger<DiscoveryRequestFinishedHandler> logger)
     {
-        _dbContext = fileRepository;
+        _fileRepository = fileRepository;
         _eventBusService = eventBusService;
         _tenantProvider = tenantProvider;
         _logger = logger;
@@ -45,7 +45,7 @@ public sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedH
             // If a scan is configured with include sub-folders option and the sub-folders count is greater than the default throttle help count,
             // we might hit DbContext disposed exceptions because the DbContext is disposed while the sub-discoveries are still in progress.
             _ = await DiscoveryThrottlePolicies.DiscoveryThrottleNoPendingFilesPolicy.ExecuteAsync(
-                async _ => await _dbContext.AnyPendingFiles(scanMessage.Id, cancellationToken),
+                async _ => await _fileRepository.AnyPendingFiles(scanMessage.Id, cancellationToken),
                 cancellationToken);
         }
 
