@@ -63,10 +63,9 @@ public sealed class DiscoveryRequestFinishedHandler : IDiscoveryRequestFinishedH
         // Decoupling the discovery publishing for the subfolder from the discovery request available event handler is required
         // because downstream subscribers of the discovery request available event might also publish it. This ends up
         // cancelling the token by force while the subscribing services are not even ready to handle an event of this type.
-        var subFolders = discoveryRequestFinishedInformation.SubFolders;
         // Each subfolder becomes a new start discovery event; an empty SubFolders sequence
         // publishes nothing.
-        await HandleDiscoveryFinished(subFolders, scanMessage, protocolType, cancellationToken);
+        await HandleDiscoveryFinished(discoveryRequestFinishedInformation.SubFolders, scanMessage, protocolType, cancellationToken);
     }
 
     /// <summary>
