@@ -12,7 +12,7 @@ namespace Mddso.Common.Mediator.Integrations.Discovery.FilterDiscovery;
 /// Input for publishing discovered files of a scan; a null or empty DiscoveredObjects list is
 /// treated as nothing to do.
 /// </summary>
-public class ObjectsDiscoveryCommandRequest : IRequest<ObjectsDiscoveryCommandReponse>
+public class ObjectsDiscoveryCommandRequest : IRequest<ObjectsDiscoveryCommandResponse>
 {
     public required string ScanId { get; init; }
     public List<Events.Discovery.ObjectDiscoveryFinishedEvent>? DiscoveredObjects { get; init; }
@@ -22,20 +22,20 @@ public class ObjectsDiscoveryCommandRequest : IRequest<ObjectsDiscoveryCommandRe
     public Models.ProtocolType ProtocolType { get; init; }
 }
 
-public class ObjectsDiscoveryCommandReponse : HandlerResponse;
+public class ObjectsDiscoveryCommandResponse : HandlerResponse;
 
 public class ObjectsDiscoveryCommandHandler(
     IScanRepository scanRepository, 
     IStorageEventBusService eventBusService, 
     IFileDiscoverySelectorFactory fileDiscoverySelectorFactory, 
-    IWorkflowRepository workflowRepository) : IRequestHandler<ObjectsDiscoveryCommandRequest, ObjectsDiscoveryCommandReponse>
+    IWorkflowRepository workflowRepository) : IRequestHandler<ObjectsDiscoveryCommandRequest, ObjectsDiscoveryCommandResponse>
 {
-    public async Task<ObjectsDiscoveryCommandReponse> Handle(ObjectsDiscoveryCommandRequest request, CancellationToken cancellationToken)
+    public async Task<ObjectsDiscoveryCommandResponse> Handle(ObjectsDiscoveryCommandRequest request, CancellationToken cancellationToken)
     {
         // Return early if DiscoveredObjects is null or empty
         if (request.DiscoveredObjects == null || request.DiscoveredObjects.Count == 0)
         {
-            return new ObjectsDiscoveryCommandReponse
+            return new ObjectsDiscoveryCommandResponse
             {
                 Result = HandlerResponse.ResultType.Success,
             };  
@@ -44,7 +44,7 @@ public class ObjectsDiscoveryCommandHandler(
         var scan = await scanRepository.GetById(request.ScanId, cancellationToken);
         if (scan == null)
         {
-            return new ObjectsDiscoveryCommandReponse
+            return new ObjectsDiscoveryCommandResponse
             {
                 Result = HandlerResponse.ResultType.Failure,
                 ResponseMessage = $"Cannot discover the files for scan {request.ScanId} : scan not found!"
@@ -55,7 +55,7 @@ public class ObjectsDiscoveryCommandHandler(
 
         if (workflowId == null)
         {
-            return new ObjectsDiscoveryCommandReponse
+            return new ObjectsDiscoveryCommandResponse
             {
                 Result = HandlerResponse.ResultType.Failure,
                 ResponseMessage = $"Cannot discover the files for scan {request.ScanId} : workflow id not found in additional properties!"
@@ -69,7 +69,7 @@ public class ObjectsDiscoveryCommandHandler(
             : await workflowRepository.GetById(workflowId, cancellationToken);
         if (workflow == null)
         {
-            return new ObjectsDiscoveryCommandReponse
+            return new ObjectsDiscoveryCommandResponse
             {
                 Result = HandlerResponse.ResultType.Failure,
                 ResponseMessage = $"Cannot discover the files for scan {request.ScanId} : workflow not found!"
@@ -91,7 +91,7 @@ public class ObjectsDiscoveryCommandHandler(
         // partial result is reported.
         await Task.WhenAll(discoveredObjects.Select(objectDiscoveryFinishedEvent => eventBusService.PublishObjectDiscoveryFinishedEvent(objectDiscoveryFinishedEvent, cancellationToken)));
 
-        return new ObjectsDiscoveryCommandReponse
+        return new ObjectsDiscoveryCommandResponse
         {
             Result = HandlerResponse.ResultType.Success
         };
