@@ -29,14 +29,14 @@ public class RemediationHelper<T> : IRemediationHelper<T>
     public async Task<List<File>> FetchAllFiles(string scanId, CancellationToken cancellationToken)
     {
         // The filtered count stops past 10000, so the scan's files are counted in full here.
-        var totalFilesProcessed = await _fileRepository.GetTotalFilesCountByScanId(scanId, cancellationToken);
-        var files = new List<File>((int)totalFilesProcessed);
+        var remainingFileCount = await _fileRepository.GetTotalFilesCountByScanId(scanId, cancellationToken);
+        var files = new List<File>((int)remainingFileCount);
 
         // Fetch all files in batches
         var startIndex = 0;
         // An empty page ends the loop even while the count is above zero, since files counted
         // before may have been removed meanwhile.
-        while (totalFilesProcessed > 0)
+        while (remainingFileCount > 0)
         {
             FileEnumerationFilter filter = new(
                 startIndex,
@@ -69,7 +69,7 @@ public class RemediationHelper<T> : IRemediationHelper<T>
             files.AddRange(filesBatch);
 
             // Update the remaining count
-            totalFilesProcessed -= fileCount;
+            remainingFileCount -= fileCount;
             // The offset moves by the number actually returned, so a short page does not skip
             // files.
             startIndex += fileCount;
