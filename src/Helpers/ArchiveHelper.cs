@@ -108,26 +108,26 @@ public class ArchiveHelper : IArchiveHelper
     {
         // This path has no extension, so it names the extraction folder; the archive file itself
         // is located by pattern match.
-        var archivePath = Path.Combine(CommonEnvironmentVariables.GetStagingRoot(), archiveId.ToString());
-        DeleteArchiveFile(archiveId, archivePath);
-        DeleteArchiveExtractionFolder(archivePath);
+        var extractionFolderPath = Path.Combine(CommonEnvironmentVariables.GetStagingRoot(), archiveId.ToString());
+        DeleteArchiveFile(archiveId, extractionFolderPath);
+        DeleteArchiveExtractionFolder(extractionFolderPath);
     }
 
-    private void DeleteArchiveExtractionFolder(string archivePath)
+    private void DeleteArchiveExtractionFolder(string extractionFolderPath)
     {
-        if (Directory.Exists(archivePath))
+        if (Directory.Exists(extractionFolderPath))
         {
-            Directory.Delete(archivePath, true);
-            _logger.LogInformation("Deleted extracted archive folder {ArchivePath}", archivePath);
+            Directory.Delete(extractionFolderPath, true);
+            _logger.LogInformation("Deleted extracted archive folder {ArchivePath}", extractionFolderPath);
         }
         else
         {
             _logger.LogWarning("Extracted archive folder marked for removal {ArchivePath} not present on disk anymore!",
-                archivePath);
+                extractionFolderPath);
         }
     }
 
-    private void DeleteArchiveFile(Guid archiveId, string archivePath)
+    private void DeleteArchiveFile(Guid archiveId, string extractionFolderPath)
     {
         // The pattern matches the GUID followed by any extension, since the archive type is not
         // known here; only the first match is deleted.
@@ -136,7 +136,7 @@ public class ArchiveHelper : IArchiveHelper
         if (file is null)
         {
             _logger.LogWarning("Archive file marked for removal {ArchivePath} not present on disk anymore!",
-                archivePath);
+                extractionFolderPath);
             return;
         }
 
