@@ -77,13 +77,13 @@ public abstract class DiscoveryHelperBase : IDiscoveryHelper
     /// </summary>
     public StorageMessage? DeserializeStorageContent(EnumerateStorageContentEvent enumerateStorageContentEvent, out string? errorMessage)
     {
-        StorageMessage? storageItems = null;
+        StorageMessage? storageMessage = null;
         errorMessage = null;
         try
         {
             // Uses the default serializer options here, so property names must match case exactly,
             // unlike GetStorageMessage.
-            storageItems = JsonSerializer.Deserialize<StorageMessage>(enumerateStorageContentEvent.Content);
+            storageMessage = JsonSerializer.Deserialize<StorageMessage>(enumerateStorageContentEvent.Content);
         }
         catch (Exception e)
         {
@@ -91,6 +91,6 @@ public abstract class DiscoveryHelperBase : IDiscoveryHelper
             errorMessage = e.Message;
         }
 
-        return storageItems;
+        return storageMessage;
     }
 }

@@ -11,8 +11,8 @@ public static class JsonNodeHelper
     // create empty json node
     public static JsonNode GetEmptyJsonNode()
     {
-        JsonNode? jsonArray = JsonNode.Parse("{}");
+        JsonNode? jsonObject = JsonNode.Parse("{}");
         // The parse of "{}" yields an object, and the fallback keeps the return type non-null.
-        return jsonArray ?? new JsonObject();
+        return jsonObject ?? new JsonObject();
     }
 }

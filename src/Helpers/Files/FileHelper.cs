@@ -208,7 +208,7 @@ namespace Mddso.Common.Helpers.Files
             {
                 // Each page fetch starts right away. Several pages may therefore query the
                 // database at the same time until the caller awaits them.
-                var fileFetchTask = _fileAdvancedRepository.GetArchiveScanResults(
+                var resultFetchTask = _fileAdvancedRepository.GetArchiveScanResults(
                     scanId,
                     queryOptions with { Page = pageNumber },
                     cancellationToken);
@@ -217,7 +217,7 @@ namespace Mddso.Common.Helpers.Files
                 {
                     BatchSize = batchSize,
                     StartIndex = startIndex,
-                    ResultFetchTask = fileFetchTask
+                    ResultFetchTask = resultFetchTask
                 });
 
                 startIndex += batchSize;

@@ -94,7 +94,7 @@ public sealed class StartDiscoveryCommandHandler(
         }
 
         // Publish discovered objects
-        var getFilteredObjectsCommand = new ObjectsDiscoveryCommandRequest
+        var objectsDiscoveryCommand = new ObjectsDiscoveryCommandRequest
         {
             DiscoveredObjects = discoveryRequestFinishedInformation.DiscoveredObjects,
             ScanId = request.ScanMessage.Id,
@@ -103,7 +103,7 @@ public sealed class StartDiscoveryCommandHandler(
 
         // A publish failure replaces the discovery result with a bare StorageDiscoveryFailed
         // state, dropping any discovered objects and directory details.
-        var response = await mediator.Send(getFilteredObjectsCommand, cancellationToken);
+        var response = await mediator.Send(objectsDiscoveryCommand, cancellationToken);
 
         if (response.Result != HandlerResponse.ResultType.Success)
         {
