@@ -157,7 +157,7 @@ public static partial class PackageHelper
             Vulnerabilities = ExtractVulnerabilities(sourcePackage.Vulnerabilities),
             Dependencies = sourcePackage.Dependencies?.ToList(),
             Repositories = [ExtractRepository(scan)],
-            // MDDSO portal fields mapped from SbomPackage
+            // MDDSO portal fields mapped from SourceCodePackage
             SupplierName = sourcePackage.Authors,
             ReleaseDate = ParseDate(sourcePackage.ReleaseDate),
             PackageType = sourcePackage.PackageType,
@@ -191,7 +191,7 @@ public static partial class PackageHelper
             Vulnerabilities = ExtractVulnerabilities(containerPackage.Vulnerabilities),
             Dependencies = containerPackage.Dependencies?.ToList()?? [],
             Repositories = [ExtractRepository(scan, stepSha256)],
-            // MDDSO portal fields mapped from SbomPackage
+            // MDDSO portal fields mapped from ContainerPackage
             SupplierName = containerPackage.Authors,
             ReleaseDate = ParseDate(containerPackage.ReleaseDate),
             OsName = containerPackage.OsName,
