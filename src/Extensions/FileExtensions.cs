@@ -11,7 +11,7 @@ public static class FileExtensions
     public static FileDto ToFileDto(this File file)
     {
         var coreScanResultRest = JsonParser<CoreScanResultRest>.Deserialize(file.ScanResult?.CoreScanResult, null);
-        var fileDto = new FileDto
+        return new FileDto
         {
             Id = file.Id,
             ObjectIdentityId = file.ObjectIdentityId,
@@ -75,7 +75,6 @@ public static class FileExtensions
                 _ => coreScanResultRest.ToCoreScanResult()
             })
         };
-        return fileDto;
 
         static ObjectRemediationActionDto BuildObjectRemediationAction(jalridex.mdss.database.common.ObjectRemediationAction a)
         {

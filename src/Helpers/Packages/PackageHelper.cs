@@ -112,7 +112,7 @@ public static partial class PackageHelper
     {
         ArgumentException.ThrowIfNullOrEmpty(scan.Id);
 
-        var repository = new RepositoryReference
+        return new RepositoryReference
         {
             Connection = !string.IsNullOrEmpty(scan.ScanExtProps?.ServiceName) ? scan.ScanExtProps.ServiceName : "Unknown",
             Repository = !string.IsNullOrEmpty(scan.ScanExtProps?.RepositoryName) ? scan.ScanExtProps.RepositoryName : "Unknown",
@@ -122,7 +122,6 @@ public static partial class PackageHelper
             StepSha256s = string.IsNullOrEmpty(stepSha256) ? new List<string>() : new List<string> { stepSha256 }, // Include the source SHA256 for this package
             ScanIds = new List<string> { scan.Id }
         };
-        return repository;
     }
 
     private static string? DetermineRepositoryReference(ScanComposite scan)
@@ -140,7 +139,7 @@ public static partial class PackageHelper
     /// </summary>
     private static Package MapSourceCodePackage(SourceCodePackage sourcePackage, ScanComposite scan)
     {
-        var package =  new Package
+        return new Package
         {
             Id = $"{sourcePackage.PackageName}-{sourcePackage.PackageVersion}".EncodeToBase64(),
             Name = sourcePackage.PackageName,
@@ -166,8 +165,6 @@ public static partial class PackageHelper
             Url = sourcePackage.Url,
             UpdateFrequency = sourcePackage.UpdateFrequency?.Label,
         };
-
-        return package;
     }
 
     /// <summary>
@@ -175,7 +172,7 @@ public static partial class PackageHelper
     /// </summary>
     private static Package MapContainerPackage(ContainerPackage containerPackage, ScanComposite scan, string? stepSha256 = null)
     {
-        var package = new Package
+        return new Package
         {
             Id = $"{containerPackage.PackageName}-{containerPackage.PackageVersion}".EncodeToBase64(),
             Name = containerPackage.PackageName,
@@ -202,8 +199,6 @@ public static partial class PackageHelper
             Url = containerPackage.Url,
             UpdateFrequency = containerPackage.UpdateFrequency?.Label,
         };
-
-        return package;
     }
 
     /// <summary>
@@ -213,7 +208,7 @@ public static partial class PackageHelper
     {
         var cves = vulnerabilities?.Select(vulnerability =>
         {
-            var cve = new Cve
+            return new Cve
             {
                 Id = vulnerability.Id,
                 Severity = vulnerability.Severity,
@@ -226,8 +221,6 @@ public static partial class PackageHelper
                 Epss = vulnerability.Epss,
                 Ratings = vulnerability.Ratings,
             };
-            
-            return cve;
         }).ToList() ?? [];
 
         // Aliases are removed already at extraction, so a single scan never keeps both an Id and
@@ -302,7 +295,7 @@ public static partial class PackageHelper
     {
         // Identity fields come from the existing package only; every other scalar keeps the
         // existing value unless it is null, and the collections are merged.
-        var mergedPackage = new Package
+        return new Package
         {
             Id = existingPackage.Id, // Keep existing ID
             Name = existingPackage.Name,
@@ -335,8 +328,6 @@ public static partial class PackageHelper
             Structured = existingPackage.Structured ?? newPackage.Structured,
             Description = existingPackage.Description ?? newPackage.Description,
         };
-
-        return mergedPackage;
     }
 
     private static List<Hash> MergeHashes(List<Hash>? existingHashes, List<Hash>? newHashes)
@@ -394,13 +385,11 @@ public static partial class PackageHelper
         }
 
         // Merge the lists while preserving the corrected ones
-        var mergedLicenses = new Licenses
+        return new Licenses
         {
             Allowed = MergeLicenseInfo(allowedLicenses, newLicenses.Allowed),
             Blocked = MergeLicenseInfo(blockedLicenses, newLicenses.Blocked)
         };
-
-        return mergedLicenses;
     }
 
     private static List<LicenseInfo> MergeLicenseInfo(List<LicenseInfo>? existingLicenseInfo, IEnumerable<LicenseInfo>? newLicenseInfo)

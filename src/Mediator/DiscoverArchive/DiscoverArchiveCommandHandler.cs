@@ -68,7 +68,7 @@ public class DiscoverArchiveCommandHandler : IRequestHandler<DiscoverArchiveComm
         foreach (var folder in extractedContent.FoldersToTrack)
             _archiveTracker.TrackFolder(request.ScanId, folder);
 
-        var response = new DiscoverArchiveCommandResponse
+        return new DiscoverArchiveCommandResponse
         {
             DiscoveredFiles = extractedContent.Files.Where(file => file.Status != ExtractionStatus.Skipped)
             .Select(file => new ObjectDiscoveryFinishedEvent
@@ -87,13 +87,11 @@ public class DiscoverArchiveCommandHandler : IRequestHandler<DiscoverArchiveComm
             })
             .ToList()
         };
-        
-        return response;
     }
 
     private static ObjectInformation CreateObjectInformation(DiscoveryData discoveryData, FileInArchive file, DirectoryMetadata directoryMetadata)
     {
-        var objectInformation = new ObjectInformation
+        return new ObjectInformation
         {
             ScanId = discoveryData.ScanMessage.Id,
             Name = file.FileName,
@@ -110,8 +108,6 @@ public class DiscoverArchiveCommandHandler : IRequestHandler<DiscoverArchiveComm
             Created = DateTime.UtcNow,
             LastModified = DateTime.UtcNow
         };
-        
-        return objectInformation;
     }
     
     /// <summary>
@@ -124,7 +120,7 @@ public class DiscoverArchiveCommandHandler : IRequestHandler<DiscoverArchiveComm
         // rather than real secrets.
         var aes = _aesFactory.CreateManagedAes();
         
-        var downloadObjectInformation = new GrpcDownloadObjectInformation
+        return new GrpcDownloadObjectInformation
         {
             Length = file.FileSize,
             ObjectPath = file.PathOnDisk,
@@ -137,7 +133,5 @@ public class DiscoverArchiveCommandHandler : IRequestHandler<DiscoverArchiveComm
                     Protocol = StorageProtocolType.Local,
                 })
         };
-        
-        return downloadObjectInformation;
     }
 }

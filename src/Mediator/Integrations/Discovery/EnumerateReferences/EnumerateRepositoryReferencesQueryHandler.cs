@@ -64,7 +64,7 @@ public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<
 
         // On a null result, References is an empty collection rather than null, and
         // TotalReferences stays 0.
-        var response = result is not null
+        return result is not null
             ? new EnumerateRepositoryReferencesQueryResponse
             {
                 Result = result.Result.ToMdssHandlerResultType(),
@@ -79,7 +79,5 @@ public sealed class EnumerateRepositoryReferencesQueryHandler : IRequestHandler<
                 ResponseMessage = "Failed to enumerate repository references",
                 References = []
             };
-        
-        return response;
     }
 }

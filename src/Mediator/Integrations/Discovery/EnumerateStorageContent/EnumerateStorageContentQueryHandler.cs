@@ -80,7 +80,7 @@ public class EnumerateStorageContentQueryHandler : IRequestHandler<EnumerateStor
         
         // A null result from the strategy becomes a generic Error with no content. It does not
         // become an empty success.
-        var response = discoveryResult is not null
+        return discoveryResult is not null
             ? new EnumerateStorageContentQueryResponse
             {
                 Result = discoveryResult.Result.ToMdssHandlerResultType(),
@@ -93,7 +93,5 @@ public class EnumerateStorageContentQueryHandler : IRequestHandler<EnumerateStor
                 ResponseMessage = "Failed to enumerate storage content",
                 Content = null
             };
-
-        return response;
     }
 }
