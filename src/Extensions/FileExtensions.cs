@@ -60,7 +60,7 @@ public static class FileExtensions
                     CoreScanResult = file.ScanResult.CoreScanResult,
                     CoreEnginesHash = file.ScanResult.CoreEnginesHash,
                     ResultI = file.ScanResult.ResultI,
-                    ScanAllResultI = (int)file.ScanResult.ScanAllResultI,
+                    ScanAllResultI = file.ScanResult.ScanAllResultI,
                     TotalDetections = file.ScanResult.TotalDetections,
                     Vulnerabilities = file.ScanResult.Vulnerabilities,
                     DlpVerdict = file.ScanResult.DlpVerdict,
