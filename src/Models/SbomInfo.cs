@@ -168,7 +168,7 @@ public sealed class OverviewReport
     /// OS information if available
     /// </summary>
     [JsonPropertyName("os_info")]
-    public OsInfo? OsInfoRest { get; init; }
+    public OsInfo? OsInfo { get; init; }
 
     /// <summary>
     /// The scan mode used (e.g., "Source Code", "Binary")
