@@ -6,12 +6,12 @@ using Mddso.Common.Classes;
 namespace Mddso.Common.Logging;
 
 /// <summary>
-/// Extension methods for IServiceCollection to add traced services via the composite proxy
+/// Extension methods for IServiceCollection to add traced services via <see cref="TracingProxy{T}"/>
 /// </summary>
 public static class TracingProxyExtensions
 {
     /// <summary>
-    /// Registers a service with automatic activity and logging support via the composite proxy.
+    /// Registers a service with automatic activity and logging support via <see cref="TracingProxy{T}"/>.
     /// When <see cref="CommonEnvironmentVariables.IsDetailedTraceLoggingEnabled"/> is false,
     /// registers the implementation directly without a proxy wrapper.
     /// </summary>
@@ -48,7 +48,7 @@ public static class TracingProxyExtensions
     }
 
     /// <summary>
-    /// Registers a service with automatic activity and logging support via the composite proxy.
+    /// Registers a service with automatic activity and logging support via <see cref="TracingProxy{T}"/>.
     /// When <see cref="CommonEnvironmentVariables.IsDetailedTraceLoggingEnabled"/> is false,
     /// registers the implementation directly without a proxy wrapper.
     /// </summary>
@@ -81,7 +81,7 @@ public static class TracingProxyExtensions
     }
 
     /// <summary>
-    /// Registers a service with automatic activity and logging support via the composite proxy.
+    /// Registers a service with automatic activity and logging support via <see cref="TracingProxy{T}"/>.
     /// When <see cref="CommonEnvironmentVariables.IsDetailedTraceLoggingEnabled"/> is false,
     /// registers the implementation directly without a proxy wrapper.
     /// </summary>
@@ -115,7 +115,7 @@ public static class TracingProxyExtensions
     }
 
     /// <summary>
-    /// Registers a singleton service with automatic activity and logging support via the composite proxy.
+    /// Registers a singleton service with automatic activity and logging support via <see cref="TracingProxy{T}"/>.
     /// When <see cref="CommonEnvironmentVariables.IsDetailedTraceLoggingEnabled"/> is false,
     /// registers the implementation directly without a proxy wrapper.
     /// </summary>
@@ -147,7 +147,7 @@ public static class TracingProxyExtensions
     }
 
     /// <summary>
-    /// Wraps the instance with tracing via the composite proxy.
+    /// Wraps the instance with tracing via <see cref="TracingProxy{T}"/>.
     /// When <see cref="CommonEnvironmentVariables.IsDetailedTraceLoggingEnabled"/> is false,
     /// returns the instance unwrapped.
     /// </summary>
