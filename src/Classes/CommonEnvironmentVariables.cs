@@ -17,7 +17,7 @@ public static class CommonEnvironmentVariables
     private const int DefaultInternalFileTransferConcurrencyLimit = 16;
     private const int DefaultHeartbeatIntervalMs = 2000;
     private const int DefaultMaxConcurrentDiscoveries = 4;
-    private const string SslCertificateValidationStatus = "MD_CORE_CERTIFICATE_VALIDATION";
+    private const string SslCertificateValidationEnvironmentVariable = "MD_CORE_CERTIFICATE_VALIDATION";
     
     private const string GrpcHttpPortEnvironmentVariable = "MDSSC_GRPC_PORT";
     private const string SpdxV3ContextUrlEnvironmentVariable = "SPDX_V3_CONTEXT_URL";
@@ -28,7 +28,7 @@ public static class CommonEnvironmentVariables
     private const string ScanTemporaryArchivesRetentionInSecondsEnvironmentVariable = "SCAN_TMP_ARCHIVE_RETENTION_SECONDS";
     private const string InternalFileTransferConcurrencyLimitEnvironmentVariable = "MDSSC_INTERNAL_FILE_TRANSFER_CONCURRENCY_LIMIT";
     private const string HeartbeatIntervalEnvironmentVariable = "MDSSC_HEARTBEAT_INTERVAL_MS";
-    private const string CrossDomainCopyEntireGitCommitHistory = "CROSS_DOMAIN_COPY_ENTIRE_GIT_COMMIT_HISTORY";
+    private const string CrossDomainCopyEntireGitCommitHistoryEnvironmentVariable = "CROSS_DOMAIN_COPY_ENTIRE_GIT_COMMIT_HISTORY";
     private const string ObjectDataRootEnvironmentVariable = "MDSSC_OBJECT_DATA_ROOT";
     private const string MaxConcurrentDiscoveriesEnvironmentVariable = "MDSSC_MAX_CONCURRENT_DISCOVERIES";
 
@@ -164,7 +164,7 @@ public static class CommonEnvironmentVariables
     /// </summary>
     private static bool IsSslCertificateValidationDisabled()
     {
-        var environmentalVariable = Environment.GetEnvironmentVariable(SslCertificateValidationStatus);
+        var environmentalVariable = Environment.GetEnvironmentVariable(SslCertificateValidationEnvironmentVariable);
         return !environmentalVariable.IsNullOrWhiteSpace() &&
                environmentalVariable.Contains("IgnoreAllErrors", StringComparison.InvariantCultureIgnoreCase);
     }
@@ -189,7 +189,7 @@ public static class CommonEnvironmentVariables
 
     private static bool GetIsCrossDomainCopyEntireGitCommitHistoryEnabled()
     {
-        var environmentalVariable = Environment.GetEnvironmentVariable(CrossDomainCopyEntireGitCommitHistory);
+        var environmentalVariable = Environment.GetEnvironmentVariable(CrossDomainCopyEntireGitCommitHistoryEnvironmentVariable);
         return !environmentalVariable.IsNullOrWhiteSpace() &&
                environmentalVariable.Equals("true", StringComparison.InvariantCultureIgnoreCase);
     }
