@@ -99,11 +99,11 @@ public static class ServiceAddressValidator
                 "Service address host is not a parseable IPv4 address.");
         }
 
-        var disallowedClass = GetDisallowedReason(ipAddress);
-        if (disallowedClass is not null)
+        var disallowedReason = GetDisallowedReason(ipAddress);
+        if (disallowedReason is not null)
         {
             return ServiceAddressValidationResult.Invalid(
-                $"Service address host {ipAddress} is disallowed ({disallowedClass}).");
+                $"Service address host {ipAddress} is disallowed ({disallowedReason}).");
         }
 
         return ServiceAddressValidationResult.Valid();
