@@ -22,7 +22,7 @@ public static class DiscoveryThrottlePolicies
     /// Retries while the callback returns false; after ten attempts the final false is returned
     /// rather than thrown.
     /// </summary>
-    public static ResiliencePipeline<bool> DiscoveryThrottleNoPendingFilesPolicy { get; } = DiscoveryThrottlePendingFiles();
+    public static ResiliencePipeline<bool> DiscoveryThrottleNoPendingFilesPolicy { get; } = DiscoveryThrottleNoPendingFiles();
 
     private static ResiliencePipeline<int> DiscoveryThrottleMaxPendingFiles()
     {
@@ -35,7 +35,7 @@ public static class DiscoveryThrottlePolicies
             .Build();
     }
 
-    private static ResiliencePipeline<bool> DiscoveryThrottlePendingFiles()
+    private static ResiliencePipeline<bool> DiscoveryThrottleNoPendingFiles()
     {
         var retryStrategyOptions = GetRetryStrategyOptionsForNoPendingFiles();
 
