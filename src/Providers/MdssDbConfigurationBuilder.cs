@@ -31,15 +31,15 @@ public static class MdssDbConfigurationBuilder
     {
         // Pool sizes are read once at registration; a missing or non-numeric variable falls back
         // to a minimum of 1 and a maximum of 5 per data source.
-        var commondbcMinPoolSizeValue = int.TryParse(Environment.GetEnvironmentVariable("COMMONDBCONTEXT_MIN_POOL_SIZE"), out var commondbcMinPoolSize) ? commondbcMinPoolSize : 1;
-        var commondbcMaxPoolSizeValue = int.TryParse(Environment.GetEnvironmentVariable("COMMONDBCONTEXT_MAX_POOL_SIZE"), out var commondbcMaxPoolSize) ? commondbcMaxPoolSize : 5;
+        var commonMinPoolSize = int.TryParse(Environment.GetEnvironmentVariable("COMMONDBCONTEXT_MIN_POOL_SIZE"), out var parsedCommonMinPoolSize) ? parsedCommonMinPoolSize : 1;
+        var commonMaxPoolSize = int.TryParse(Environment.GetEnvironmentVariable("COMMONDBCONTEXT_MAX_POOL_SIZE"), out var parsedCommonMaxPoolSize) ? parsedCommonMaxPoolSize : 5;
         // CommonDbContext, CrossTenantCommonDbContext and DbContext all share this one data
         // source, so they draw from the same connection pool.
-        var dataSourceCommon = DataSourceBuilder.BuildContextDataSource(commondbcMinPoolSizeValue, commondbcMaxPoolSizeValue);
-        var filesdbcMinPoolSizeValue = int.TryParse(Environment.GetEnvironmentVariable("FILESDBCONTEXT_MIN_POOL_SIZE"), out var filesdbcMinPoolSize) ? filesdbcMinPoolSize : 1;
-        var filesdbcMaxPoolSizeValue = int.TryParse(Environment.GetEnvironmentVariable("FILESDBCONTEXT_MAX_POOL_SIZE"), out var filesdbcMaxPoolSize) ? filesdbcMaxPoolSize : 5;
+        var dataSourceCommon = DataSourceBuilder.BuildContextDataSource(commonMinPoolSize, commonMaxPoolSize);
+        var filesMinPoolSize = int.TryParse(Environment.GetEnvironmentVariable("FILESDBCONTEXT_MIN_POOL_SIZE"), out var parsedFilesMinPoolSize) ? parsedFilesMinPoolSize : 1;
+        var filesMaxPoolSize = int.TryParse(Environment.GetEnvironmentVariable("FILESDBCONTEXT_MAX_POOL_SIZE"), out var parsedFilesMaxPoolSize) ? parsedFilesMaxPoolSize : 5;
         // FilesDbContext gets its own data source and pool, sized by its own pair of variables.
-        var dataSourceFiles = DataSourceBuilder.BuildContextDataSource(filesdbcMinPoolSizeValue, filesdbcMaxPoolSizeValue);
+        var dataSourceFiles = DataSourceBuilder.BuildContextDataSource(filesMinPoolSize, filesMaxPoolSize);
 
         // Both the context and its options are transient, so every resolution gets a fresh
         // context; NoTracking means entities loaded here are not change-tracked and edits to them
@@ -111,9 +111,9 @@ public static class MdssDbConfigurationBuilder
         // Registered directly as transient rather than through AddTraced, so it gets no tracing
         // proxy; the decorator wraps a WorkflowRepository built from the DbContext factory and the
         // tenant provider.
-        services.AddTransient<IWorkflowRepository, DefaultWorkflowRepositoryDecorator>(i =>
-            new DefaultWorkflowRepositoryDecorator(new WorkflowRepository(i.GetRequiredService<IDbContextFactory<Mddso.Common.Data.Contexts.DbContext>>(),
-                i.GetRequiredService<ITenantProvider>())));
+        services.AddTransient<IWorkflowRepository, DefaultWorkflowRepositoryDecorator>(provider =>
+            new DefaultWorkflowRepositoryDecorator(new WorkflowRepository(provider.GetRequiredService<IDbContextFactory<Mddso.Common.Data.Contexts.DbContext>>(),
+                provider.GetRequiredService<ITenantProvider>())));
         AddTraced<IUserRepository, UserRepository>(services, serviceLifeTime);
         AddTraced<IAuthTokenRepository, AuthTokenRepository>(services, serviceLifeTime);
         AddTraced<IPackageRepository, PackageRepository>(services, serviceLifeTime);
@@ -138,9 +138,9 @@ public static class MdssDbConfigurationBuilder
     /// without the extension syntax.
     /// </summary>
     internal static void AddTraced<TService, TImplementation>(
-        IServiceCollection service,
+        IServiceCollection services,
         ServiceLifetime serviceLifeTime)
         where TService : class
         where TImplementation : class, TService =>
-        TracingProxyExtensions.AddTraced<TService, TImplementation>(service, serviceLifeTime);
+        TracingProxyExtensions.AddTraced<TService, TImplementation>(services, serviceLifeTime);
 }
