@@ -286,7 +286,7 @@ public static class CoreScanResultMapper
         new()
         {
             Blocked = model.Blocked ?? false,
-            Severity = model.Severity ?? 0,
+            Severity = model.Severity ?? SeverityDto.Unknown,
             Verdict = model.Verdict
         };
 
@@ -308,7 +308,7 @@ public static class CoreScanResultMapper
             Packages = model.Packages.Select(p => p.ToDto()).ToList(),
             Step = model.Step,
             Sha256 = model.Sha256,
-            Severity = model.Severity.HasValue ? (SeverityDto?)model.Severity.Value : null
+            Severity = model.Severity
         };
 
     public static ContainerPackageDto ToDto(this ContainerPackage model) =>
