@@ -1,4 +1,3 @@
-// ./Models/Cvss3.cs
 using System.Text.Json.Serialization;
 
 namespace Mddso.Common.Models;

@@ -1,4 +1,3 @@
-// Mddso.Common/Models/Dependency.cs
 using System.Text.Json.Serialization;
 
 namespace Mddso.Common.Models;

@@ -1,4 +1,3 @@
-// Mddso.Common/Models/Extraction.cs
 namespace Mddso.Common.Models;
 
 /// <summary>
