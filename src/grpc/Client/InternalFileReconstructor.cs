@@ -12,7 +12,7 @@ public sealed class InternalFileReconstructor: IInternalFileReconstructor
 {
     #region Constants
     
-    private const int HeaderSize = 12 + 32;
+    private const int PayloadOffset = 12 + SHA256.HashSizeInBytes;
     #endregion
     
     #region Constructor 
@@ -54,14 +54,14 @@ public sealed class InternalFileReconstructor: IInternalFileReconstructor
             await foreach (var chunk in downloadStream.Chunks.WithCancellation(cancellationToken))
             {
                 var frame = chunk.ByteBuffer.Memory;
-                if (frame.Length < HeaderSize)
+                if (frame.Length < PayloadOffset)
                 {
                     throw new InvalidOperationException(
-                        $"Chunk {chunk.Sequence} is undersized. Expected at least {HeaderSize} bytes, got {frame.Length}.");
+                        $"Chunk {chunk.Sequence} is undersized. Expected at least {PayloadOffset} bytes, got {frame.Length}.");
                 }
 
-                var expectedChecksum = frame.Slice(12, 32);
-                var encryptedPayload = frame[HeaderSize..];
+                var expectedChecksum = frame.Slice(12, SHA256.HashSizeInBytes);
+                var encryptedPayload = frame[PayloadOffset..];
 
                 var computedHash = SHA256.HashData(encryptedPayload.Span);
                 if (!expectedChecksum.Span.SequenceEqual(computedHash))
