@@ -11,7 +11,7 @@ using Serilog;
 /// </summary>
 public sealed class InventorySnapshotCache
 {
-    private static readonly long TtlMs = (long)TimeSpan.FromSeconds(30).TotalMilliseconds;
+    private static readonly long TtlMs = (long)TimeSpan.FromSeconds(TelemetryConstants.InventorySnapshotTtlSeconds).TotalMilliseconds;
 
     private readonly IInventorySnapshotSource _source;
     /// <summary>
