@@ -2,7 +2,7 @@
 namespace jalridex.mdss.eventbus.common;
 
 // The only tenant the library names for the bus is "mdssc" (MdsscTenantProvider); the maker's provider
-// presumably reads mdcs ITenantProvider, which no stand-in offers yet.
+// presumably reads mdcs ITenantProvider.
 public sealed class EventBusTenantProvider : IEventBusTenantProvider
 {
     private const string DefaultTenantId = "mdssc";
