@@ -1,7 +1,7 @@
 namespace Mddso.Common.Models.Users;
 
 /// <summary>
-/// Which user query GetUsersEvent asks for; its numbers travel in the message. src names no value.
+/// Which user query GetUsersEvent asks for; its numbers travel in the message. The library names no value.
 /// </summary>
 public enum UsersQueryType
 {
